@@ -1,0 +1,6 @@
+namespace Musik.Models
+{
+    public class ValueCollection<T>
+    {
+    }
+}

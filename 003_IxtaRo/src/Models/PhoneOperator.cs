@@ -1,0 +1,9 @@
+namespace IxtaRo.Models
+{
+    public enum PhoneOperator
+    {
+        AirtelCongo,
+
+        MtnCongo,
+    }
+}

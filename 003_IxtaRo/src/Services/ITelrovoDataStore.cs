@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace IxtaRo.Services
+{
+    public interface ITelrovoDataStore<T>
+    {
+        Task<bool> AddItemAsync(T TelrovoItem);
+        Task<bool> UpdateItemAsync(T WilkaItem);
+        Task<bool> DeleteItemAsync(string id);
+        Task<T> GetItemAsync(string id, Type type = null);
+        Task<IEnumerable<T>> GetItemsAsync(bool forceRefresh = false, Type type = null);
+        Task<IEnumerable<T>> SearchAsync(string searchText, Type type = null);
+    }
+}
