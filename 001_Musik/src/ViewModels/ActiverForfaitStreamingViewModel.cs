@@ -106,7 +106,7 @@ namespace Musik.ViewModels
             TelrovoUser user = TelrovoDataStore.CurrentUser;
             string msisdn = "";
 
-            if (user != null && user.GetDefaultPhoneMoney(PhoneOperator.Airtel) == null)
+            if (user != null && user.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo) == null)
             {
                 bool NotOK = true;
                 // L'utilisateur n'a pas de compte AirtelMoney par défaut, il faut probablement fournir son numéro

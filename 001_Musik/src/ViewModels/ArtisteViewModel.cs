@@ -1,160 +1,198 @@
-using System;
-using System.Threading.Tasks;
 using Musik.Models;
-using Musik.Helpers;
-using System.Collections.ObjectModel;
-using System.Dynamic;
-using ObservableCollectionFilter;
-using Xamarin.Essentials;
-using System.Runtime.CompilerServices;
-using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.ObjectModel;
+using Musik.Views;
+using Musik.Services;
+using IxtaRo.Services;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using Xamarin.Forms;
-using IxtaRo.Models;
+using Musik.Helpers;
 
 namespace Musik.ViewModels
 {
-    public class ArtisteViewModel : CategoriesViewModel
+    /// <summary>
+    /// Shell sets ArtisteId from the query string, which starts loading the artiste.
+    /// </summary>
+    [QueryProperty(nameof(ArtisteId), nameof(ArtisteId))]
+    public class ArtisteViewModel : MusikBaseViewModel
     {
-        private string _coeur;
-        public string Coeur
+        private Artiste _artiste;
+
+        private string _FansCount;
+        public string FansCount { get => _FansCount; set => SetProperty(ref _FansCount, value); }
+
+        private string _Coeur;
+        public string Coeur { get => _Coeur; set => SetProperty(ref _Coeur, value); }
+
+        private bool _IsCoeur;
+        public bool IsCoeur { get => _IsCoeur; set => SetProperty(ref _IsCoeur, value); }
+
+        private bool _isdumemeartistevisible = false;
+        public bool IsDuMemeArtisteVisible { get => _isdumemeartistevisible; set => SetProperty(ref _isdumemeartistevisible, value); }
+
+        private List<Titre> _titres;
+        public List<Titre> Titres { get => _titres; set => SetProperty(ref _titres, value); }
+
+        string _id;
+
+        public string ArtisteId
         {
             get
             {
-                return _coeur;
+                return _id;
             }
             set
             {
-                SetProperty(ref _coeur, value);
-            }
-        }
+                _id = value;
+                // LoadArtisteById is async void and not awaited, so _artiste may still hold the
+                // previous value when the checks below run.
+                LoadArtisteById(value);
 
-        private bool _isCoeur;
-        public bool IsCoeur
-        {
-            get
-            {
-                return _isCoeur;
-            }
-            set
-            {
-                SetProperty(ref _isCoeur, value);
-            }
-        }
-
-        
-        #region Command
-
-        /// <summary>
-        /// Command to donner un coeur.
-        /// </summary>
-        public Command DonneUnCoeurCommand
-        {
-            get
-            {
-                return new Command(
-                    async () => await ExecuteDonneUnCoeurCommand());
-            }
-        }
-
-        /// <summary>
-        /// Donne ou retire un coeur à l'artiste.
-        /// </summary>
-        private async Task ExecuteDonneUnCoeurCommand()
-        {
-            // IsBusy drives the page's ActivityIndicator. The finally block clears it on success
-            // and on error.
-            IsBusy = true;
-            try
-            {
-                // The heart state is flipped before awaiting the API, so the icon toggles
-                // immediately. The shown count is then replaced by the total the server returns.
-                if(!IsCoeur)
+                if (_artiste != null)
                 {
+                    this.Title = _artiste.Name;
+                    Name = _artiste.Name;
+                    Titres = _artiste.GetTitres();
+
+                    // The "same artist" section is shown only when the artiste has at least one
+                    // titre.
+                    if (Titres != null && Titres.Count > 0) IsDuMemeArtisteVisible = true;
+                    else IsDuMemeArtisteVisible = false;
+                }
+            }
+        }
+
+        public ArtisteViewModel()
+        {
+            PlayCommand = new Command<Titre>(OnPlay);
+            PartageCommand = new Command(OnPartage);
+            DonneUnCoeurCommand = new Command(OnDonneUnCoeurAlartiste);
+            ActiverForfaitStreamingCommand = new Command(OnActiverForfaitStreaming);
+        }
+
+        protected async void OnActiverForfaitStreaming()
+        {
+            // Dereferences _artiste without a check; the command is expected only after an artiste
+            // has loaded.
+            await Application.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(_artiste.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
+        }
+
+        public override void OnAppearing()
+        {
+            var mockdatastore = (MockDataStore)DataStore;
+            base.OnAppearing();
+
+            if (_artiste != null)
+            {
+                if (_artiste.GetCoeur())
+                {
+                    Coeur = "unlike.png";
                     IsCoeur = true;
-
-                    int totalCoeur = await IxtaRo.API.Coeur.DonneUnCoeurAArtisteAsync(AppHelpers.ReserveImpression.Id);
-
-                    Coeur = totalCoeur.ToString();
-
-                    await Application.Current.MainPage.DisplayToastAsync("Merci beaucoup !");
                 }
                 else
                 {
+                    Coeur = "like.png";
                     IsCoeur = false;
-
-                    int totalCoeur = await IxtaRo.API.Coeur.RetireUnCoeurDArtisteAsync(AppHelpers.ReserveImpression.Id);
-
-                    Coeur = totalCoeur.ToString();
                 }
-                
             }
-            catch (Exception e)
+            // Runs even when _artiste is null, passing null to the store, and blocks the UI thread
+            // until the count returns.
+            Task<string> task = Task.Run(async () => await mockdatastore.GetFansCountAsync(_artiste));
+            task.Wait();
+            FansCount = task.Result;
+        }
+
+        protected async void OnDonneUnCoeurAlartiste()
+        {
+            var mockdatastore = (MockDataStore)DataStore;
+            if (mockdatastore != null && _artiste != null)
             {
-                await Application.Current.MainPage.DisplayAlert("Erreur", "Problème lors du vote pour le coeur." + e.Message, "OK");
+                // The coeur toggles: a give when not yet liked, a take-back otherwise; the icon
+                // shows the action available next.
+                if (!_artiste.GetCoeur())
+                {
+                    await mockdatastore.DonnerUnCoeurAsync(_artiste);
+                    IsCoeur = true;
+                    Coeur = "unlike.png";
+                }
+                else
+                {
+                    await mockdatastore.ReprendeUnCoeurAsync(_artiste);
+                    IsCoeur = false;
+                    Coeur = "like.png";
+                }
+                // Refetched after each toggle so the shown count includes this user's change.
+                FansCount = await mockdatastore.GetFansCountAsync(_artiste);
             }
-            finally
+        }
+
+        protected async void OnPlay(Titre titre)
+        {
+            string url = "";
+            // One piste opens the single-titre page, several open the playlist page; with no
+            // pistes url stays empty.
+            if (titre.GetPistes() != null && titre.GetPistes().Count == 1) url = "TitrePage?TitreId=" + titre.Id;
+            if (titre.GetPistes() != null && titre.GetPistes().Count > 1) url = "PlaylistPage?TitreId=" + titre.Id;
+
+            await Shell.Current.GoToAsync(url);
+        }
+
+        protected void OnPartage()
+        {
+            var mockdatastore = (MockDataStore)DataStore;
+            if (_artiste != null)
             {
+                string tosend =  "Mon artiste du jour :  " + _artiste.Name +" \n\n";
+                // GetTitres is called without a null check, unlike in ArtisteId.
+                tosend += "Il possède "+ _artiste.GetTitres().Count.ToString()+" titre(s) à découvrir dans Wilkaï Musik : https://musik.example/artiste/"+ _artiste.Id + ".link\n\n";
+                tosend += "L'application est disponible dans le Google Play Store : https://play.google.com/store/apps/details?id=com.example.musikapp\n\n";
+                try
+                {
+                    // The image url is the message sender; a platform subscriber to "Share" does
+                    // the sharing.
+                    MessagingCenter.Send<string, string>(_artiste.ImageUrl, "Share", tosend);
+                }
+                catch (Exception e)
+                {
+                };
+
+            }
+        }
+
+        public async void LoadArtisteById(string id)
+        {
+            var mockdatastore = (MockDataStore)DataStore;
+
+            // A forced reload happens at most once at a time; the IsBusy test keeps overlapping
+            // calls from starting a second load.
+            if (App.ForceLoadingEntities && !IsBusy)
+            {
+                IsBusy = true;
+                await mockdatastore.LoadEntites(null);
                 IsBusy = false;
+                // Clearing the flag after the load makes later calls skip it until something sets
+                // it again.
+                App.ForceLoadingEntities = false;
+                App.IsEntitiesLoaded = true;
+                App.RefreshMusiquesPage = true;
             }
-        }
-        #endregion
 
-        public override void OnStaticAppearing()
-        {
-            // The artist data comes from the static ArtisteModelStatic, not from a parameter.
-            SetData(ArtisteModelStatic);
-            
-        }
-
-        public void SetData(ArtisteModel model)
-        {
-            IsCoeur = model.IsCoeur;
-            Coeur = model.Coeur;
-
-            Titres = new ObservableCollection<TitreModel>();
-            int cpt = 0;
-            // Up to nine titles are collected in Titres. Once the ninth is added (cpt 8), that
-            // collection becomes NeufPremiersTitres and Titres restarts empty for the rest. With
-            // 12 titles, that is 9 and 3; with 9 or fewer, NeufPremiersTitres is left as it was.
-            foreach (var art in model.Titres)
+            try
             {
-                art.Culture = model.Culture;
-                // A title with an OGG path is marked as downloaded. Otherwise, an offer user's
-                // title is marked IsOffer, so a title never gets both flags from here.
-                if (!string.IsNullOrWhiteSpace(art.FullPistePath_OGG))
+                _artiste = await mockdatastore.GetArtisteAsync(id);
+                if (_artiste != null)
                 {
-                    art.IsDownload = true;
+                    ImageUrl = _artiste.ImageUrl;
+                    Name = _artiste.Name;
+                    // Makes this artiste the player's current selection before the player bindings
+                    // are refreshed.
+                    PlayerState.CurrentSelected = _artiste;
+                    SetPlayerProperties();
                 }
-                else if (AppHelpers.User.IsOffer)
-                {
-                    art.IsOffer = true;
-                }
-
-                Titres.Add(art);
-                if(cpt == 8)
-                {
-                    NeufPremiersTitres = Titres;
-                    Titres = new ObservableCollection<TitreModel>();
-                }
-                cpt++;
+            }
+            catch (Exception)
+            {
             }
         }
-
-        public void ClearData()
-        {
-            IsCoeur = false;
-            Coeur = "";
-
-            ImageUrl = "";
-            Name = "";
-            Titres = new ObservableCollection<TitreModel>();
-
-            FormatDuDisque = "";
-            FormatAproposHtml = "";
-
-        }
-
-
     }
 }

@@ -133,7 +133,7 @@ namespace Musik.ViewModels
             if (user != null)
             {
 
-                if (user.GetDefaultPhoneMoney(PhoneOperator.AirtelMoney) == null)
+                if (user.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo) == null)
                 {
                     bool NotOK = true;
                     do

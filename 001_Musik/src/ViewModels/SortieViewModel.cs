@@ -1,379 +1,529 @@
-using Musik.Services;
-using MusikH;
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
-using System.Linq;
+using Musik.Services;
+using Musik.Models;
+
 using Xamarin.Forms;
+using System.Collections.ObjectModel;
+using IxtaRo.Models;
 
 namespace Musik.ViewModels
 {
-    /// <summary>
-    /// Wraps one Sortie; each editable property writes straight through to the entity, so the
-    /// entity always holds the current form state and saves persist it as is.
-    /// </summary>
-    public class SortieViewModel : BaseViewModel
-    {
-        private readonly ISearchImageService searchImageService;
+	/// <summary>
+	/// Shell navigation sets Id from the query string, which triggers Load; the form is filled only
+	/// once this runs, not by the constructor.
+	/// </summary>
+	[QueryProperty(nameof(Id), nameof(Id))]
+	public class SortieViewModel : MusikBaseViewModel
+	{
+		/// <summary>
+		/// Null means the form is creating a new release; OnEnregistrer then creates and adds a
+		/// Titre instead of updating one.
+		/// </summary>
+		public Titre CurrentTitre;
+		/// <summary>
+		/// Row height used to size each list: height = count × 50, so 3 tracks give PistesHeight
+		/// 150.
+		/// </summary>
+		const int itemsize = 50;
+		const string Oui = "Oui";
+		const string Non = "Non";
 
-        public Sortie Sortie { get; set; }
-        public Command LoadSortieDetailCommand { get; set; }
-        public Command LoadImagesCommand { get; set; }
-        public Command DeleteItemCommand { get; set; }
-        public Command SaveItemCommand { get; set; }
-        public Command AddItemCommand { get; set; }
-        public Command AddContributionCommand { get; set; }
-        public Command DeleteContributionCommand { get; set; }
-        public Command AddArtistsCommand { get; set; }
-        public Command DeleteArtistCommand { get; set; }
-        public Command AddTracksCommand { get; set; }
-        public Command DeleteTrackCommand { get; set; }
-        public Command SearchPistesCommand { get; set; }
-
-        public string Owner
-        {
-            get => Sortie.Owner;
+		/// <summary>
+		/// Choices offered for how an artist is credited on a release.
+		/// </summary>
+		private List<string> _typecontributions  = new List<string>() { "Principal", "meets", "vs", "avec", "Featuring", "Présenté par" };
+		public List<string> TypeContributions
+		{ 
+			get { return _typecontributions; } 
             set
             {
-                // The callback also raises change notification for this property, on top of
-                // whatever SetProperty raises.
-                SetProperty(Sortie.Owner, value, () =>
-                {
-                    Sortie.Owner = value;
-                    OnPropertyChanged();
-                });
+				SetProperty(ref _typecontributions, value); 
             }
-        }
+		}
 
-        public string VersionName
+		private List<string> _ouinonlist = new List<string>() { "Oui", "Non" };
+		public List<string> OuiNonList
+		{
+			get { return _ouinonlist; }
+			set
+			{
+				SetProperty(ref _ouinonlist, value);
+			}
+		}
+
+        private int _resultatsheight;
+        private int _pistesheight;
+        private int _contributionsheight;
+
+		/// <summary>
+		/// Vintage, BarCode and Online hold "Oui" or "Non" for the pickers; they map to booleans on
+		/// the Titre when loading and saving.
+		/// </summary>
+		private string _worldplatform = "Oui";
+		public string Vintage { 
+			get { return _worldplatform; } 
+			set 
+			{
+				SetProperty(ref _worldplatform, value);
+			}
+		}
+		private string _barcode = "Oui";
+		public string BarCode
+		{
+			get { return _barcode; }
+			set
+			{
+				SetProperty(ref _barcode, value);
+			}
+		}
+		private string _online = "Non";
+		public string Online { 
+			get { return _online; } 
+			set
+			{
+				SetProperty(ref _online, value);
+			}
+		}
+
+		private ObservableCollection<TelrovoItem> _resultats = new ObservableCollection<TelrovoItem>();
+		public ObservableCollection<TelrovoItem> Resultats  
+		{ 
+			get { return _resultats; } 
+			set 
+			{ 
+				SetProperty(ref _resultats, value); 
+			}
+		}
+
+		public int ResultatsHeight 
+		{ 
+			get 
+			{ 
+				return _resultatsheight; 
+			} 
+			set 
+			{ 
+				SetProperty(ref _resultatsheight, value); 
+			}
+		}
+		private ObservableCollection<Piste> _pistes = new ObservableCollection<Piste>();
+		public ObservableCollection<Piste> Pistes 
+		{ 
+			get { return _pistes; } 
+			set 
+			{ 
+				SetProperty(ref _pistes, value); 
+			}
+		}
+
+		public int PistesHeight 
+		{ 
+			get 
+			{ 
+				return _pistesheight; 
+			} 
+			set 
+			{ 
+				SetProperty(ref _pistesheight, value); 
+			}
+		}
+		
+		private ObservableCollection<Contribution> _contributionsList = new ObservableCollection<Contribution>();
+		public ObservableCollection<Contribution> Contributions 
+		{ 
+			get { return _contributionsList; } 
+			set 
+			{ 
+				SetProperty(ref _contributionsList, value); 
+			}
+		}
+		public int ContributionsHeight 
+		{ 
+			get 
+			{ 
+				return _contributionsheight; 
+			} 
+			set 
+			{ 
+				SetProperty(ref _contributionsheight, value); 
+			}
+		}
+
+		private List<string> _genresList = new List<string>();
+		public List<string> GenresList
+		{
+			get { return _genresList; }
+			set
+			{
+				SetProperty(ref _genresList, value);
+			}
+		}
+
+		private List<string> _sousgenresList = new List<string>();
+		public List<string> SousGenresList
+		{
+			get { return _sousgenresList; }
+			set
+			{
+				SetProperty(ref _sousgenresList, value);
+			}
+		}
+
+		private string _genrename;
+		public string GenreName
+		{
+			get { return _genrename; }
+			set
+			{
+				SetProperty(ref _genrename, value);
+			}
+		}
+
+		private string _sousgenrename;
+		public string SousGenreName
+		{
+			get { return _sousgenrename; }
+			set
+			{
+				SetProperty(ref _sousgenrename, value);
+			}
+		}
+
+		private string _versionname;
+		public string VersionName
         {
-            get => Sortie.VersionName;
-            set
-            {
-                SetProperty(Sortie.VersionName, value, () =>
-                {
-                    Sortie.VersionName = value;
-                    OnPropertyChanged();
-                });
-            }
-        }
+			get { return _versionname; }
+			set
+			{
+				SetProperty(ref _versionname, value);
+			}
+		}
+		private string _searchText;
+		public string SearchText
+		{
+			get { return _searchText; }
+			set
+			{
+				SetProperty(ref _searchText, value);
+			}
+		}
 
-        public DateTime SortieDateOfRelease
-        {
-            get => Sortie.SortieDateOfRelease;
-            set
-            {
-                SetProperty(Sortie.SortieDateOfRelease, value, () =>
-                {
-                    Sortie.SortieDateOfRelease = value;
-                    OnPropertyChanged();
-                });
-            }
-        }
+		public Command EnregistrerCommand { get; set; }
+		public Command SearchPistesCommand { get; }
+        public Command AddItemCommand { get; }
+        public Command DeletePisteCommand { get; }
+		public Command DeleteContributionCommand { get; }
 
+		private string _ownerofrecord;
+		public string Owner
+		{
+			get
+			{
+				return _ownerofrecord;
+			}
+			set
+			{
+				SetProperty(ref _ownerofrecord, value);
+			}
+		}
+		
+		private string _maisondedisque;
+		public string MaisonDeDisque
+		{
+			get
+			{
+				return _maisondedisque;
+			}
+			set
+			{
+				SetProperty(ref _maisondedisque, value);
+			}
+		}
 
-        public String MaisonDeDisque
-        {
-            get => Sortie.MaisonDeDisque;
-            set
-            {
-                SetProperty(Sortie.MaisonDeDisque, value, () =>
-                {
-                    Sortie.MaisonDeDisque = value;
-                    OnPropertyChanged();
-                });
-            }
-        }
+		private DateTime _dateofrelease;
+		public DateTime SortieDateOfRelease
+		{
+			get
+			{
+				return _dateofrelease;
+			}
+			set
+			{
+				SetProperty(ref _dateofrelease, value);
+			}
+		}
 
-        public string BarCode
-        {
-            get => Sortie.BarCode;
-            set
-            {
-                SetProperty(Sortie.BarCode, value, () =>
-                {
-                    Sortie.BarCode = value;
-                    OnPropertyChanged();
-                });
-            }
-        }
+		/// <summary>
+		/// Assigning Id reloads the form; the literal "Titre", null or empty clear CurrentTitre and
+		/// leave a blank form titled "Nouvelle sortie".
+		/// </summary>
+		string _id;
+		public string Id
+		{
+			get { return _id; }
+			set
+			{
+				_id = value;
+				Load(value);
+                if(CurrentTitre == null)
+                    Name = "Nouvelle sortie";
+			}
+		}
 
-
-        public string Name
-        {
-            get => Sortie.Name;
-            set
-            {
-                SetProperty(Sortie.Name, value, () =>
-                {
-                    Sortie.Name = value;
-                    OnPropertyChanged();
-                });
-            }
-        }
-
-        /// <summary>
-        /// Built anew on every read, so each binding gets a fresh list.
-        /// </summary>
-        public ObservableCollection<string> GenresList => new ObservableCollection<string>(
-            Utilities.Utilities.Mixin.GetValueNames<GenreReleaseType>());
-
-        public string GenreName
-        {
-            get => Sortie.GenreName;
-            set
-            {
-                SetProperty(Sortie.GenreName, value, () =>
-                {
-                    Sortie.GenreName = value;
-                    OnPropertyChanged();
-                });
-            }
-        }
-
-
-        public ObservableCollection<string> OuiNonList => new ObservableCollection<string>(
-            Utilities.Utilities.Mixin.GetValueNames<OuiNonType>());
-
-        public bool Vintage
-        {
-            get => Sortie.Vintage;
-            set
-            {
-                SetProperty(Sortie.Vintage, value, () =>
-                {
-                    Sortie.Vintage = value;
-                    OnPropertyChanged();
-                });
-            }
-        }
-
-        
-        public bool Online
-        {
-            get => Sortie.Online;
-            set
-            {
-                SetProperty(Sortie.Online, value, () =>
-                {
-                    Sortie.Online = value;
-                    OnPropertyChanged();
-                });
-            }
-        }
-
-        
-        
-        private List<ContributionTypeContribution> contributionTypeContributionsSortie;
-        public ObservableCollection<Contributions_> Contributions { get; set; }
-        /// <summary>
-        /// Set without change notification, so the bound heights only reach the view if another
-        /// notification triggers a rebind.
-        /// </summary>
-        public int ContributionsHeight { get; set; } = 0;
-
-        /// <summary>
-        /// Throws until LoadSortieDetailCommand has filled the type list, since the field starts
-        /// null.
-        /// </summary>
-        public ObservableCollection<string> TypeContributions => new ObservableCollection<string>(
-            contributionTypeContributionsSortie.Select(ctc => ctc.Name));
-
-        
-        
-        public ObservableCollection<Sorties_> Sorties { get; set; }
-        public Command UpDateSortieCommand { get; set; }
-
-
-        private List<ArtistSortieArtist> _ArtistsSortie;
-        public Command LoadSortieCommand { get; set; }
-        public ObservableCollection<Resultats_> Resultats { get; set; }
-        public int ResultatsHeight { get; set; } = 0;
-
-        public string SearchText { get; set; }
-
-
-        private List<SortiePisteSortie> _SortiePistesSortie;
-        public ObservableCollection<Pistes_> SortiePistes { get; set; }
-        public int PistesHeight { get; set; } = 0;
-
-        
-        public SortieViewModel()
-        {
-            searchImageService = DependencyService.Get<ISearchImageService>();
-            Sortie = new Sortie();
-            // Read before any name is set, so the title starts with the new entity's default name.
-            Title = Sortie.Name;
-
-            // Defaults go through the property setters, so the entity fields and notifications are
-            // set together.
-            VersionName = "Non défini";
-            MaisonDeDisque = "Non défini";
-            BarCode = "aaa";
-            GenreName = "Non défini";
-            Online = false;
-            Vintage = false;
-
-            ExceptionHandling.ExceptionHandling.WriteToLogFileEx(2,
-                $@"Online: {Online} Vintage: {Vintage} Sortie: {Sortie}");
-
-            Contributions = new ObservableCollection<Contributions_>();
-            LoadSortieDetailCommand = new Command(
-                async () =>
-                {
-                    _ArtistsSortie = await LocalData.Artist_SortieArtist_Sorties(Sortie.ID);
-                    contributionTypeContributionsSortie =
-                        await LocalData.TypeContribution_IdElementType_Sortie(Sortie.ID);
-                    // Each contribution must match an artist and a contribution type already
-                    // loaded; a missing match makes First throw and the whole load fails.
-                    var contributionSorties = Sortie.contribution_ListArtist
-                        .Select(p => new Contributions_(_ArtistsSortie
-                                .First(left => left.
-                                    Id_Artist == p.Id_ElementObja).
-                                Name,
-                            _ArtistsSortie
-                                .First(left => left.
-                                    Id_Artist == p.Id_ElementObja),
-                            contributionTypeContributionsSortie
-                                .First(left => left.ID == p.Id_TypeContribution).
-                                Name,
-                            contributionTypeContributionsSortie
-                                .First(left => left.ID == p.Id_TypeContribution)
-                        ))
-                        .ToList();
-                    Contributions = new ObservableCollection<Contributions_>(
-                        contributionSorties);
-                    // Each row is given 250 units; for 3 contributions that is 750.
-                    ContributionsHeight = contributionSorties.Count * 50 * 5;
-                    foreach (var _item in Contributions)
+		/// <summary>
+		/// Copies the stored release into the editable properties; contributions are copied later
+		/// in OnAppearing, not here.
+		/// </summary>
+		private void Load(string id)
+		{
+			var ds = (MockDataStore)DataStore;
+			if (!string.IsNullOrEmpty(id))
+			{
+				if (!id.Equals("Titre"))
+				{
+					// Reads the dictionary with the indexer, so an id missing from Titres throws
+					// rather than leaving CurrentTitre null.
+					CurrentTitre = ds.Titres[id];
+					if (CurrentTitre != null)
                     {
-                        // A row that fails here keeps its default picker list and selection while
-                        // the rest still load.
-                        try
+						Name = CurrentTitre.Name;
+						Description = CurrentTitre.Description;
+						ImageUrl = CurrentTitre.ImageUrl;
+						Owner = CurrentTitre.Owner;
+						VersionName = CurrentTitre.VersionName;
+						SortieDateOfRelease = CurrentTitre.DateOfRelease;
+						MaisonDeDisque = CurrentTitre.MaisonDeDisque;
+						GenreName = CurrentTitre.GenreName;
+						SousGenreName = CurrentTitre.SousGenreName;
+						BarCode = CurrentTitre.BarCode;
+						if (CurrentTitre.OnWorldPlaform)
                         {
-                            _item.TypeContributions =
-                                new ObservableCollection<string>(TypeContributions);
-                            _item.TypeContribution = _item.ContributionType.Name;
+							Vintage = Oui;
                         }
-                        catch
+                        else
                         {
+							Vintage = Non;
                         }
-                    }
-                });
-
-
-            DeleteContributionCommand = new Command(async (object value) =>
-            {
-                ExceptionHandling.ExceptionHandling.WriteToLogFileEx(2, "DeleteContributionCommand");
-                var _contribution = (Contributions_) value;
-                Contributions.Remove(_contribution);
-                // Matches on both artist and contribution type, so the same artist with another
-                // role stays.
-                var _contribution_ = Sortie.contribution_ListArtist
-                    .FirstOrDefault(f =>
-                        f.Id_ElementObja == _contribution.Artist.ID &&
-                        f.Id_TypeContribution == _contribution.ContributionType.ID);
-                // Throws after the row is already gone from the visible list if the entity has no
-                // matching entry, leaving the two out of step.
-                Sortie.contribution_ListArtist.Remove(_contribution_ ?? throw new
-                    InvalidOperationException());
-                // After a delete, rows count 200 units each rather than the 250 used when loading.
-                ContributionsHeight = Contributions.Count * 50 * 4;
-                await App.SQLiteDb_.UpdateSortieAsync(Sortie);
-            });
-
-            AddContributionCommand = new Command(async () =>
-            {
-                // Always adds the first loaded artist with the first loaded type; both lists must
-                // be loaded and non-empty or First throws.
-                var contributionType_ = contributionTypeContributionsSortie.First();
-                var artist_ = _ArtistsSortie.First();
-
-                var contribs_ = new Contributions_
-                    (artist_.Name, artist_, contributionType_.Name, contributionType_);
-                Contributions.Add(contribs_);
-                Sortie.contribution_ListArtist.Add(
-                    new ContribItemContributionItem(contributionType_.ID, artist_.ID));
-                await App.SQLiteDb_.UpdateSortieAsync(Sortie);
-            });
-            
-            Sorties = new ObservableCollection<Sorties_>();
-            // Results go to Sorties, which this page does not bind, and replacing the collection
-            // raises no notification.
-            SearchPistesCommand = new Command<string>(
-                async (string value) =>
-                {
-                    var resultsources = await searchImageService.SearchImages(value);
-                    try
-                    {
-                        var item_url = ClassesSpotify.ClassMethodsSpotify.GetItemsUrl(resultsources);
-                        var sorties_ = item_url.Select(sortie => new Sorties_()
+						if (CurrentTitre.IsEnabled)
                         {
-                            ImageUrl = sortie.Images.First().Url,
-                            Name = sortie.Name,
-                        }).ToList();
-                        Sorties = new ObservableCollection<Sorties_>(sorties_);
-                    }
-                    catch (Exception excep)
-                    {
-                        RecordExceptionStatic.CreateFile(excep);
-                    }
-                });
-            Resultats = new ObservableCollection<Resultats_>();
-            LoadSortieCommand = new Command(
-                async () =>
-                {
-                    SortiePistes = new ObservableCollection<Pistes_>();
-                    _SortiePistesSortie = await LocalData.Sortie_PisteSortie_Sortie(Sortie.ID);
-                    foreach (SortiePisteSortie tracktrack in _SortiePistesSortie)
-                    {
-                        // Each track needs at least one image or First throws and stops the loop.
-                        var image = await App.SQLiteDb_.PisteAsync(tracktrack.Id_Piste);
-                        SortiePistes.Add(new Pistes_
+							Online = Oui;
+                        }
+                        else
                         {
-                            Name = tracktrack.Name,
-                            ImageUrl = image.PisteImages.First()
-                        });
-                    }
-                    // Uses the raw link count, 250 units per track.
-                    PistesHeight = _SortiePistesSortie.Count * 50 * 5;
-                    try
-                    {
-                        var item_url = Sortie.PisteImages;
-                        var sorties_ = item_url.Select(sortie => new Resultats_()
+							Online = Non;
+                        }
+						// Pistes is cleared and refilled so a second Load does not duplicate
+						// tracks; PistesHeight is only recomputed when there is at least one
+						// track.
+						Pistes.Clear();
+						if(CurrentTitre.GetPistes() != null && CurrentTitre.GetPistes().Count > 0)
                         {
-                            ItemUrl = sortie,
-                            ImageUrl = sortie,
-                        }).ToList();
-                        Resultats = new ObservableCollection<Resultats_>(sorties_);
-                    }
-                    catch (Exception excep)
-                    {
-                        RecordExceptionStatic.CreateFile(excep);
-                    }
-                });
-        }
+							foreach (var p in CurrentTitre.GetPistes())
+								Pistes.Add(p);
 
-        /// <summary>
-        /// async void: the page cannot await it and exceptions here are not returned to the caller.
-        /// </summary>
-        public async void OnAppearing()
+							PistesHeight = Pistes.Count * itemsize;
+						}
+					}
+				}
+				else
+					CurrentTitre = null;
+			}
+			else
+				CurrentTitre = null;
+		}
+
+		public SortieViewModel()
+		{
+            SearchPistesCommand = new Command<string>(OnSearchPistes);
+            AddItemCommand = new Command<TelrovoItem>(OnAddItem);
+            DeletePisteCommand = new Command<Piste>(OnDeletePiste);
+			EnregistrerCommand = new Command(OnEnregistrer);
+			DeleteContributionCommand = new Command<Contribution>(OnDeleteContribution);
+
+			// Genre names are read once at construction; genres added later appear only in a new
+			// view model.
+			foreach (var g in ((MockDataStore)DataStore).Genres.Values)
+			{
+				GenresList.Add(g.Name);
+			}
+		}
+
+		public override void OnAppearing()
         {
-            Debug.WriteLine($@"OnAppearing");
-            await App.SQLiteDb_.GenresArtistAsync();
-            await App.SQLiteDb_.GenresTrackAsync();
-            await App.SQLiteDb_.GenresVideoAsync();
-            await App.SQLiteDb_.GenresReleaseAsync();
-            // Busy is set only after the genre lists have loaded and is never cleared here.
-            IsBusy = true;
-            OnPropertyChanged();
-        }
+			base.OnAppearing();
 
-        public void OnDisappearing()
+			// Contributions are rebuilt from the stored release each time the page appears, so
+			// unsaved additions are lost when the page reappears.
+			if (CurrentTitre != null)
+            {
+				Contributions.Clear();
+				foreach (var c in CurrentTitre.Contributions)
+					Contributions.Add(c);
+
+				ContributionsHeight = Contributions.Count * itemsize;
+			}
+		}
+
+		/// <summary>
+		/// Search results mix tracks and artists; the exact runtime type picks the list, so
+		/// subclasses of Piste or Artiste are ignored.
+		/// </summary>
+		private void OnAddItem(TelrovoItem item)
+		{
+			if (item != null)
+			{
+				// A track already listed is not added twice; artists have no such check and can be
+				// credited more than once.
+				if (item.GetType() == typeof(Piste) && !Pistes.Contains((Piste)item))
+				{
+					Pistes.Add((Piste)item);
+					PistesHeight = Pistes.Count * itemsize;
+				}
+
+				if (item.GetType() == typeof(Artiste))
+				{
+					Contribution c = new Contribution();
+					c.Set((Artiste)item);
+					Contributions.Add(c);
+					ContributionsHeight = Contributions.Count * itemsize;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Removes from both the screen list and the stored release at once, before any save.
+		/// </summary>
+		private void OnDeletePiste(Piste piste)
+		{
+			if (Pistes.Contains(piste))
+            {
+				Pistes.Remove(piste);
+
+				PistesHeight = Pistes.Count * itemsize;
+
+				if(CurrentTitre != null)
+                {
+					CurrentTitre.Delete(piste);
+                }
+            }
+		}
+
+		private void OnDeleteContribution(Contribution contrib)
+		{
+			if (Contributions.Contains(contrib))
+			{
+				Contributions.Remove(contrib);
+
+				ContributionsHeight = Contributions.Count * itemsize;
+
+				if (CurrentTitre != null)
+				{
+					CurrentTitre.Delete(contrib);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Copies every field back to the Titre, then adds or updates it; the page closes only if
+		/// the store reports success.
+		/// </summary>
+		async void OnEnregistrer()
         {
-            Debug.WriteLine(@"OnDisappearing");
-            IsBusy = true;
-        }
-    }
+			var ds = (MockDataStore)DataStore;
+			bool bAdd=false;
+
+            if (CurrentTitre == null)
+            {
+				CurrentTitre = new Titre();
+				bAdd = true;
+            }
+
+			CurrentTitre.Name = Name;
+			CurrentTitre.Description = Description;
+			CurrentTitre.ImageUrl = ImageUrl;
+			CurrentTitre.DateOfRelease = SortieDateOfRelease;
+			CurrentTitre.Owner = Owner;
+			CurrentTitre.MaisonDeDisque = MaisonDeDisque;
+			CurrentTitre.GenreName = GenreName;
+			CurrentTitre.SousGenreName = SousGenreName;
+			CurrentTitre.BarCode = BarCode;
+
+			if (Vintage == Oui)
+				CurrentTitre.OnWorldPlaform = true;
+			else
+				CurrentTitre.OnWorldPlaform = false;
+
+			if (Online == Oui)
+				CurrentTitre.IsEnabled = true;
+			else
+				CurrentTitre.IsEnabled = false;
+
+			// Every listed track and contribution is passed to Add again on each save, including
+			// ones the Titre already holds.
+			foreach (var piste in Pistes)
+				CurrentTitre.Add(piste);
+
+            foreach (var contrib in Contributions)
+            {
+				CurrentTitre.Add(contrib);
+            }
+
+			if (bAdd)
+				bAdd = await ds.AddAsync(CurrentTitre);
+			else
+				bAdd = await ds.UpdateAsync(CurrentTitre);
+
+			// A genre receiving its first release is flagged HasTitres so it can be treated as
+			// non-empty.
+			var genre = ds.GetGenreAsync(GenreName);
+
+			if(genre != null && genre.HasTitres == false)
+            {
+				genre.HasTitres = true;
+
+				await ds.UpdateAsync(genre);
+            }
+
+			if (bAdd)
+			{
+				// Tells the music list page to reload once the save succeeded.
+				App.RefreshMusiquesPage = true;
+				await Shell.Current.GoToAsync("..");
+			}
+			else
+            {
+				await DisplayAlertAsync("Il y a eu un problème pendant l'enregistrement du titre");
+			}
+		}
+
+		/// <summary>
+		/// Tracks are added to the results before artists; an empty query leaves the previous
+		/// results in place.
+		/// </summary>
+		async void OnSearchPistes(string searchText)
+		{
+			var ds = (MockDataStore)DataStore;
+			if (!string.IsNullOrEmpty(searchText))
+			{
+				this.Resultats.Clear();
+				var results = await ds.SearchPistes(searchText.ToLower());
+				if (results != null)
+				{
+					foreach (var p in results)
+						this.Resultats.Add(p);
+					ResultatsHeight = Resultats.Count * itemsize;
+				}
+
+				var artistes = await ds.SearchArtistes(searchText.ToLower());
+				if(artistes != null)
+				{
+					foreach (var a in artistes)
+						this.Resultats.Add(a);
+					ResultatsHeight = Resultats.Count * itemsize;
+				}
+			}
+		}
+
+	}
 }

@@ -8,7 +8,6 @@ using Acr.UserDialogs;
 using Musik.Views;
 using Musik.Models;
 using Musik.Services;
-using IxtaRo.Interfaces;
 
 using Musik.Helpers;
 using Newtonsoft.Json;
