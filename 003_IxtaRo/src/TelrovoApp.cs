@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace IxtaRo
 {
-    public class TelrovoApp
+    public class TelrovoApp : Application
     {
         
         /// <summary>
