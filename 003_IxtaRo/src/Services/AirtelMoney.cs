@@ -19,6 +19,13 @@ namespace IxtaRo.Services
     public class AirtelMoney : ITelrovoMoney
     {
         /// <summary>
+        /// The setting AIRTEL_MONEY_SERVER, when set, replaces both base addresses (the payments
+        /// site and the Airtel switch), e.g. by a server on this machine.
+        /// </summary>
+        public static string BaseAddress(string defaultAddress) =>
+            Environment.GetEnvironmentVariable("AIRTEL_MONEY_SERVER") ?? defaultAddress;
+
+        /// <summary>
         /// Polls the status endpoint until there is a final answer. It returns null on success and
         /// a message to show the user otherwise.
         /// </summary>
@@ -39,7 +46,7 @@ namespace IxtaRo.Services
                         new KeyValuePair<string, string>("Content-Type", "multipart/form-data")
                     });
 
-                    var response = await client.PostAsync("https://payments.example/airtel_status.php", totalcontent);
+                    var response = await client.PostAsync(BaseAddress("https://payments.example/") + "airtel_status.php", totalcontent);
 
                     if (response != null && response.IsSuccessStatusCode && response.Content != null)
                     {
@@ -122,7 +129,7 @@ namespace IxtaRo.Services
                         new KeyValuePair<string, string>("Content-Type", "multipart/form-data")
                     });
             
-            var response = await client.PostAsync("https://www.tstcgb.com/postswitch/epay000.php", totalcontent);
+            var response = await client.PostAsync(BaseAddress("https://www.tstcgb.com/") + "postswitch/epay000.php", totalcontent);
             
             if (response.IsSuccessStatusCode)
             {
@@ -158,7 +165,7 @@ namespace IxtaRo.Services
                         new KeyValuePair<string, string>("destinationMSISDN", msisdn )
                         
             });
-            var response = await client.PostAsync("https://www.tstcgb.com/postswitch/tst-switch-cashin000.php", content);
+            var response = await client.PostAsync(BaseAddress("https://www.tstcgb.com/") + "postswitch/tst-switch-cashin000.php", content);
             
             if (response.IsSuccessStatusCode)
             {
@@ -200,7 +207,7 @@ namespace IxtaRo.Services
         {
             var client = webclient;
             // The parameters are added to the URL exactly as given, with no escaping.
-            var urlstatus = "https://www.tstcgb.com/switch/tst-paye-ci-status.php?externalID=" + transID +
+            var urlstatus = BaseAddress("https://www.tstcgb.com/") + "switch/tst-paye-ci-status.php?externalID=" + transID +
                 "&amount=" + amount + "&sourceMSISDN=" + sourceMSISDN + "&destMSISDN=" + destMSISDN;
             var response = await client.GetAsync(urlstatus);
             if (response.IsSuccessStatusCode)
