@@ -15,6 +15,7 @@ using System.Collections;
 using MediaManager.Media;
 using Stream = Musik.Models.Stream;
 using MediaManager.Playback;
+using PositionChangedEventArgs = MediaManager.Playback.PositionChangedEventArgs;
 using Musik.Helpers;
 
 namespace Musik.ViewModels
