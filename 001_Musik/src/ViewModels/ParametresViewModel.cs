@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Musik.Services;
+using Musik.Models;
 using Musik.Views;
 using IxtaRo.Models;
 using Xamarin.Essentials;

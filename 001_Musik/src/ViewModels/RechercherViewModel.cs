@@ -1,5 +1,6 @@
 using Musik.Models;
 using Musik.Services;
+using Musik.Helpers;
 using System;
 using System.Collections.Generic;
 using IxtaRo.Models;
