@@ -1,0 +1,264 @@
+// Stand-in for the renderers of Xamarin.Forms' Android platform (Platform, NavigationPageRenderer,
+// ShellRenderer, the alert/prompt/action-sheet dialogs): with no screen to draw on, it tracks which
+// page the phone shows, marks it on screen, sends Appearing/Disappearing as pages come and go, and
+// answers dialogs from Phone.Answers, printing each one.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Stubs
+{
+    public static class Screen
+    {
+        static readonly object gate = new object();
+        static readonly object dialogSubscriber = new object();
+        static readonly HashSet<Page> hooked = new HashSet<Page>();
+        static Application app;
+        static List<Page> shown = new List<Page>();
+        static bool refreshing, again, dialogsSubscribed;
+
+        /// <summary>The page on screen: the innermost page of the top modal or of the main page.</summary>
+        public static Page VisiblePage
+        {
+            get
+            {
+                lock (gate)
+                    return shown.LastOrDefault();
+            }
+        }
+
+        /// <summary>Shows the application: from now on its pages are tracked.</summary>
+        internal static void Show(Application application)
+        {
+            lock (gate)
+            {
+                Detach();
+                app = application;
+                app.PropertyChanged += OnApplicationPropertyChanged;
+                app.ModalPushed += OnModal;
+                app.ModalPopped += OnModal;
+                SubscribeDialogs();
+            }
+            Refresh();
+        }
+
+        /// <summary>Forgets the application and its pages (Phone.Reset).</summary>
+        internal static void Detach()
+        {
+            lock (gate)
+            {
+                if (app != null)
+                {
+                    app.PropertyChanged -= OnApplicationPropertyChanged;
+                    app.ModalPushed -= OnModal;
+                    app.ModalPopped -= OnModal;
+                }
+                foreach (var page in hooked)
+                {
+                    page.PropertyChanged -= OnPagePropertyChanged;
+                    if (page is NavigationPage navigation)
+                    {
+                        navigation.Pushed -= OnNavigation;
+                        navigation.Popped -= OnNavigation;
+                        navigation.PoppedToRoot -= OnNavigation;
+                    }
+                    if (page is Shell shell)
+                        shell.Navigated -= OnShellNavigated;
+                }
+                hooked.Clear();
+                shown = new List<Page>();
+                app = null;
+            }
+        }
+
+        internal static void ForgetDialogs()
+        {
+            dialogsSubscribed = false;
+        }
+
+        static void OnApplicationPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Application.MainPage))
+                Refresh();
+        }
+
+        static void OnModal(object sender, EventArgs e) => Refresh();
+
+        static void OnNavigation(object sender, NavigationEventArgs e) => Refresh();
+
+        static void OnShellNavigated(object sender, ShellNavigatedEventArgs e) => Refresh();
+
+        static void OnPagePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "CurrentPage" || e.PropertyName == "CurrentItem" || e.PropertyName == "Detail")
+                Refresh();
+        }
+
+        /// <summary>Brings the screen up to date with the application's pages.</summary>
+        public static void Refresh()
+        {
+            lock (gate)
+            {
+                // A page's Appearing may navigate: that change is applied once this one is done.
+                if (refreshing)
+                {
+                    again = true;
+                    return;
+                }
+                refreshing = true;
+                try
+                {
+                    do
+                    {
+                        again = false;
+                        Update();
+                    }
+                    while (again);
+                }
+                finally
+                {
+                    refreshing = false;
+                }
+            }
+        }
+
+        static void Update()
+        {
+            var chain = VisibleChain();
+            foreach (var page in chain)
+            {
+                Hook(page);
+                MarkOnScreen(page);
+            }
+            var leaving = shown.Where(p => !chain.Contains(p)).Reverse().ToList();
+            var arriving = chain.Where(p => !shown.Contains(p)).ToList();
+            var oldLeaf = shown.LastOrDefault();
+            shown = chain;
+
+            foreach (var page in leaving)
+                page.SendDisappearing();
+            var leaf = chain.LastOrDefault();
+            if (leaf != null && leaf != oldLeaf)
+                Phone.Print("page: " + Describe(leaf));
+            foreach (var page in arriving)
+                page.SendAppearing();
+        }
+
+        // The pages on screen, from the window's page to the innermost one.
+        static List<Page> VisibleChain()
+        {
+            var chain = new List<Page>();
+            var page = app?.MainPage;
+            if (page == null)
+                return chain;
+            var modals = page.Navigation.ModalStack;
+            if (modals.Count > 0)
+                page = modals[modals.Count - 1];
+            while (page != null && !chain.Contains(page))
+            {
+                chain.Add(page);
+                page = Inner(page);
+            }
+            return chain;
+        }
+
+        static Page Inner(Page page)
+        {
+            if (page is Shell shell)
+            {
+                // A renderer creates the shown ShellContent's page from its template.
+                var content = shell.CurrentItem?.CurrentItem?.CurrentItem;
+                if (content != null)
+                    ((IShellContentController)content).GetOrCreateContent();
+                return shell.CurrentPage;
+            }
+            if (page is IPageContainer<Page> container)
+                return container.CurrentPage;
+            if (page is FlyoutPage flyout)
+                return flyout.Detail;
+            return null;
+        }
+
+        static void Hook(Page page)
+        {
+            if (!hooked.Add(page))
+                return;
+            page.PropertyChanged += OnPagePropertyChanged;
+            if (page is NavigationPage navigation)
+            {
+                navigation.Pushed += OnNavigation;
+                navigation.Popped += OnNavigation;
+                navigation.PoppedToRoot += OnNavigation;
+            }
+            if (page is Shell shell)
+                shell.Navigated += OnShellNavigated;
+        }
+
+        // The page and the elements around it have a renderer now: Page.DisplayAlert needs it.
+        static void MarkOnScreen(Page page)
+        {
+            for (Element element = page; element != null; element = element.Parent)
+            {
+                if (element is VisualElement visual && !visual.IsPlatformEnabled)
+                    visual.IsPlatformEnabled = true;
+            }
+        }
+
+        static string Describe(Page page) => page.GetType().Name + " \"" + page.Title + "\"";
+
+        static void SubscribeDialogs()
+        {
+            if (dialogsSubscribed)
+                return;
+            dialogsSubscribed = true;
+            MessagingCenter.Subscribe<Page, AlertArguments>(dialogSubscriber, Page.AlertSignalName, OnAlert);
+            MessagingCenter.Subscribe<Page, PromptArguments>(dialogSubscriber, Page.PromptSignalName, OnPrompt);
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogSubscriber, Page.ActionSheetSignalName, OnActionSheet);
+        }
+
+        static string Buttons(params string[] buttons) =>
+            string.Join(" ", buttons.Where(b => b != null).Select(b => "[" + b + "]"));
+
+        static void OnAlert(Page page, AlertArguments args)
+        {
+            string answer = args.Accept ?? args.Cancel;
+            if (Phone.TryTakeAnswer(out var queued))
+                answer = queued;
+            Phone.Print("alert: \"" + args.Title + "\" \"" + args.Message + "\" " + Buttons(args.Accept, args.Cancel) + " -> " + answer);
+            if (answer != null && answer == args.Accept)
+                args.SetResult(true);
+            else if (answer == args.Cancel)
+                args.SetResult(false);
+            else
+                args.Result.TrySetException(new InvalidOperationException("The alert has no button \"" + answer + "\""));
+        }
+
+        static void OnPrompt(Page page, PromptArguments args)
+        {
+            string answer = null;
+            if (Phone.TryTakeAnswer(out var queued))
+                answer = queued;
+            Phone.Print("prompt: \"" + args.Title + "\" \"" + args.Message + "\" " + Buttons(args.Accept, args.Cancel)
+                + " -> " + (answer == null ? "cancel" : "\"" + answer + "\""));
+            args.SetResult(answer);
+        }
+
+        static void OnActionSheet(Page page, ActionSheetArguments args)
+        {
+            var buttons = new List<string> { args.Destruction };
+            buttons.AddRange(args.Buttons ?? Enumerable.Empty<string>());
+            buttons.Add(args.Cancel);
+            string answer = args.Cancel;
+            if (Phone.TryTakeAnswer(out var queued))
+                answer = queued;
+            Phone.Print("action sheet: \"" + args.Title + "\" " + Buttons(buttons.ToArray()) + " -> " + answer);
+            if (answer == null || buttons.Contains(answer))
+                args.SetResult(answer);
+            else
+                args.Result.TrySetException(new InvalidOperationException("The action sheet has no button \"" + answer + "\""));
+        }
+    }
+}
