@@ -15,7 +15,7 @@ namespace Stubs
     {
         static readonly object gate = new object();
         static readonly object dialogSubscriber = new object();
-        static readonly HashSet<Page> hooked = new HashSet<Page>();
+        static readonly HashSet<Element> hooked = new HashSet<Element>();
         static Application app;
         static List<Page> shown = new List<Page>();
         static bool refreshing, again, dialogsSubscribed;
@@ -58,7 +58,7 @@ namespace Stubs
                 }
                 foreach (var page in hooked)
                 {
-                    page.PropertyChanged -= OnPagePropertyChanged;
+                    page.PropertyChanged -= OnElementPropertyChanged;
                     if (page is NavigationPage navigation)
                     {
                         navigation.Pushed -= OnNavigation;
@@ -91,7 +91,7 @@ namespace Stubs
 
         static void OnShellNavigated(object sender, ShellNavigatedEventArgs e) => Refresh();
 
-        static void OnPagePropertyChanged(object sender, PropertyChangedEventArgs e)
+        static void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "CurrentPage" || e.PropertyName == "CurrentItem" || e.PropertyName == "Detail")
                 Refresh();
@@ -128,21 +128,27 @@ namespace Stubs
         static void Update()
         {
             var chain = VisibleChain();
+            var leaving = shown.Where(p => !chain.Contains(p)).Reverse().ToList();
+            var arriving = chain.Where(p => !shown.Contains(p)).ToList();
+            var oldLeaf = shown.LastOrDefault();
+            shown = chain;
+            var leaf = chain.LastOrDefault();
+            if (leaf != null && leaf != oldLeaf)
+                Phone.Print("page: " + Describe(leaf));
             foreach (var page in chain)
             {
                 Hook(page);
                 MarkOnScreen(page);
             }
-            var leaving = shown.Where(p => !chain.Contains(p)).Reverse().ToList();
-            var arriving = chain.Where(p => !shown.Contains(p)).ToList();
-            var oldLeaf = shown.LastOrDefault();
-            shown = chain;
 
             foreach (var page in leaving)
+            {
+                // A Shell counts its modal page as its current page: its Disappearing would reach
+                // the page now shown.
+                if (page is IPageContainer<Page> container && chain.Contains(container.CurrentPage))
+                    continue;
                 page.SendDisappearing();
-            var leaf = chain.LastOrDefault();
-            if (leaf != null && leaf != oldLeaf)
-                Phone.Print("page: " + Describe(leaf));
+            }
             foreach (var page in arriving)
                 page.SendAppearing();
         }
@@ -169,8 +175,15 @@ namespace Stubs
         {
             if (page is Shell shell)
             {
-                // A renderer creates the shown ShellContent's page from its template.
-                var content = shell.CurrentItem?.CurrentItem?.CurrentItem;
+                // A renderer creates the shown ShellContent's page from its template; it follows the
+                // shown item and section as they change.
+                var item = shell.CurrentItem;
+                var section = item?.CurrentItem;
+                var content = section?.CurrentItem;
+                if (item != null)
+                    Hook(item);
+                if (section != null)
+                    Hook(section);
                 if (content != null)
                     ((IShellContentController)content).GetOrCreateContent();
                 return shell.CurrentPage;
@@ -182,11 +195,11 @@ namespace Stubs
             return null;
         }
 
-        static void Hook(Page page)
+        static void Hook(Element page)
         {
             if (!hooked.Add(page))
                 return;
-            page.PropertyChanged += OnPagePropertyChanged;
+            page.PropertyChanged += OnElementPropertyChanged;
             if (page is NavigationPage navigation)
             {
                 navigation.Pushed += OnNavigation;
