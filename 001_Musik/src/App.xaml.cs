@@ -37,6 +37,8 @@ namespace Musik
         public App()
         {
             InitializeComponent();
+            // The toolkit asks the main application to initialise it.
+            Xamarin.CommunityToolkit.Helpers.XCT.Init();
 
             var datastore = new MockDataStore();
             DependencyService.RegisterSingleton<ITelrovoDataStore<TelrovoItem>>(datastore);

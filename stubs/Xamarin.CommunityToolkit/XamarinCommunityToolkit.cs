@@ -4,8 +4,8 @@
 using System.Windows.Input;
 using Xamarin.Forms;
 
-[assembly: XmlnsDefinition("http://xamarin.com/schemas/2020/toolkit", "Xamarin.CommunityToolkit.UI.Views")]
 [assembly: XmlnsDefinition("http://xamarin.com/schemas/2020/toolkit", "Xamarin.CommunityToolkit.Effects")]
+[assembly: XmlnsDefinition("http://xamarin.com/schemas/2020/toolkit", "Xamarin.CommunityToolkit.UI.Views")]
 
 namespace Xamarin.CommunityToolkit.Helpers
 {
@@ -39,7 +39,7 @@ namespace Xamarin.CommunityToolkit.UI.Views
 namespace Xamarin.CommunityToolkit.Effects
 {
     /// <summary>The tap command of a view; a tap runs GetCommand(view) with GetCommandParameter(view).</summary>
-    public static class TouchEffect
+    public class TouchEffect
     {
         public static readonly BindableProperty CommandProperty = BindableProperty.CreateAttached("Command", typeof(ICommand), typeof(TouchEffect), null);
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.CreateAttached("CommandParameter", typeof(object), typeof(TouchEffect), null);
