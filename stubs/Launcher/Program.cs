@@ -29,6 +29,8 @@ namespace Launcher
                     link = args[i];
             }
 
+            // Airtel Money is answered by its stand-in on this machine (unpaid).
+            using var airtel = AirtelMoneyServer.StartAndUse();
             Phone.Start(typeof(Musik.Droid.MainActivity).Assembly);
             if (link != null)
             {
