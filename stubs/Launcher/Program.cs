@@ -29,6 +29,12 @@ namespace Launcher
                     link = args[i];
             }
 
+            // The phone's own storage (Documents, Music) lives in the stand-ins' device folder.
+            var home = System.IO.Path.Combine(StubSettings.DeviceFolder, "home");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(home, "Documents"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(home, "Music"));
+            Environment.SetEnvironmentVariable("HOME", home);
+
             // Airtel Money is answered by its stand-in on this machine (unpaid).
             using var airtel = AirtelMoneyServer.StartAndUse();
             Phone.Start(typeof(Musik.Droid.MainActivity).Assembly);
