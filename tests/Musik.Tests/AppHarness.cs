@@ -58,7 +58,9 @@ namespace Musik.Tests
             return (App)Application.Current;
         }
 
-        public MockDataStore Store => (MockDataStore)DependencyService.Get<ITelrovoDataStore<TelrovoItem>>();
+        // Before the start, the store InitStore made; then the app's.
+        public MockDataStore Store => Application.Current == null ? _store : (MockDataStore)DependencyService.Get<ITelrovoDataStore<TelrovoItem>>();
+        MockDataStore _store;
 
         /// <summary>An account with its Users row, as a sign-up makes it; returns the user.</summary>
         public static TelrovoUser SignUp(string email, string password = "secret123", string profil = null)
@@ -92,6 +94,7 @@ namespace Musik.Tests
             var ds = new MockDataStore();
             ds.InitConstantes(App.FirebaseApplicationName, App.FirebaseWebApiKey, App.FirebaseDatabaseUrl, App.FirebaseStorageUrl, App.FirebaseDatabaseSecret);
             ds.Init();
+            _store = ds;
         }
 
         public static void WaitFor(Func<bool> condition, string what, int seconds = 10)
