@@ -493,6 +493,10 @@ namespace Musik.ViewModels
 
                     }
 
+                    // The player may announce the first item before the map above is filled, so its
+                    // listen is opened here, as for a replay.
+                    if (item.GetType() != typeof(WebRadio) && PlayerState.PlaylistItems.Count > 0)
+                        StartNewStream(PlayerState.PlaylistItems.ElementAt(0).Value);
                     }
 
 
@@ -973,7 +977,8 @@ namespace Musik.ViewModels
             s = relativepos.ToString(@"mm\:ss");
 
             // Past 25 s the playback rights are checked on every position tick. This is before the
-            // 30 s counting threshold, so a listen stopped here is never counted. A user who is
+            // 30 s counting threshold, so a listen stopped here is never counted (the handler returns,
+            // even when a step jumps past 30 s). A user who is
             // not signed in is stopped without the plan prompt. A user whose plan has lapsed, or
             // who has no plan, is stopped and shown the plan view.
             if (e.Position > f)
@@ -999,6 +1004,7 @@ namespace Musik.ViewModels
                        
                         //stop and ask for actbbvation
                         Task.Run<bool>(() => StopAndPromptForfaitAsync(true));
+                        return;
                     }
 
 
@@ -1007,6 +1013,7 @@ namespace Musik.ViewModels
                 else
                 {
                     Task.Run<bool>(() => StopAndPromptForfaitAsync(true));
+                    return;
                     
                 }
             }

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using IxtaRo.Services;
+using MediaManager;
+using MediaManager.Playback;
+using Musik.Helpers;
+using Musik.Models;
+using Musik.ViewModels;
+using Stubs;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Musik.Tests
+{
+    /// <summary>Job 9: listening, with the 25 s rights check and the 30 s stream counting.</summary>
+    public class PlayerTests : IDisposable
+    {
+        readonly AppHarness h = new AppHarness();
+
+        public void Dispose()
+        {
+            // The player's clock would go on ticking into the next test.
+            Player.Stop().Wait();
+            h.Dispose();
+        }
+
+        // The store before the start: h.Store needs Forms, which only the start initialises.
+        readonly Services.MockDataStore seed = new Services.MockDataStore();
+
+        static IMediaManager Player => CrossMediaManager.Current;
+
+        /// <summary>A titre of these pistes (file names), stored before the start.</summary>
+        Titre SeedTitre(params string[] files)
+        {
+            var titre = new Titre { Name = "Mwana", IsEnabled = true, GenreName = "Rumba" };
+            foreach (var file in files)
+            {
+                var piste = new Piste { Name = file, SongUrl = "http://127.0.0.1/" + file };
+                piste.Add(seed).Wait();
+                titre.Add(piste);
+            }
+            seed.AddAsync(titre).Wait();
+            return titre;
+        }
+
+        /// <summary>A signed-in start, with a plan from now+startDays to now+endDays when given.</summary>
+        void SignedIn(int? startDays = null, int? endDays = null)
+        {
+            var user = AppHarness.SignUp("ana@example.com");
+            AppHarness.StoreToken("ana@example.com");
+            if (startDays != null)
+                seed.AddAsync(new StreamingForfait { UserId = user.Id, Start = DateTime.Now.AddDays(startDays.Value), End = DateTime.Now.AddDays(endDays.Value) }).Wait();
+        }
+
+        /// <summary>The app starts, the catalogue loads, and the titre's page opens.</summary>
+        T Open<T>(string route, Titre titre) where T : MusikBaseViewModel
+        {
+            h.Start();
+            AppHarness.WaitForPage<Views.MusiquesPage>();
+            AppHarness.WaitFor(() => h.Store.Titres.ContainsKey(titre.Id), "the catalogue");
+            Shell.Current.GoToAsync(route + "?TitreId=" + titre.Id).Wait();
+            AppHarness.WaitFor(() => Phone.VisiblePage?.BindingContext is T vm && vm.Name == titre.Name, route);
+            return (T)Phone.VisiblePage.BindingContext;
+        }
+
+        static void Forward(MusikBaseViewModel vm, int times)
+        {
+            for (var i = 0; i < times; i++)
+                vm.ForwardCommand.Execute(null);
+        }
+
+        static List<Stream> StoredStreams(Services.MockDataStore ds) =>
+            ((IEnumerable<Stream>)ds.GetItemsAsync(false, typeof(Stream)).Result).ToList();
+
+        [Fact]
+        public void APlanInForceCountsOneStreamPast30SecondsAndNextMovesOn()
+        {
+            SignedIn(-1, 10);
+            var titre = SeedTitre("un.mp3", "deux.mp3");
+            var vm = Open<PlaylistViewModel>("PlaylistPage", titre);
+            var first = vm.Pistes[0];
+
+            vm.PlayPisteCmd.Execute(first);
+            AppHarness.WaitFor(() => PlayerState.State == PlayerState.Machine.Playing, "playing");
+            Assert.Equal(2, Player.Queue.Count);
+            Assert.Equal(first.Id, PlayerState.CurrentPiste.Id);
+
+            Forward(vm, 4);
+            Forward(vm, 1);
+            Assert.Equal(MediaPlayerState.Playing, Player.State);
+            Assert.False(vm.ShowForfaitView);
+            Assert.Equal(1, PlayerState.CurrentPiste.Streams);
+            Assert.Equal(1, PlayerState.CurrentPiste.GetCurrentTitre().Streams);
+            AppHarness.WaitFor(() => h.Store.GetStreamsCountAsync(first).Result == 1, "the stored stream");
+            Assert.Contains("un.mp3 ( 1 streams )", vm.Encours);
+
+            vm.NextCommand.Execute(null);
+            Assert.Equal(1, Player.Queue.CurrentIndex);
+            Assert.Equal(vm.Pistes[1].Id, PlayerState.CurrentPiste.Id);
+            // The stream of the track left is written again with its whole span.
+            AppHarness.WaitFor(() => StoredStreams(h.Store).Single().SpanTime >= TimeSpan.FromSeconds(50), "the updated stream");
+
+            // The end of the last item of the queue stops the state machine.
+            vm.NextCommand.Execute(null);
+            Assert.Equal(PlayerState.Machine.Stop, PlayerState.State);
+            Assert.Equal("play.png", vm.PausePlayImgUrl);
+        }
+
+        [Fact]
+        public void ThePlayButtonAndTheBarPauseAndResumeAndStepsOnlyMoveWhilePlaying()
+        {
+            SignedIn(-1, 10);
+            var titre = SeedTitre("seul.mp3");
+            var vm = Open<TitreViewModel>("TitrePage", titre);
+
+            vm.PausePlayCommand.Execute(null);
+            Assert.Equal(PlayerState.Machine.Playing, PlayerState.State);
+            Assert.Equal("PAUSE", vm.PlayString);
+            Forward(vm, 2);
+            vm.BackwardCommand.Execute(null);
+            Assert.InRange(Player.Position.TotalSeconds, 10, 15);
+
+            vm.PausePlayBarCommand.Execute(null);
+            Assert.Equal(PlayerState.Machine.Pause, PlayerState.State);
+            Assert.Equal(MediaPlayerState.Paused, Player.State);
+            var paused = Player.Position;
+            Forward(vm, 3);
+            vm.PreviousCommand.Execute(null);
+            Assert.Equal(paused, Player.Position);
+
+            vm.PausePlayCommand.Execute(null);
+            Assert.Equal(PlayerState.Machine.Playing, PlayerState.State);
+            Assert.Equal(MediaPlayerState.Playing, Player.State);
+            Assert.True(Player.Position >= paused);
+        }
+
+        [Fact]
+        public void NoUserIsStoppedPast25SecondsWithoutThePlanView()
+        {
+            AppHarness.SignUp("ana@example.com");
+            AppHarness.StoreToken("ana@example.com");
+            // A token kept without its email: the shell opens but no user is loaded.
+            Preferences.Set("Email", "");
+            var titre = SeedTitre("seul.mp3");
+            var vm = Open<TitreViewModel>("TitrePage", titre);
+            Assert.Null(TelrovoDataStore.CurrentUser);
+
+            vm.PausePlayCommand.Execute(null);
+            Forward(vm, 2);
+            Assert.Equal(MediaPlayerState.Playing, Player.State);
+            Forward(vm, 1);
+
+            AppHarness.WaitFor(() => Player.State == MediaPlayerState.Stopped, "the stop");
+            Assert.Equal(PlayerState.Machine.Stop, PlayerState.State);
+            Assert.False(vm.ShowForfaitView);
+            Assert.StartsWith("Vous n'êtes pas identifié", vm.Encours);
+            Assert.Empty(StoredStreams(h.Store));
+        }
+
+        [Theory]
+        [InlineData(null, null)]
+        [InlineData(-10, -1)]
+        [InlineData(1, 10)]
+        public void WithoutAPlanInForceASignedInUserIsStoppedPast25SecondsWithThePlanView(int? startDays, int? endDays)
+        {
+            SignedIn(startDays, endDays);
+            var titre = SeedTitre("seul.mp3");
+            var vm = Open<TitreViewModel>("TitrePage", titre);
+
+            vm.PausePlayCommand.Execute(null);
+            Forward(vm, 2);
+            Assert.Equal(MediaPlayerState.Playing, Player.State);
+            Forward(vm, 1);
+
+            AppHarness.WaitFor(() => Player.State == MediaPlayerState.Stopped, "the stop");
+            Assert.Equal(PlayerState.Machine.Stop, PlayerState.State);
+            Assert.True(vm.ShowForfaitView);
+            // A listen stopped by the check is not counted, even when a step jumps past 30 s.
+            Assert.Equal(0, PlayerState.CurrentPiste.Streams);
+            System.Threading.Thread.Sleep(300);
+            Assert.Empty(StoredStreams(h.Store));
+        }
+
+        [Fact]
+        public void ASecondPlayWhileStartingIsDropped()
+        {
+            SignedIn(-1, 10);
+            var first = new WebRadio { Name = "Radio Un", FluxUrl = "http://127.0.0.1/un.mp3" };
+            var second = new WebRadio { Name = "Radio Deux", FluxUrl = "http://127.0.0.1/deux.mp3" };
+            seed.AddAsync(first).Wait();
+            seed.AddAsync(second).Wait();
+            h.Start();
+            AppHarness.WaitForPage<Views.MusiquesPage>();
+            Shell.Current.GoToAsync("//RadioPage").Wait();
+            var vm = (RadioViewModel)AppHarness.WaitForPage<Views.RadioPage>().BindingContext;
+            Assert.Equal(2, vm.WebRadios.Count);
+
+            // The second radio is tapped while the first one is still connecting.
+            var taps = 0;
+            Player.MediaItemChanged += (s, e) =>
+            {
+                if (taps++ == 0)
+                {
+                    Assert.Equal(PlayerState.Machine.Starting, PlayerState.State);
+                    vm.PlayCommand.Execute(vm.WebRadios.Single(r => r.Name == second.Name));
+                }
+            };
+            vm.PlayCommand.Execute(vm.WebRadios.Single(r => r.Name == first.Name));
+
+            AppHarness.WaitFor(() => PlayerState.State == PlayerState.Machine.Playing, "playing");
+            Assert.Equal(1, taps);
+            Assert.Equal(first.FluxUrl, Player.Queue.Single().MediaUri);
+            Assert.Equal(first.Name, PlayerState.CurrentPlaying.Name);
+        }
+    }
+}
