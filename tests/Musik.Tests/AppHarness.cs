@@ -121,6 +121,8 @@ namespace Musik.Tests
 
         public void Dispose()
         {
+            // The player's clock would go on ticking into the next test.
+            CrossMediaManager.Current.Stop().Wait();
             Airtel.Dispose();
             Phone.Reset();
         }

@@ -21,8 +21,6 @@ namespace Musik.Tests
 
         public void Dispose()
         {
-            // The player's clock would go on ticking into the next test.
-            Player.Stop().Wait();
             h.Dispose();
         }
 
