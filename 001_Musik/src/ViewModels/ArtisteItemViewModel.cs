@@ -65,6 +65,7 @@ namespace Musik.ViewModels
                     Name = CurrentArtiste.Name;
                     Description = CurrentArtiste.Description;
                     ImageUrl = CurrentArtiste.ImageUrl;
+                    ISNI = CurrentArtiste.ISNI;
                 }
             }
             else CurrentArtiste = null;

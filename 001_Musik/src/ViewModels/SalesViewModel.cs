@@ -221,7 +221,7 @@ namespace Musik.ViewModels
                 {
                     StreamingAmountTotal = "Montant collecté : " + montant.ToString() + " XAF" +
                         "\nCoût moyen du stream : indéterminé pour le moment" + 
-                        "\nNombre de streams total : intdéterminé pour le moment";
+                        "\nNombre de streams total : indéterminé pour le moment";
 
                 }
             }

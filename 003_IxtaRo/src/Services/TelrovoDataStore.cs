@@ -307,7 +307,7 @@ namespace IxtaRo.Services
         {
             try
             {
-                var ds = (await _client.Child(TelrovoMoney).Child(JournalTable).OnceAsync<Journal>()).Select(item => new Journal
+                var ds = (await _client.Child(TelrovoMoney).Child(TelrovoCaisse).OnceAsync<Journal>()).Select(item => new Journal
                 {
                     UserId = item.Object.UserId,
                     Amount = item.Object.Amount,
