@@ -33,7 +33,7 @@ namespace Musik.Tests
         }
 
         // Prices: Single 200, 1 day 100, 7 days 500, 30 days 1500; Telrovo 30 %, artists 50 %.
-        void StartSignedIn(double balance = 0)
+        void StartSignedIn(double balance = 0, int pistes = 1, Action<MockDataStore> prepare = null)
         {
             user = AppHarness.SignUp("ana@example.com");
             AppHarness.StoreToken("ana@example.com");
@@ -41,11 +41,15 @@ namespace Musik.Tests
             ds.PutTarifs(0, 200, 300, 500, 900, 100, 500, 1500, 30, 50).Wait();
             if (balance != 0)
                 ds.AddUserJournal(user, "DEP", "Dépôt", balance, DateTime.Now).Wait();
-            var piste = new Piste { Name = "Mwana", SongUrl = files.Serve("mwana.mp3", new byte[] { 1, 2, 3 }), ImageUrl = files.Serve("mwana.jpg", new byte[] { 4 }) };
-            piste.Add(ds).Wait();
-            titre = new Titre { Name = "Mwana", IsEnabled = true, GenreName = "Rumba", ImageUrl = piste.ImageUrl };
-            titre.Add(piste);
+            titre = new Titre { Name = "Mwana", IsEnabled = true, GenreName = "Rumba", ImageUrl = files.Serve("mwana.jpg", new byte[] { 4 }) };
+            for (int i = 0; i < pistes; i++)
+            {
+                var piste = new Piste { Name = "Mwana " + i, SongUrl = files.Serve(i + ".mp3", new byte[] { 1, 2, (byte)i }), ImageUrl = titre.ImageUrl };
+                piste.Add(ds).Wait();
+                titre.Add(piste);
+            }
             ds.AddAsync(titre).Wait();
+            prepare?.Invoke(ds);
             h.Start();
             AppHarness.WaitForPage<MusiquesPage>();
             AppHarness.WaitFor(() => h.Store.Tarifs != null && h.Store.Titres.ContainsKey(titre.Id), "the catalogue");
@@ -119,10 +123,12 @@ namespace Musik.Tests
         }
 
         [Fact]
-        public void APlanAsksTheNumberAgainAndBooksNothingUnpaid()
+        public void APlanAsksTheNumberAgainBooksNothingUnpaidAndRestartsALapsedPlan()
         {
-            StartSignedIn();
+            var lapsed = DateTime.Now.AddDays(-1);
+            StartSignedIn(prepare: ds => ds.AddAsync(new StreamingForfait { UserId = user.Id, Start = lapsed.AddDays(-7), End = lapsed }).Wait());
             var vm = OpenTitre();
+            Assert.True(vm.ShowForfaitView);
             vm.ActiverForfaitStreamingCommand.Execute(null);
             var plan = (ActiverForfaitStreamingViewModel)AppHarness.WaitForPage<ActiverForfaitStreamingPage>().BindingContext;
             foreach (var answer in new[] { "0612345678", "Recommencez", "06123456a", "Recommencez", "051234567" })
@@ -134,31 +140,53 @@ namespace Musik.Tests
             Assert.Contains(h.Airtel.Requests, r => r.Contains("msisdn=242051234567") && r.Contains("amount=1500"));
             Assert.Empty(Journal());
             Assert.Empty(Caisse());
-            Assert.Null(h.Store.GetStreamingForfait(user.Id).Result);
-            Assert.Null(h.Store.myStreamingForfait);
+            Assert.Equal(lapsed, h.Store.GetStreamingForfait(user.Id).Result.End);
             Assert.IsType<ActiverForfaitStreamingPage>(Phone.VisiblePage);
 
+            // Paid, a lapsed plan starts again from now.
+            h.Airtel.Pays = true;
+            Phone.Answers.Enqueue("051234567");
+            var before = DateTime.Now;
+            plan.ActiveForfaitAirtelCommand.Execute(plan.UnJour);
+            AppHarness.WaitFor(() => Phone.VisiblePage is TitrePage, "the page closed");
+            var forfait = h.Store.GetStreamingForfait(user.Id).Result;
+            Assert.InRange(forfait.Start, before, DateTime.Now);
+            Assert.Equal(forfait.Start.AddDays(1), forfait.End);
+
+            // Cancelling the number prompt closes the page.
+            vm.ActiverForfaitStreamingCommand.Execute(null);
+            plan = (ActiverForfaitStreamingViewModel)AppHarness.WaitForPage<ActiverForfaitStreamingPage>().BindingContext;
             plan.ActiveForfaitAirtelCommand.Execute(plan.UnJour);
             AppHarness.WaitFor(() => Phone.VisiblePage is TitrePage, "cancel closes the page");
         }
 
         [Fact]
-        public void ADownloadPaidFromTheBalanceWritesTheFiles()
+        public void ADownloadPaidFromTheBalanceIsPricedBySizeAndWritesTheFiles()
         {
-            StartSignedIn(balance: 250);
-            var vm = OpenTitre();
+            StartSignedIn(balance: 350, pistes: 2);
+            PlaylistViewModel OpenPlaylist()
+            {
+                Shell.Current.GoToAsync("PlaylistPage?TitreId=" + titre.Id);
+                var playlist = (PlaylistViewModel)AppHarness.WaitForPage<PlaylistPage>().BindingContext;
+                AppHarness.WaitFor(() => playlist.Name == "Mwana" && !playlist.IsBusy, "the playlist");
+                return playlist;
+            }
+            var vm = OpenPlaylist();
             vm.IsDownloadToggled = true;
 
-            AppHarness.WaitFor(() => h.Store.Downloads.Count == 1, "the download");
-            var download = h.Store.Downloads.Values.Single();
-            Assert.True(download.IsComplete);
-            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(download.SongUrl));
-            Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(download.ImageUrl));
-            Assert.Equal(-200, Journal().Single().Amount);
-            Assert.Equal(60, Caisse().Single().Amount);
+            AppHarness.WaitFor(() => h.Store.Downloads.Count == 2, "the downloads");
+            foreach (var download in h.Store.Downloads.Values.OrderBy(d => d.Name))
+            {
+                Assert.True(download.IsComplete);
+                Assert.Equal(150, download.Amount);
+                Assert.Equal(new byte[] { 1, 2, (byte)(download.Name == "Mwana 0" ? 0 : 1) }, File.ReadAllBytes(download.SongUrl));
+                Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(download.ImageUrl));
+            }
+            Assert.Equal(-300, Journal().Single().Amount);
+            Assert.Equal(90, Caisse().Single().Amount);
             Assert.Equal(50, h.Store.GetCurrentUserSolde().Result);
 
-            vm = OpenTitre();
+            vm = OpenPlaylist();
             Assert.False(vm.IsDownloadEnabled);
             Assert.Equal("Déjà téléchargé ou encours", vm.DownloadToggled);
         }
@@ -208,7 +236,7 @@ namespace Musik.Tests
             WaitAlert(alert);
 
             Assert.Equal(balance, h.Store.GetCurrentUserSolde().Result);
-            Assert.Equal(balance + " FCFA", vm.SoldeTelrovoMoney);
+            AppHarness.WaitFor(() => vm.SoldeTelrovoMoney == balance + " FCFA", "the balance shown");
             Assert.Equal(pays ? 1 : 0, Journal().Count(j => j.Amount == -100 && j.Name.EndsWith("+242051234567")));
         }
 
