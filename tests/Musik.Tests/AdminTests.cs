@@ -265,7 +265,8 @@ namespace Musik.Tests
             var picker = page.FindByName<Picker>("picker");
             string Figures() => (string)Prop(page, "StreamingAmountTotal");
 
-            foreach (int index in new[] { 1, 2, 0 })
+            // Period 0 first: the page computes it on opening, and a later answer must not overtake it.
+            foreach (int index in new[] { 0, 1, 2 })
             {
                 int days = index == 0 ? Math.Min(now.Day, 7) : now.Day;
                 string expected = index == 2

@@ -123,8 +123,6 @@ namespace Musik.Tests
         {
             // The player's clock would go on ticking into the next test.
             CrossMediaManager.Current.Stop().Wait();
-            // Writes the app started in the background land in this test's folder, not the next one's.
-            Thread.Sleep(100);
             Airtel.Dispose();
             Phone.Reset();
         }
