@@ -60,7 +60,8 @@ namespace Stubs
 {
     /// <summary>
     /// Device.PlatformServices of the stand-in phone. There is no UI thread: a main-thread call runs at
-    /// once on the calling thread, and timers run on the thread pool.
+    /// once on the calling thread, but never while the screen is showing pages, and timers run on the
+    /// thread pool.
     /// </summary>
     public class PhonePlatformServices : IPlatformServices
     {
@@ -76,7 +77,8 @@ namespace Stubs
         {
             try
             {
-                action();
+                lock (Screen.gate)
+                    action();
             }
             catch (Exception e)
             {

@@ -13,7 +13,9 @@ namespace Stubs
 {
     public static class Screen
     {
-        static readonly object gate = new object();
+        // Held while the screen shows pages (their Appearing runs under it) and by every main-thread
+        // call: like the phone's UI thread, the two never run at the same time.
+        internal static readonly object gate = new object();
         static readonly object dialogSubscriber = new object();
         static readonly HashSet<Element> hooked = new HashSet<Element>();
         static Application app;
