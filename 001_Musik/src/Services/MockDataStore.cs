@@ -829,7 +829,7 @@ namespace Musik.Services
         {
             try
             {
-                double montant = (await LoadAsync<StreamingAmount>()).Where(a => a.Date >= start && a.Date <= end).Sum(a => a.Amount);
+                double montant = (await GetStreamingAmounts(start, end)).Sum(a => a.Amount);
                 var streams = (await LoadAsync<Stream>()).Where(s => s.PisteId != null && s.Date >= start && s.Date <= end).ToList();
                 var pistes = (await LoadAsync<Piste>()).ToDictionary(p => p.Id);
                 DateTime date = DateTime.Now;
