@@ -19,7 +19,6 @@ namespace Musik.Tests
     public class AdminTests : IDisposable
     {
         readonly AppHarness h = new AppHarness();
-        readonly MockDataStore seed = new MockDataStore();
 
         public void Dispose()
         {
@@ -32,7 +31,7 @@ namespace Musik.Tests
         {
             AppHarness.SignUp("admin@example.com", "secret123", "Administrateur");
             AppHarness.StoreToken("admin@example.com");
-            seed.PutTarifs(100, 500, 1000, 2000, 3000, 100, 500, 1500, 30, 70).Wait();
+            h.Store.PutTarifs(100, 500, 1000, 2000, 3000, 100, 500, 1500, 30, 70).Wait();
             h.Start();
             AppHarness.WaitForPage<MusiquesPage>();
             AppHarness.WaitFor(() => h.Store.Tarifs != null, "the catalogue");
@@ -61,7 +60,7 @@ namespace Musik.Tests
         Piste SeedPiste(string name, string isrc = null, params Partage[] partages)
         {
             var piste = new Piste { Name = name, ISRC = isrc, Partages = partages.Length > 0 ? partages.ToList() : null };
-            Assert.True(piste.Add(seed).Result);
+            Assert.True(piste.Add(h.Store).Result);
             return piste;
         }
 
@@ -69,14 +68,14 @@ namespace Musik.Tests
         {
             var titre = new Titre { Name = name, IsEnabled = true, GenreName = "Rumba", DateOfRelease = DateTime.Now };
             foreach (var p in pistes) titre.Add(p);
-            Assert.True(seed.AddAsync(titre).Result);
+            Assert.True(h.Store.AddAsync(titre).Result);
             return titre;
         }
 
         void SeedStreams(Piste piste, int count, DateTime date)
         {
             for (int i = 0; i < count; i++)
-                Assert.True(seed.AddAsync(new Stream { PisteId = piste.Id, Date = date }).Result);
+                Assert.True(h.Store.AddAsync(new Stream { PisteId = piste.Id, Date = date }).Result);
         }
 
         [Fact]
@@ -156,10 +155,10 @@ namespace Musik.Tests
         [Fact]
         public void Job19_AReleaseIsSavedWithItsPistesAndContributions()
         {
-            Assert.True(seed.AddAsync(new Genre { Name = "Rumba" }).Result);
+            Assert.True(h.Store.AddAsync(new Genre { Name = "Rumba" }).Result);
             var mwana = SeedPiste("Mwana");
             SeedPiste("Mbote");
-            Assert.True(seed.AddAsync(new Artiste { Name = "Koffi" }).Result);
+            Assert.True(h.Store.AddAsync(new Artiste { Name = "Koffi" }).Result);
             var ds = Admin();
             var sorties = Vm<SortiesViewModel>(Go<SortiesPage>("//SortiesPage"));
             sorties.AddSortieCommand.Execute(null);
@@ -256,10 +255,10 @@ namespace Musik.Tests
             var q = SeedPiste("Mbote", null, new Partage { Email = "carl@example.com", Pourcentage = 100 });
             SeedStreams(p, 3, now);
             SeedStreams(q, 1, now);
-            seed.AddAsync(new StreamingAmount { Amount = 600, Date = now }).Wait();
-            seed.AddAsync(new StreamingAmount { Amount = 400, Date = now }).Wait();
-            seed.AddCaisse(bob, "", "Activation d'un forfait streaming", 150, now).Wait();
-            seed.AddUserJournal(bob, "", "Achat d'un forfait streaming", 500, now).Wait();
+            h.Store.AddAsync(new StreamingAmount { Amount = 600, Date = now }).Wait();
+            h.Store.AddAsync(new StreamingAmount { Amount = 400, Date = now }).Wait();
+            h.Store.AddCaisse(bob, "", "Activation d'un forfait streaming", 150, now).Wait();
+            h.Store.AddUserJournal(bob, "", "Achat d'un forfait streaming", 500, now).Wait();
             Admin();
             var page = Go<SalesPage>("//StatistiquesPage");
             var picker = page.FindByName<Picker>("picker");
@@ -374,9 +373,9 @@ namespace Musik.Tests
             SeedStreams(p3, 2, DateTime.Now);
             SeedStreams(p3, 5, DateTime.Now.AddDays(-8));
             SeedStreams(p4, 9, DateTime.Now.AddDays(-8));
-            seed.AddAsync(new TitrePlusEcoute { Rang = 1, TitreId = ancienne.Id }).Wait();
+            h.Store.AddAsync(new TitrePlusEcoute { Rang = 1, TitreId = ancienne.Id }).Wait();
 
-            Assert.True(seed.BatchTitresPlusEcoutees(TimeSpan.FromDays(7)).Result);
+            Assert.True(h.Store.BatchTitresPlusEcoutees(TimeSpan.FromDays(7)).Result);
 
             var ranking = Table<TitrePlusEcoute>().OrderBy(r => r.Rang).ToList();
             Assert.Equal(new[] { deux.Id, une.Id }, ranking.Select(r => r.TitreId));
@@ -393,10 +392,10 @@ namespace Musik.Tests
             SeedStreams(p, 1, start);
             SeedStreams(sansPartage, 3, end);
             SeedStreams(p, 4, end.AddDays(1));
-            seed.AddAsync(new StreamingAmount { Amount = 800, Date = start.AddDays(10) }).Wait();
-            seed.AddAsync(new StreamingAmount { Amount = 800, Date = end.AddDays(1) }).Wait();
+            h.Store.AddAsync(new StreamingAmount { Amount = 800, Date = start.AddDays(10) }).Wait();
+            h.Store.AddAsync(new StreamingAmount { Amount = 800, Date = end.AddDays(1) }).Wait();
 
-            Assert.True(seed.DispatchRoyalties(start, end).Result);
+            Assert.True(h.Store.DispatchRoyalties(start, end).Result);
 
             var credit = Journal().Single(j => j.Name.StartsWith("Royalties"));
             Assert.Equal((bob.Id, 25d), (credit.UserId, credit.Amount));

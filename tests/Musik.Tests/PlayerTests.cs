@@ -24,9 +24,6 @@ namespace Musik.Tests
             h.Dispose();
         }
 
-        // The store before the start: h.Store needs Forms, which only the start initialises.
-        readonly Services.MockDataStore seed = new Services.MockDataStore();
-
         static IMediaManager Player => CrossMediaManager.Current;
 
         /// <summary>A titre of these pistes (file names), stored before the start.</summary>
@@ -36,10 +33,10 @@ namespace Musik.Tests
             foreach (var file in files)
             {
                 var piste = new Piste { Name = file, SongUrl = "http://127.0.0.1/" + file };
-                piste.Add(seed).Wait();
+                piste.Add(h.Store).Wait();
                 titre.Add(piste);
             }
-            seed.AddAsync(titre).Wait();
+            h.Store.AddAsync(titre).Wait();
             return titre;
         }
 
@@ -49,7 +46,7 @@ namespace Musik.Tests
             var user = AppHarness.SignUp("ana@example.com");
             AppHarness.StoreToken("ana@example.com");
             if (startDays != null)
-                seed.AddAsync(new StreamingForfait { UserId = user.Id, Start = DateTime.Now.AddDays(startDays.Value), End = DateTime.Now.AddDays(endDays.Value) }).Wait();
+                h.Store.AddAsync(new StreamingForfait { UserId = user.Id, Start = DateTime.Now.AddDays(startDays.Value), End = DateTime.Now.AddDays(endDays.Value) }).Wait();
         }
 
         /// <summary>The app starts, the catalogue loads, and the titre's page opens.</summary>
@@ -187,8 +184,8 @@ namespace Musik.Tests
             SignedIn(-1, 10);
             var first = new WebRadio { Name = "Radio Un", FluxUrl = "http://127.0.0.1/un.mp3" };
             var second = new WebRadio { Name = "Radio Deux", FluxUrl = "http://127.0.0.1/deux.mp3" };
-            seed.AddAsync(first).Wait();
-            seed.AddAsync(second).Wait();
+            h.Store.AddAsync(first).Wait();
+            h.Store.AddAsync(second).Wait();
             h.Start();
             AppHarness.WaitForPage<Views.MusiquesPage>();
             Shell.Current.GoToAsync("//RadioPage").Wait();
