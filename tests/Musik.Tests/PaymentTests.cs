@@ -192,6 +192,25 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void AFailedDownloadBooksNothingAndCanBeTriedAgain()
+        {
+            StartSignedIn(balance: 1000);
+            var song = files.Files["0.mp3"];
+            files.Files.Remove("0.mp3");
+            OpenTitre().IsDownloadToggled = true;
+            Assert.Equal(1000, h.Store.GetCurrentUserSolde().Result);
+            Assert.Empty(h.Store.Downloads);
+            Assert.Empty(Caisse());
+
+            files.Files["0.mp3"] = song;
+            var vm = OpenTitre();
+            Assert.True(vm.IsDownloadEnabled);
+            vm.IsDownloadToggled = true;
+            Assert.Equal(800, h.Store.GetCurrentUserSolde().Result);
+            Assert.True(h.Store.Downloads.Values.Single().IsComplete);
+        }
+
+        [Fact]
         public void WithoutBalanceADownloadIsBoughtThroughAirtel()
         {
             StartSignedIn(balance: 150);

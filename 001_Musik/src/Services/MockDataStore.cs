@@ -616,8 +616,9 @@ namespace Musik.Services
 
         /// <summary>
         /// Le téléchargement d'un titre acheté : son prix (Single, MaxiSingle, EP ou Album selon
-        /// le nombre de pistes) est débité du journal de l'utilisateur, la part Telrovo versée à la
-        /// caisse, puis chaque piste est copiée sur le téléphone et gardée comme Download.
+        /// le nombre de pistes) n'est débité du journal de l'utilisateur, et la part Telrovo versée à
+        /// la caisse, qu'une fois chaque piste copiée sur le téléphone ; chacune est alors gardée
+        /// comme Download. Un téléchargement échoué ne coûte rien et ne laisse aucun Download.
         /// </summary>
         public async Task<bool> InsertDownload(string transacID, Titre titre)
         {
@@ -634,10 +635,7 @@ namespace Musik.Services
                     : Tarifs.Album;
                 DateTime date = DateTime.Now;
                 string libelle = $"Téléchargement du titre ( {titre.Name} )";
-                await AddUserJournal(user, transacID, libelle, -prix, date);
-                await AddCaisse(user, transacID, libelle, prix * Tarifs.Telrovo / 100.0, date);
-
-                bool ok = true;
+                var downloads = new List<Download>();
                 foreach (var piste in pistes)
                 {
                     var download = new Download
@@ -651,14 +649,16 @@ namespace Musik.Services
                         Date = date,
                         Amount = prix / pistes.Count
                     };
-                    if (!await AddAsync(download))
-                    {
-                        ok = false;
-                        continue;
-                    }
-                    download.IsComplete = App.TelrovoPlaleform.WriteBytesInLocalMusikFolder(ref download, piste);
-                    ok = await UpdateAsync(download) && download.IsComplete && ok;
+                    if (!(download.IsComplete = App.TelrovoPlaleform.WriteBytesInLocalMusikFolder(ref download, piste)))
+                        return false;
+                    downloads.Add(download);
                 }
+
+                await AddUserJournal(user, transacID, libelle, -prix, date);
+                await AddCaisse(user, transacID, libelle, prix * Tarifs.Telrovo / 100.0, date);
+                bool ok = true;
+                foreach (var download in downloads)
+                    ok = await AddAsync(download) && ok;
                 return ok;
             }
             catch (Exception)
