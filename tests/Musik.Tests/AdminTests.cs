@@ -113,6 +113,23 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void ARenamedGenreKeepsItsNewName()
+        {
+            Assert.True(h.Store.AddAsync(new Genre { Name = "Rumba congolaise", SousGenres = { "Soukous" } }).Result);
+            Admin();
+            var entites = Vm<EntitesViewModel>(Go<EntitesPage>("//EntitesPage"));
+            entites.ShowGenreCommand.Execute(entites.GenresList.Single());
+            var vm = Vm<GenreViewModel>(AppHarness.WaitForPage<GenrePage>());
+            vm.Name = "Rumba";
+            vm.SousGenreText = "Ndombolo";
+            vm.AddSousGenreCommand.Execute(null);
+            vm.EnregistrerCommand.Execute(null);
+            AppHarness.WaitForPage<EntitesPage>();
+            var stored = Table<Genre>().Single();
+            Assert.Equal(("Rumba", "Soukous Ndombolo"), (stored.Name, string.Join(" ", stored.SousGenres)));
+        }
+
+        [Fact]
         public void Job18_APisteIsSavedWithPartagesForRegisteredEmailsOnly()
         {
             AppHarness.SignUp("bob@example.com");

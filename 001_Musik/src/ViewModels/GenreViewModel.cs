@@ -134,6 +134,7 @@ namespace Musik.ViewModels
                     };
                     res = true;
                 }
+                else CurrentGenre.Name = this.Name;
                 // Adds every listed sub-genre again to CurrentGenre, including any already added
                 // through OnAddSousGenre.
                 foreach(string sousgenre in SousGenresList)
