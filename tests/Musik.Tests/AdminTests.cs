@@ -170,6 +170,31 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void APisteKeepsWhatIsTypedAcrossAPartageAndItsVersionName()
+        {
+            AppHarness.SignUp("bob@example.com");
+            Assert.True(new Piste { Name = "Mwana", RemixName = "Live", Partages = new List<Partage> { new Partage { Email = "carl@example.com", Pourcentage = 10 } } }.Add(h.Store).Result);
+            Admin();
+            var pistes = Vm<PistesViewModel>(Go<PistesPage>("//PistesPage"));
+            pistes.ShowPisteCommand.Execute(pistes.PistesList.Single());
+            var page = AppHarness.WaitForPage<PistePage>();
+            var version = Views(page).OfType<Entry>().Single(e => e.Placeholder == "Nom de la version ou du remix");
+            Assert.Equal("Live", version.Text);
+            var vm = Vm<PisteViewModel>(page);
+            (vm.Name, vm.ISRC, version.Text) = ("Mwana (remix)", "CGA012600002", "Remix");
+            vm.AddClePartageCommand.Execute(null);
+            var partage = Vm<PartageViewModel>(AppHarness.WaitForPage<PartagePage>());
+            (partage.Email, partage.Pourcentage) = ("bob@example.com", "20");
+            partage.ConfirmerCommand.Execute(null);
+            AppHarness.WaitForPage<PistePage>();
+            Assert.Equal(new[] { "carl@example.com", "bob@example.com" }, vm.PartagesList.Select(p => p.Email));
+            vm.EnregistrerCommand.Execute(null);
+            AppHarness.WaitForPage<PistesPage>();
+            var stored = Table<Piste>().Single();
+            Assert.Equal(("Mwana (remix)", "CGA012600002", "Remix", 2), (stored.Name, stored.ISRC, stored.RemixName, stored.Partages.Count));
+        }
+
+        [Fact]
         public void Job19_AReleaseIsSavedWithItsPistesAndContributions()
         {
             Assert.True(h.Store.AddAsync(new Genre { Name = "Rumba" }).Result);

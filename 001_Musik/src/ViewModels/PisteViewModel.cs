@@ -34,6 +34,7 @@ namespace Musik.ViewModels
         private string _songurl;
         private string _ownerofrecord;
         private string _irsc;
+        private string _versionname;
         private DateTime _dateofrecord;
         private ObservableCollection<Partage> _partages = new ObservableCollection<Partage>();
 
@@ -52,6 +53,8 @@ namespace Musik.ViewModels
             get => _id;
             set
             {
+                if (_id == value)
+                    return;
                 _id = value;
                 Load(value);
                 if (CurrentPiste != null)
@@ -92,6 +95,12 @@ namespace Musik.ViewModels
             set { SetProperty(ref _irsc, value); }
         }
 
+        public string VersionName
+        {
+            get => _versionname;
+            set { SetProperty(ref _versionname, value); }
+        }
+
         public DateTime DateOfRecord
         {
             get => _dateofrecord;
@@ -115,6 +124,7 @@ namespace Musik.ViewModels
                     DateOfRecord = CurrentPiste.DateOfRecord;
                     Owner = CurrentPiste.Owner;
                     ISRC = CurrentPiste.ISRC;
+                    VersionName = CurrentPiste.RemixName;
                     Title = CurrentPiste.Name;
 
                     var collection = CurrentPiste.Partages;
@@ -184,6 +194,7 @@ namespace Musik.ViewModels
             CurrentPiste.DateOfRecord = DateOfRecord;
             CurrentPiste.Owner = Owner;
             CurrentPiste.ISRC = ISRC;
+            CurrentPiste.RemixName = VersionName;
             
             
 
