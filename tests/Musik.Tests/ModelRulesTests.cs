@@ -62,7 +62,7 @@ namespace Musik.Tests
 
             Assert.True(titre.Delete(first));
             Assert.Equal(new[] { second }, titre.GetPistes());
-            Assert.Contains(first.Id, titre.PistesId);
+            Assert.Equal(new[] { second.Id }, titre.PistesId);
         }
 
         [Fact]

@@ -177,7 +177,7 @@ namespace Musik.Models
         }
 
         /// <summary>
-        /// Removes only the in-memory track; its Id stays in PistesId.
+        /// Removes the track and its Id from PistesId.
         /// </summary>
         public bool Delete(Piste piste)
         {
@@ -186,6 +186,7 @@ namespace Musik.Models
                 if (GetPistes().Contains(piste))
                 {
                     GetPistes().Remove(piste);
+                    PistesId.Remove(piste.Id);
                 }
                 return true;
             }
