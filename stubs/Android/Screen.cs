@@ -1,9 +1,11 @@
 // Stand-in for the renderers of Xamarin.Forms' Android platform (Platform, NavigationPageRenderer,
-// ShellRenderer, the alert/prompt/action-sheet dialogs): with no screen to draw on, it tracks which
-// page the phone shows, marks it on screen, sends Appearing/Disappearing as pages come and go, and
-// answers dialogs from Phone.Answers, printing each one.
+// ShellRenderer, the CollectionView's rows, the alert/prompt/action-sheet dialogs): with no screen to
+// draw on, it tracks which page the phone shows, marks it on screen, sends Appearing/Disappearing as
+// pages come and go, makes the rows of the lists on screen, and answers dialogs from Phone.Answers,
+// printing each one.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using Xamarin.Forms;
@@ -18,6 +20,7 @@ namespace Stubs
         internal static readonly object gate = new object();
         static readonly object dialogSubscriber = new object();
         static readonly HashSet<Element> hooked = new HashSet<Element>();
+        static readonly Dictionary<ItemsView, Rows> lists = new Dictionary<ItemsView, Rows>();
         static Application app;
         static List<Page> shown = new List<Page>();
         static bool refreshing, again, dialogsSubscribed;
@@ -69,8 +72,12 @@ namespace Stubs
                     }
                     if (page is Shell shell)
                         shell.Navigated -= OnShellNavigated;
+                    page.DescendantAdded -= OnDescendantAdded;
                 }
                 hooked.Clear();
+                foreach (var rows in lists.Values)
+                    rows.Detach();
+                lists.Clear();
                 shown = new List<Page>();
                 app = null;
             }
@@ -141,6 +148,7 @@ namespace Stubs
             {
                 Hook(page);
                 MarkOnScreen(page);
+                ShowLists(page);
             }
 
             foreach (var page in leaving)
@@ -210,6 +218,114 @@ namespace Stubs
             }
             if (page is Shell shell)
                 shell.Navigated += OnShellNavigated;
+            if (page is Page)
+                page.DescendantAdded += OnDescendantAdded;
+        }
+
+        static void OnDescendantAdded(object sender, ElementEventArgs e)
+        {
+            lock (lists)
+                if (shown.Contains(sender))
+                    ShowLists(e.Element);
+        }
+
+        // The lists (CollectionView) within an element on screen get their rows.
+        static void ShowLists(Element element)
+        {
+            lock (lists)
+            {
+                if (element is ItemsView list && !lists.ContainsKey(list))
+                    lists[list] = new Rows(list);
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                ShowLists(child);
+        }
+
+        /// <summary>
+        /// A list's rows, one for each item of its ItemsSource, made from its ItemTemplate and kept up
+        /// with the items. As Android's list does (TemplatedItemViewHolder.Bind), a row is given its
+        /// item before it joins the list.
+        /// </summary>
+        class Rows
+        {
+            readonly ItemsView list;
+            readonly List<View> rows = new List<View>();
+            INotifyCollectionChanged source;
+
+            public Rows(ItemsView list)
+            {
+                this.list = list;
+                list.PropertyChanged += OnListPropertyChanged;
+                Fill();
+            }
+
+            public void Detach()
+            {
+                list.PropertyChanged -= OnListPropertyChanged;
+                if (source != null)
+                    source.CollectionChanged -= OnCollectionChanged;
+            }
+
+            void OnListPropertyChanged(object sender, PropertyChangedEventArgs e)
+            {
+                if (e.PropertyName == nameof(ItemsView.ItemsSource) || e.PropertyName == nameof(ItemsView.ItemTemplate))
+                    Fill();
+            }
+
+            void Fill()
+            {
+                lock (lists)
+                {
+                    foreach (var row in rows)
+                        list.RemoveLogicalChild(row);
+                    rows.Clear();
+                    if (source != null)
+                        source.CollectionChanged -= OnCollectionChanged;
+                    source = list.ItemsSource as INotifyCollectionChanged;
+                    if (source != null)
+                        source.CollectionChanged += OnCollectionChanged;
+                    foreach (var item in list.ItemsSource?.Cast<object>().ToList() ?? new List<object>())
+                        Add(item);
+                }
+            }
+
+            void Add(object item)
+            {
+                // No template, or one left empty in the page: nothing to make.
+                var template = list.ItemTemplate?.SelectDataTemplate(item, list);
+                if (((IDataTemplate)template)?.LoadTemplate == null)
+                    return;
+                var row = (View)template.CreateContent();
+                row.BindingContext = item;
+                list.AddLogicalChild(row);
+                rows.Add(row);
+            }
+
+            void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+            {
+                lock (lists)
+                {
+                    if (e.Action == NotifyCollectionChangedAction.Add)
+                    {
+                        foreach (var item in e.NewItems)
+                            Add(item);
+                    }
+                    else if (e.Action == NotifyCollectionChangedAction.Remove)
+                    {
+                        foreach (var item in e.OldItems)
+                        {
+                            var row = rows.FirstOrDefault(r => Equals(r.BindingContext, item));
+                            if (row != null)
+                            {
+                                rows.Remove(row);
+                                list.RemoveLogicalChild(row);
+                            }
+                        }
+                    }
+                    else
+                        Fill();
+                }
+            }
         }
 
         // The page and the elements around it have a renderer now: Page.DisplayAlert needs it.
