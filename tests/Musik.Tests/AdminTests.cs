@@ -245,6 +245,25 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void ASavedReleaseKeepsItsVersionNameContributionTypesAndLosesARemovedPiste()
+        {
+            var mwana = SeedPiste("Mwana");
+            var titre = new Titre { Name = "Mwana", VersionName = "Live", GenreName = "Rumba", IsEnabled = true, Contributions = { new Contribution { Name = "Koffi", TypeContribution = Contribution.Featuring } } };
+            titre.Add(mwana);
+            titre.Add(SeedPiste("Mbote"));
+            Assert.True(h.Store.AddAsync(titre).Result);
+            var ds = Admin();
+            Vm<SortiesViewModel>(Go<SortiesPage>("//SortiesPage")).ShowSortieCommand.Execute(ds.Titres[titre.Id]);
+            var vm = Vm<SortieViewModel>(AppHarness.WaitForPage<SortiePage>());
+            vm.VersionName = "Remix";
+            vm.DeletePisteCommand.Execute(vm.Pistes[1]);
+            vm.EnregistrerCommand.Execute(null);
+            AppHarness.WaitForPage<SortiesPage>();
+            titre = Table<Titre>().Single();
+            Assert.Equal(("Remix", mwana.Id, Contribution.Featuring), (titre.VersionName, titre.PistesId.Single(), titre.Contributions.Single().TypeContribution));
+        }
+
+        [Fact]
         public void Job20_AnArtisteIsSavedAndEdited()
         {
             Admin();

@@ -444,6 +444,7 @@ namespace Musik.ViewModels
 			CurrentTitre.ImageUrl = ImageUrl;
 			CurrentTitre.DateOfRelease = SortieDateOfRelease;
 			CurrentTitre.Owner = Owner;
+			CurrentTitre.VersionName = VersionName;
 			CurrentTitre.MaisonDeDisque = MaisonDeDisque;
 			CurrentTitre.GenreName = GenreName;
 			CurrentTitre.SousGenreName = SousGenreName;
