@@ -396,6 +396,27 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void ThePreviousMonthCountsItsLastDay()
+        {
+            var bob = AppHarness.SignUp("bob@example.com");
+            var last = DateTime.Today.AddDays(-DateTime.Today.Day).AddHours(15);
+            SeedStreams(SeedPiste("Mwana", null, new Partage { Email = "bob@example.com", Pourcentage = 100 }), 1, last);
+            h.Store.AddAsync(new StreamingAmount { Amount = 600, Date = last }).Wait();
+            h.Store.AddCaisse(bob, "", "Activation d'un forfait streaming", 150, last).Wait();
+            Admin();
+            var page = Go<SalesPage>("//StatistiquesPage");
+            string Figures() => Prop(page, "StreamingAmountTotal") + "|" + Prop(page, "MargeAmountTotal");
+            // The figures of period 0, computed on opening, come first.
+            AppHarness.WaitFor(() => Figures().StartsWith("Montant collecté : 0 XAF") && !Figures().EndsWith("|"), "period 0");
+            page.FindByName<Picker>("picker").SelectedIndex = 2;
+            page.FindByName<Picker>("picker_marge").SelectedIndex = 2;
+            AppHarness.WaitFor(() => Figures().StartsWith("Montant collecté : 600 XAF") && Figures().EndsWith("total : 1|Marge cumulée : 150,00 XAF\n"), "the previous month");
+            Phone.Answers.Enqueue("Oui");
+            Views(page).OfType<Button>().Single(b => b.Text == "Répartir les royalties").Command.Execute(null);
+            AppHarness.WaitFor(() => Journal().Any(j => j.Name.StartsWith("Royalties") && j.UserId == bob.Id && j.Amount == 600), "the royalties");
+        }
+
+        [Fact]
         public void Job23_TheRankingIsStoredThenShownOnMusiques()
         {
             var a = SeedPiste("A");

@@ -86,13 +86,13 @@ namespace Musik.ViewModels
             }
             var nombredejourdumois = daysInMonth[currentmonth - 1];
             date = new DateTime(currentyear, currentmonth, 1);
-            // Despite its name, this value holds the last day of the previous month and serves as
-            // the period end.
+            // Despite its name, this value holds the last day of the previous month; the period
+            // ends at the end of that day.
             premierJourDuMois = new DateTime(currentyear, currentmonth, nombredejourdumois);
             string datestr3 = "Le mois précédent [ ";
             datestr3 = datestr3 + date.ToShortDateString() + " - " + premierJourDuMois.ToShortDateString() + " ]";
             _dates[4] = date;
-            _dates[5] = premierJourDuMois;
+            _dates[5] = premierJourDuMois.AddDays(1).AddTicks(-1);
             _Dates[2] = datestr3;
 
             // Goes back 152 days, then snaps to the 1st of that month. In July, that gives the 1st
