@@ -113,6 +113,23 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void ARenamedGenreKeepsItsNewName()
+        {
+            Assert.True(h.Store.AddAsync(new Genre { Name = "Rumba congolaise", SousGenres = { "Soukous" } }).Result);
+            Admin();
+            var entites = Vm<EntitesViewModel>(Go<EntitesPage>("//EntitesPage"));
+            entites.ShowGenreCommand.Execute(entites.GenresList.Single());
+            var vm = Vm<GenreViewModel>(AppHarness.WaitForPage<GenrePage>());
+            vm.Name = "Rumba";
+            vm.SousGenreText = "Ndombolo";
+            vm.AddSousGenreCommand.Execute(null);
+            vm.EnregistrerCommand.Execute(null);
+            AppHarness.WaitForPage<EntitesPage>();
+            var stored = Table<Genre>().Single();
+            Assert.Equal(("Rumba", "Soukous Ndombolo"), (stored.Name, string.Join(" ", stored.SousGenres)));
+        }
+
+        [Fact]
         public void Job18_APisteIsSavedWithPartagesForRegisteredEmailsOnly()
         {
             AppHarness.SignUp("bob@example.com");
@@ -150,6 +167,31 @@ namespace Musik.Tests
             Assert.Equal("Mwana (remix)", stored.Name);
             Assert.Equal(new[] { "bob@example.com:12.5", "carl@example.com:12.5" },
                 stored.Partages.Select(p => p.Email + ":" + p.Pourcentage.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+        }
+
+        [Fact]
+        public void APisteKeepsWhatIsTypedAcrossAPartageAndItsVersionName()
+        {
+            AppHarness.SignUp("bob@example.com");
+            Assert.True(new Piste { Name = "Mwana", RemixName = "Live", Partages = new List<Partage> { new Partage { Email = "carl@example.com", Pourcentage = 10 } } }.Add(h.Store).Result);
+            Admin();
+            var pistes = Vm<PistesViewModel>(Go<PistesPage>("//PistesPage"));
+            pistes.ShowPisteCommand.Execute(pistes.PistesList.Single());
+            var page = AppHarness.WaitForPage<PistePage>();
+            var version = Views(page).OfType<Entry>().Single(e => e.Placeholder == "Nom de la version ou du remix");
+            Assert.Equal("Live", version.Text);
+            var vm = Vm<PisteViewModel>(page);
+            (vm.Name, vm.ISRC, version.Text) = ("Mwana (remix)", "CGA012600002", "Remix");
+            vm.AddClePartageCommand.Execute(null);
+            var partage = Vm<PartageViewModel>(AppHarness.WaitForPage<PartagePage>());
+            (partage.Email, partage.Pourcentage) = ("bob@example.com", "20");
+            partage.ConfirmerCommand.Execute(null);
+            AppHarness.WaitForPage<PistePage>();
+            Assert.Equal(new[] { "carl@example.com", "bob@example.com" }, vm.PartagesList.Select(p => p.Email));
+            vm.EnregistrerCommand.Execute(null);
+            AppHarness.WaitForPage<PistesPage>();
+            var stored = Table<Piste>().Single();
+            Assert.Equal(("Mwana (remix)", "CGA012600002", "Remix", 2), (stored.Name, stored.ISRC, stored.RemixName, stored.Partages.Count));
         }
 
         [Fact]
@@ -200,6 +242,25 @@ namespace Musik.Tests
             Assert.Empty(titre.Contributions);
             Assert.True(titre.OnWorldPlaform);
             Assert.Equal(new[] { mwana.Id }, titre.PistesId);
+        }
+
+        [Fact]
+        public void ASavedReleaseKeepsItsVersionNameContributionTypesAndLosesARemovedPiste()
+        {
+            var mwana = SeedPiste("Mwana");
+            var titre = new Titre { Name = "Mwana", VersionName = "Live", GenreName = "Rumba", IsEnabled = true, Contributions = { new Contribution { Name = "Koffi", TypeContribution = Contribution.Featuring } } };
+            titre.Add(mwana);
+            titre.Add(SeedPiste("Mbote"));
+            Assert.True(h.Store.AddAsync(titre).Result);
+            var ds = Admin();
+            Vm<SortiesViewModel>(Go<SortiesPage>("//SortiesPage")).ShowSortieCommand.Execute(ds.Titres[titre.Id]);
+            var vm = Vm<SortieViewModel>(AppHarness.WaitForPage<SortiePage>());
+            vm.VersionName = "Remix";
+            vm.DeletePisteCommand.Execute(vm.Pistes[1]);
+            vm.EnregistrerCommand.Execute(null);
+            AppHarness.WaitForPage<SortiesPage>();
+            titre = Table<Titre>().Single();
+            Assert.Equal(("Remix", mwana.Id, Contribution.Featuring), (titre.VersionName, titre.PistesId.Single(), titre.Contributions.Single().TypeContribution));
         }
 
         [Fact]
@@ -332,6 +393,27 @@ namespace Musik.Tests
             var previous = today.AddMonths(-1);
             Assert.Equal($"Le mois précédent [ 01/{previous:MM/yyyy} - {DateTime.DaysInMonth(previous.Year, previous.Month):00}/{previous:MM/yyyy} ]", labels[2]);
             Assert.All(labels.Skip(3), l => Assert.EndsWith(" - " + D(today) + " ]", l));
+        }
+
+        [Fact]
+        public void ThePreviousMonthCountsItsLastDay()
+        {
+            var bob = AppHarness.SignUp("bob@example.com");
+            var last = DateTime.Today.AddDays(-DateTime.Today.Day).AddHours(15);
+            SeedStreams(SeedPiste("Mwana", null, new Partage { Email = "bob@example.com", Pourcentage = 100 }), 1, last);
+            h.Store.AddAsync(new StreamingAmount { Amount = 600, Date = last }).Wait();
+            h.Store.AddCaisse(bob, "", "Activation d'un forfait streaming", 150, last).Wait();
+            Admin();
+            var page = Go<SalesPage>("//StatistiquesPage");
+            string Figures() => Prop(page, "StreamingAmountTotal") + "|" + Prop(page, "MargeAmountTotal");
+            // The figures of period 0, computed on opening, come first.
+            AppHarness.WaitFor(() => Figures().StartsWith("Montant collecté : 0 XAF") && !Figures().EndsWith("|"), "period 0");
+            page.FindByName<Picker>("picker").SelectedIndex = 2;
+            page.FindByName<Picker>("picker_marge").SelectedIndex = 2;
+            AppHarness.WaitFor(() => Figures().StartsWith("Montant collecté : 600 XAF") && Figures().EndsWith("total : 1|Marge cumulée : 150,00 XAF\n"), "the previous month");
+            Phone.Answers.Enqueue("Oui");
+            Views(page).OfType<Button>().Single(b => b.Text == "Répartir les royalties").Command.Execute(null);
+            AppHarness.WaitFor(() => Journal().Any(j => j.Name.StartsWith("Royalties") && j.UserId == bob.Id && j.Amount == 600), "the royalties");
         }
 
         [Fact]
