@@ -1,13 +1,20 @@
 // Stand-in for Plugin.MediaManager (the phone's audio player). No audio is decoded: the player keeps a
 // queue of URLs and a state (playing, paused, stopped); while playing, the position follows the real
-// clock (PositionChanged every 500 ms), a step moves it by 10 s at once, and the duration stays unknown
-// (TimeSpan.Zero). Moving to another item raises MediaItemChanged; PlayNext past the last item stops the
-// player and raises MediaItemFinished.
+// clock (PositionChanged every 500 ms) and a step moves it by 10 s at once. Each item's length is learnt
+// in the background from its media (the local file, or the HTTP address when the server gives its
+// length): PCM WAV from its header (data bytes / byte rate), MP3 by walking its frame headers. Until it
+// is learnt, and for a live stream (no length given) or media it cannot read, the duration is unknown
+// (TimeSpan.Zero) and the item never ends by itself. Moving to another item raises MediaItemChanged; at
+// the end of an item the player raises MediaItemFinished and plays the next one, or stops after the last;
+// PlayNext past the last item stops the player and raises MediaItemFinished.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using MediaManager.Library;
@@ -26,6 +33,9 @@ namespace MediaManager.Library
 
         /// <summary>The title shown; the file name unless set.</summary>
         string DisplayTitle { get; set; }
+
+        /// <summary>The length, learnt from the media; zero while unknown.</summary>
+        TimeSpan Duration { get; set; }
     }
 
     public class MediaItem : IMediaItem
@@ -47,6 +57,8 @@ namespace MediaManager.Library
             get => string.IsNullOrEmpty(_displayTitle) ? FileName : _displayTitle;
             set => _displayTitle = value;
         }
+
+        public TimeSpan Duration { get; set; }
 
         static string LastSegment(string url)
         {
@@ -191,8 +203,11 @@ namespace MediaManager
             get { lock (_lock) { AdvanceLocked(); return _position; } }
         }
 
-        /// <summary>Unknown: no audio is decoded.</summary>
-        public TimeSpan Duration => TimeSpan.Zero;
+        /// <summary>The current item's length; zero while unknown.</summary>
+        public TimeSpan Duration
+        {
+            get { lock (_lock) return Queue.Current?.Duration ?? TimeSpan.Zero; }
+        }
 
         public event EventHandler<PositionChangedEventArgs> PositionChanged;
         public event EventHandler<MediaItemEventArgs> MediaItemChanged;
@@ -213,6 +228,8 @@ namespace MediaManager
             if (urls == null)
                 throw new ArgumentNullException(nameof(urls));
             var items = urls.Select(u => (IMediaItem)new MediaItem(u)).ToList();
+            foreach (var item in items)
+                LearnDuration(item);
             IMediaItem first;
             lock (_lock)
             {
@@ -342,14 +359,112 @@ namespace MediaManager
         void Tick()
         {
             TimeSpan position;
+            IMediaItem finished = null, next = null;
             lock (_lock)
             {
                 if (_state != MediaPlayerState.Playing)
                     return;
                 AdvanceLocked();
                 position = _position;
+                // At the end of a known length, the next item plays from zero, or the player stops after the last.
+                if (Queue.Current.Duration > TimeSpan.Zero && position >= Queue.Current.Duration)
+                {
+                    finished = Queue.Current;
+                    SetStateLocked(MediaPlayerState.Stopped);
+                    if (Queue.CurrentIndex + 1 < Queue.Count)
+                    {
+                        Queue.CurrentIndex = Queue.CurrentIndex + 1;
+                        next = Queue.Current;
+                        SetStateLocked(MediaPlayerState.Playing);
+                    }
+                }
             }
-            PositionChanged?.Invoke(this, new PositionChangedEventArgs(position));
+            if (finished == null)
+                PositionChanged?.Invoke(this, new PositionChangedEventArgs(position));
+            else
+                MediaItemFinished?.Invoke(this, new MediaItemEventArgs(finished));
+            if (next != null)
+                MediaItemChanged?.Invoke(this, new MediaItemEventArgs(next));
+        }
+
+        static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+        /// <summary>Learns the item's length in the background, as the player prepares its media.</summary>
+        static async void LearnDuration(IMediaItem item)
+        {
+            try
+            {
+                byte[] bytes;
+                var address = new Uri(item.MediaUri);
+                if (address.IsFile)
+                    bytes = File.ReadAllBytes(address.LocalPath);
+                else
+                {
+                    using (var response = await Http.GetAsync(address, HttpCompletionOption.ResponseHeadersRead))
+                    {
+                        // A live stream (a radio) gives no length and is not read.
+                        if (!response.IsSuccessStatusCode || response.Content.Headers.ContentLength == null)
+                            return;
+                        bytes = await response.Content.ReadAsByteArrayAsync();
+                    }
+                }
+                item.Duration = WavDuration(bytes) ?? Mp3Duration(bytes);
+            }
+            catch (Exception)
+            {
+                // Media that cannot be read keeps an unknown length.
+            }
+        }
+
+        /// <summary>A RIFF/WAVE file: the data chunk's bytes over the byte rate of its fmt chunk; null otherwise.</summary>
+        static TimeSpan? WavDuration(byte[] b)
+        {
+            if (b.Length < 12 || Encoding.ASCII.GetString(b, 0, 4) != "RIFF" || Encoding.ASCII.GetString(b, 8, 4) != "WAVE")
+                return null;
+            long byteRate = 0;
+            for (long i = 12, size; i + 8 <= b.Length; i += 8 + size + (size & 1))
+            {
+                string id = Encoding.ASCII.GetString(b, (int)i, 4);
+                size = BitConverter.ToUInt32(b, (int)i + 4);
+                if (id == "fmt " && i + 20 <= b.Length)
+                    byteRate = BitConverter.ToUInt32(b, (int)i + 16);
+                if (id == "data")
+                    return byteRate > 0 ? TimeSpan.FromSeconds(size / (double)byteRate) : TimeSpan.Zero;
+            }
+            return TimeSpan.Zero;
+        }
+
+        // Kilobits per second by bitrate index: MPEG-1 layers I, II, III, then MPEG-2/2.5 layer I, layers II and III.
+        static readonly int[][] Bitrates =
+        {
+            new[] { 0, 32, 64, 96, 128, 160, 192, 224, 256, 288, 320, 352, 384, 416, 448 },
+            new[] { 0, 32, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320, 384 },
+            new[] { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320 },
+            new[] { 0, 32, 48, 56, 64, 80, 96, 112, 128, 144, 160, 176, 192, 224, 256 },
+            new[] { 0, 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160 },
+        };
+
+        /// <summary>MP3: after an ID3v2 tag, the frames one after the other, each its samples over its sample rate.</summary>
+        static TimeSpan Mp3Duration(byte[] b)
+        {
+            int i = 0;
+            if (b.Length >= 10 && b[0] == 'I' && b[1] == 'D' && b[2] == '3')
+                i = 10 + (b[6] << 21 | b[7] << 14 | b[8] << 7 | b[9]) + ((b[5] & 0x10) != 0 ? 10 : 0);
+            double seconds = 0;
+            while (i + 4 <= b.Length && b[i] == 0xFF && (b[i + 1] & 0xE0) == 0xE0)
+            {
+                int version = (b[i + 1] >> 3) & 3, layer = 4 - ((b[i + 1] >> 1) & 3);
+                int bitrate = b[i + 2] >> 4, rateIndex = (b[i + 2] >> 2) & 3, padding = (b[i + 2] >> 1) & 1;
+                if (version == 1 || layer == 4 || bitrate == 0 || bitrate == 15 || rateIndex == 3)
+                    break;
+                // version 3 is MPEG-1, 2 MPEG-2, 0 MPEG-2.5
+                int rate = new[] { 44100, 48000, 32000 }[rateIndex] >> (version == 3 ? 0 : version == 2 ? 1 : 2);
+                int kbps = Bitrates[version == 3 ? layer - 1 : layer == 1 ? 3 : 4][bitrate];
+                int samples = layer == 1 ? 384 : layer == 3 && version != 3 ? 576 : 1152;
+                seconds += samples / (double)rate;
+                i += layer == 1 ? (12 * kbps * 1000 / rate + padding) * 4 : samples / 8 * kbps * 1000 / rate + padding;
+            }
+            return TimeSpan.FromSeconds(seconds);
         }
 
         /// <summary>Adds the time played since the last look at the clock.</summary>

@@ -150,7 +150,10 @@ namespace Musik.Tests
                     System.Net.HttpListenerContext context;
                     try { context = await _listener.GetContextAsync(); } catch (Exception) { return; }
                     if (Files.TryGetValue(context.Request.Url.AbsolutePath.TrimStart('/'), out var bytes))
+                    {
+                        context.Response.ContentLength64 = bytes.Length;
                         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    }
                     else
                         context.Response.StatusCode = 404;
                     context.Response.Close();

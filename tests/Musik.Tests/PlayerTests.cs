@@ -18,10 +18,13 @@ namespace Musik.Tests
     public class PlayerTests : IDisposable
     {
         readonly AppHarness h = new AppHarness();
+        LocalFiles local;
+        string songs = "http://127.0.0.1/";
 
         public void Dispose()
         {
             h.Dispose();
+            local?.Dispose();
         }
 
         static IMediaManager Player => CrossMediaManager.Current;
@@ -32,12 +35,27 @@ namespace Musik.Tests
             var titre = new Titre { Name = "Mwana", IsEnabled = true, GenreName = "Rumba" };
             foreach (var file in files)
             {
-                var piste = new Piste { Name = file, SongUrl = "http://127.0.0.1/" + file };
+                var piste = new Piste { Name = file, SongUrl = songs + file };
                 piste.Add(h.Store).Wait();
                 titre.Add(piste);
             }
             h.Store.AddAsync(titre).Wait();
             return titre;
+        }
+
+        /// <summary>A titre of these pistes, served from this machine as silent WAV files of this length.</summary>
+        Titre SeedWavTitre(double seconds, params string[] files)
+        {
+            local = new LocalFiles();
+            songs = local.BaseAddress;
+            var w = new System.IO.BinaryWriter(new System.IO.MemoryStream());
+            var data = (int)(8000 * seconds);
+            // RIFF, then fmt (PCM, mono, 8000 Hz, 8000 bytes a second, 8 bits), then data.
+            w.Write("RIFF"u8); w.Write(36 + data); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
+            w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8); w.Write("data"u8); w.Write(data); w.Write(new byte[data]);
+            foreach (var file in files)
+                local.Serve(file, ((System.IO.MemoryStream)w.BaseStream).ToArray());
+            return SeedTitre(files);
         }
 
         /// <summary>A signed-in start, with a plan from now+startDays to now+endDays when given.</summary>
@@ -209,5 +227,22 @@ namespace Musik.Tests
             Assert.Equal(first.FluxUrl, Player.Queue.Single().MediaUri);
             Assert.Equal(first.Name, PlayerState.CurrentPlaying.Name);
         }
+
+        [Fact]
+        public void AThreePisteTitrePlaysItsPistesInTurnAndStopsAfterTheLast()
+        {
+            SignedIn(-1, 10);
+            var vm = Open<PlaylistViewModel>("PlaylistPage", SeedWavTitre(0.9, "un.wav", "deux.wav", "trois.wav"));
+            var named = new List<string>();
+            Player.MediaItemChanged += (s, e) => named.Add(vm.Encours);
+
+            vm.PausePlayCommand.Execute(null);
+
+            AppHarness.WaitFor(() => PlayerState.State == PlayerState.Machine.Stop, "the end of the titre");
+            Assert.Equal(new[] { "deux.wav ( 0 streams )", "trois.wav ( 0 streams )" }, named.Skip(1));
+            Assert.Equal(MediaPlayerState.Stopped, Player.State);
+            Assert.Equal(2, Player.Queue.CurrentIndex);
+        }
+
     }
 }
