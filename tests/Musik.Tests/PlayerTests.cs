@@ -229,7 +229,7 @@ namespace Musik.Tests
         }
 
         [Fact]
-        public void AThreePisteTitrePlaysItsPistesInTurnAndStopsAfterTheLast()
+        public void AThreePisteTitrePlaysItsPistesInTurnEachNamedFromItsStartAndStopsAfterTheLast()
         {
             SignedIn(-1, 10);
             var vm = Open<PlaylistViewModel>("PlaylistPage", SeedWavTitre(0.9, "un.wav", "deux.wav", "trois.wav"));
@@ -237,6 +237,7 @@ namespace Musik.Tests
             Player.MediaItemChanged += (s, e) => named.Add(vm.Encours);
 
             vm.PausePlayCommand.Execute(null);
+            Assert.Equal("un.wav ( 0 streams )", vm.Encours);
 
             AppHarness.WaitFor(() => PlayerState.State == PlayerState.Machine.Stop, "the end of the titre");
             Assert.Equal(new[] { "deux.wav ( 0 streams )", "trois.wav ( 0 streams )" }, named.Skip(1));

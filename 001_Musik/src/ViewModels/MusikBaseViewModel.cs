@@ -494,9 +494,13 @@ namespace Musik.ViewModels
                     }
 
                     // The player may announce the first item before the map above is filled, so its
-                    // listen is opened here, as for a replay.
+                    // listen is opened and named here, as for a replay.
                     if (item.GetType() != typeof(WebRadio) && PlayerState.PlaylistItems.Count > 0)
-                        StartNewStream(PlayerState.PlaylistItems.ElementAt(0).Value);
+                    {
+                        Piste p = PlayerState.PlaylistItems.ElementAt(0).Value;
+                        StartNewStream(p);
+                        Encours = p.Name + " ( " + p.Streams.ToString() + " streams )";
+                    }
                     }
 
 
