@@ -245,5 +245,26 @@ namespace Musik.Tests
             Assert.Equal(2, Player.Queue.CurrentIndex);
         }
 
+        [Fact]
+        public void ARadioStartedOrRestartedAfterAPisteStoresNoStreamAndIsNamed()
+        {
+            SignedIn(-1, 10);
+            var titre = SeedTitre("seul.mp3");
+            h.Store.AddAsync(new WebRadio { Name = "Radio Un", FluxUrl = "http://127.0.0.1/un.mp3" }).Wait();
+            Open<TitreViewModel>("TitrePage", titre).PausePlayCommand.Execute(null);
+            Shell.Current.GoToAsync("//RadioPage").Wait();
+            var vm = (RadioViewModel)AppHarness.WaitForPage<Views.RadioPage>().BindingContext;
+
+            // Tapped, then tapped again while it plays: 40 s each time.
+            for (var tap = 0; tap < 2; tap++)
+            {
+                vm.PlayCommand.Execute(vm.WebRadios.Single());
+                Assert.Equal("Radio Un", vm.PlayingName);
+                Forward(vm, 4);
+            }
+            System.Threading.Thread.Sleep(300);
+            Assert.Empty(StoredStreams(h.Store));
+        }
+
     }
 }

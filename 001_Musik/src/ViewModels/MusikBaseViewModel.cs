@@ -486,6 +486,7 @@ namespace Musik.ViewModels
                         // The indexer is used here instead of Add, so reconnecting to the same
                         // radio overwrites its entry.
                         PlayerState.PlaylistItems[mi.FileName.ToLower()] = piste;
+                        StartNewStream(piste);
 
 
                     PlayerState.LastMediaItem = mi;
@@ -851,8 +852,8 @@ namespace Musik.ViewModels
 
         /// <summary>
         /// This closes the previous listen by saving its Stream record, then opens a new one for
-        /// this track. A Stream record is only created for a signed-in user, so anonymous listens
-        /// are never recorded.
+        /// this track. A Stream record is only created for a signed-in user and a piste of a titre,
+        /// so anonymous listens and radios are never recorded.
         /// </summary>
         void StartNewStream(Piste piste)
 
@@ -868,6 +869,7 @@ namespace Musik.ViewModels
                 {
                     return await ds.UpdateAsync(updatestream);
                 });
+                PlayerState.CurrentStream = null;
 
             }
 
@@ -878,7 +880,7 @@ namespace Musik.ViewModels
             task.Wait();
             PlayerState.CurrentPiste.Streams = task.Result;
 
-            if (TelrovoDataStore.CurrentUser != null)
+            if (TelrovoDataStore.CurrentUser != null && piste.GetCurrentTitre() != null)
             {
 
                 PlayerState.CurrentStream = new Stream()
