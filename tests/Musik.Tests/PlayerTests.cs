@@ -67,14 +67,17 @@ namespace Musik.Tests
                 h.Store.AddAsync(new StreamingForfait { UserId = user.Id, Start = DateTime.Now.AddDays(startDays.Value), End = DateTime.Now.AddDays(endDays.Value) }).Wait();
         }
 
-        /// <summary>The app starts, the catalogue loads, and the titre's page opens.</summary>
-        T Open<T>(string route, Titre titre) where T : MusikBaseViewModel
+        /// <summary>The app starts (once), the catalogue loads, and the titre's or artiste's page opens.</summary>
+        T Open<T>(string route, IxtaRo.Models.TelrovoItem item) where T : MusikBaseViewModel
         {
-            h.Start();
-            AppHarness.WaitForPage<Views.MusiquesPage>();
-            AppHarness.WaitFor(() => h.Store.Titres.ContainsKey(titre.Id), "the catalogue");
-            Shell.Current.GoToAsync(route + "?TitreId=" + titre.Id).Wait();
-            AppHarness.WaitFor(() => Phone.VisiblePage?.BindingContext is T vm && vm.Name == titre.Name, route);
+            if (Application.Current == null)
+            {
+                h.Start();
+                AppHarness.WaitForPage<Views.MusiquesPage>();
+            }
+            AppHarness.WaitFor(() => h.Store.Titres.ContainsKey(item.Id) || h.Store.Artistes.ContainsKey(item.Id), "the catalogue");
+            Shell.Current.GoToAsync(route + (item is Artiste ? "?ArtisteId=" : "?TitreId=") + item.Id).Wait();
+            AppHarness.WaitFor(() => Phone.VisiblePage?.BindingContext is T vm && vm.Name == item.Name, route);
             return (T)Phone.VisiblePage.BindingContext;
         }
 
@@ -264,6 +267,33 @@ namespace Musik.Tests
             }
             System.Threading.Thread.Sleep(300);
             Assert.Empty(StoredStreams(h.Store));
+        }
+
+        [Fact]
+        public void OnArtistePagePausePausesAfterNextAndAReplayListensToThePisteThePlayerIsOn()
+        {
+            SignedIn(-1, 10);
+            var titre = SeedWavTitre(1.5, "a.wav", "b.wav");
+            var koffi = new Artiste { Name = "Koffi" };
+            h.Store.AddAsync(koffi).Wait();
+            var contribution = new Contribution { TypeContribution = Contribution.Principal };
+            contribution.Set(koffi);
+            titre.Add(contribution);
+            h.Store.UpdateAsync(titre).Wait();
+            var vm = Open<ArtisteViewModel>("ArtistePage", koffi);
+
+            vm.PausePlayCommand.Execute(null);
+            vm.NextCommand.Execute(null);
+            vm.PausePlayCommand.Execute(null);
+            Assert.Equal(PlayerState.Machine.Pause, PlayerState.State);
+            Assert.Equal(MediaPlayerState.Paused, Player.State);
+
+            // Resumed, the queue ends on its last piste; played again, that piste is the one listened to.
+            vm.PausePlayCommand.Execute(null);
+            AppHarness.WaitFor(() => PlayerState.State == PlayerState.Machine.Stop, "the end of the queue");
+            vm.PausePlayCommand.Execute(null);
+            Assert.Equal("b.wav", PlayerState.CurrentPiste.Name);
+            Assert.StartsWith("b.wav", vm.Encours);
         }
 
     }

@@ -371,15 +371,15 @@ namespace Musik.ViewModels
                 PlayerState.State = PlayerState.Machine.Starting;
 
                 // Replaying the same item resumes the existing queue instead of rebuilding it. The
-                // first playlist entry is taken as the current track, so PlaylistItems must not be
-                // empty here, because ElementAt(0) would throw.
+                // listen opened is that of the item the player is on, so it must be in PlaylistItems
+                // here, because the indexer would throw.
                 if (PlayerState.LastPlaying == item)
                 {
                     // Media already in the media list, reused it 
 
                     await CrossMediaManager.Current.Play();
 
-                    Piste p =  PlayerState.PlaylistItems.ElementAt(0).Value;
+                    Piste p =  PlayerState.PlaylistItems[CrossMediaManager.Current.Queue.Current.FileName.ToLower()];
 
                     if  (p != null)
                     {
@@ -928,7 +928,9 @@ namespace Musik.ViewModels
 
                     if (piste.GetCurrentTitre() != null)
                     {
-                        PlayerState.CurrentPlaying = piste.GetCurrentTitre();
+                        // An artist's queue keeps the artist as the item playing.
+                        if (PlayerState.CurrentPlaying?.GetType() != typeof(Artiste))
+                            PlayerState.CurrentPlaying = piste.GetCurrentTitre();
 
                         Encours = piste.Name + " ( " + piste.Streams.ToString() + " streams )";
                         PlayingName = piste.Name + " ( " + piste.Streams.ToString() + " streams )";
