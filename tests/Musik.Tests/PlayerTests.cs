@@ -296,5 +296,18 @@ namespace Musik.Tests
             Assert.StartsWith("b.wav", vm.Encours);
         }
 
+        [Fact]
+        public void APisteTappedOnPlaylistPageWhileAnotherTitrePlaysIsTheOneHeard()
+        {
+            SignedIn(-1, 10);
+            var autre = SeedTitre("x1.mp3", "x2.mp3");
+            var titre = SeedTitre("y1.mp3", "y2.mp3");
+            Open<PlaylistViewModel>("PlaylistPage", autre).PausePlayCommand.Execute(null);
+            var vm = Open<PlaylistViewModel>("PlaylistPage", titre);
+
+            vm.PlayPisteCmd.Execute(vm.Pistes[1]);
+            Assert.Equal("http://127.0.0.1/y2.mp3", Player.Queue.Current.MediaUri);
+            Assert.Equal("y2.mp3", PlayerState.CurrentPiste.Name);
+        }
     }
 }

@@ -282,9 +282,9 @@ namespace Musik.ViewModels
         {
             if ( _titre != null)
             {
-                // From Stop, the whole album is queued first so the track index below refers into
-                // it.
-                if (PlayerState.State == PlayerState.Machine.Stop)
+                // From Stop, or while another item plays, the whole album is queued first so the
+                // track index below refers into it.
+                if (PlayerState.State == PlayerState.Machine.Stop || PlayerState.CurrentPlaying != _titre)
                 {
                     await PlayAsync(_titre, false);
                 }
