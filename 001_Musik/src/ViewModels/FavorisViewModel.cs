@@ -78,6 +78,12 @@ namespace Musik.ViewModels
             ReprendreUnCoeurAlartisteCommand = new Command<Artiste>(OnReprendreUnCoeurAlartiste);
             ReprendreUnCoeurAlapisteCommand = new Command<Piste>(OnReprendreUnCoeurAlapiste);
             PlayDownloadCommand = new Command<Download>(OnPlayDownload);
+            ActiverForfaitStreamingCommand = new Command(OnActiverForfaitStreaming);
+        }
+
+        protected async void OnActiverForfaitStreaming()
+        {
+            await Application.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(PlayerState.CurrentSelected?.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
         }
 
         public override void OnAppearing()
@@ -135,6 +141,7 @@ namespace Musik.ViewModels
                         piste.ImageUrl = download.ImageUrl;
                         piste.SongUrl = download.SongUrl;
                     }
+                    PlayerState.CurrentSelected = titre;
                     // The titre is loaded first; for multi-piste titres the second call jumps to
                     // the downloaded piste.
                     await PlayAsync(titre, false);

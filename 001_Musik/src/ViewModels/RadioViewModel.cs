@@ -26,6 +26,12 @@ namespace Musik.ViewModels
             var Radios = Task.Run(() => { return ds.GetItemsAsync(false, typeof(WebRadio)); });
             WebRadios = (List<WebRadio>)Radios.Result;
             PlayCommand = new Command<WebRadio>(OnPlay);
+            ActiverForfaitStreamingCommand = new Command(OnActiverForfaitStreaming);
+        }
+
+        protected async void OnActiverForfaitStreaming()
+        {
+            await Application.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(PlayerState.CurrentSelected?.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
         }
 
         private async void OnPlay(WebRadio webradio)
