@@ -45,8 +45,8 @@ namespace Musik.ViewModels
             if (WebRadios != null)
             {
                 // Radios are laid out two per row at 105 units per row, with at least one row. For
-                // example, 5 radios give 2 rows, which is 210.
-                int i = WebRadios.Count / 2;
+                // example, 5 radios give 3 rows, which is 315.
+                int i = (WebRadios.Count + 1) / 2;
                 if (i == 0)
                 {
                     i = 1;
