@@ -18,10 +18,13 @@ namespace Musik.Tests
     public class PlayerTests : IDisposable
     {
         readonly AppHarness h = new AppHarness();
+        LocalFiles local;
+        string songs = "http://127.0.0.1/";
 
         public void Dispose()
         {
             h.Dispose();
+            local?.Dispose();
         }
 
         static IMediaManager Player => CrossMediaManager.Current;
@@ -32,12 +35,27 @@ namespace Musik.Tests
             var titre = new Titre { Name = "Mwana", IsEnabled = true, GenreName = "Rumba" };
             foreach (var file in files)
             {
-                var piste = new Piste { Name = file, SongUrl = "http://127.0.0.1/" + file };
+                var piste = new Piste { Name = file, SongUrl = songs + file };
                 piste.Add(h.Store).Wait();
                 titre.Add(piste);
             }
             h.Store.AddAsync(titre).Wait();
             return titre;
+        }
+
+        /// <summary>A titre of these pistes, served from this machine as silent WAV files of this length.</summary>
+        Titre SeedWavTitre(double seconds, params string[] files)
+        {
+            local = new LocalFiles();
+            songs = local.BaseAddress;
+            var w = new System.IO.BinaryWriter(new System.IO.MemoryStream());
+            var data = (int)(8000 * seconds);
+            // RIFF, then fmt (PCM, mono, 8000 Hz, 8000 bytes a second, 8 bits), then data.
+            w.Write("RIFF"u8); w.Write(36 + data); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
+            w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8); w.Write("data"u8); w.Write(data); w.Write(new byte[data]);
+            foreach (var file in files)
+                local.Serve(file, ((System.IO.MemoryStream)w.BaseStream).ToArray());
+            return SeedTitre(files);
         }
 
         /// <summary>A signed-in start, with a plan from now+startDays to now+endDays when given.</summary>
@@ -49,14 +67,17 @@ namespace Musik.Tests
                 h.Store.AddAsync(new StreamingForfait { UserId = user.Id, Start = DateTime.Now.AddDays(startDays.Value), End = DateTime.Now.AddDays(endDays.Value) }).Wait();
         }
 
-        /// <summary>The app starts, the catalogue loads, and the titre's page opens.</summary>
-        T Open<T>(string route, Titre titre) where T : MusikBaseViewModel
+        /// <summary>The app starts (once), the catalogue loads, and the titre's or artiste's page opens.</summary>
+        T Open<T>(string route, IxtaRo.Models.TelrovoItem item) where T : MusikBaseViewModel
         {
-            h.Start();
-            AppHarness.WaitForPage<Views.MusiquesPage>();
-            AppHarness.WaitFor(() => h.Store.Titres.ContainsKey(titre.Id), "the catalogue");
-            Shell.Current.GoToAsync(route + "?TitreId=" + titre.Id).Wait();
-            AppHarness.WaitFor(() => Phone.VisiblePage?.BindingContext is T vm && vm.Name == titre.Name, route);
+            if (Application.Current == null)
+            {
+                h.Start();
+                AppHarness.WaitForPage<Views.MusiquesPage>();
+            }
+            AppHarness.WaitFor(() => h.Store.Titres.ContainsKey(item.Id) || h.Store.Artistes.ContainsKey(item.Id), "the catalogue");
+            Shell.Current.GoToAsync(route + (item is Artiste ? "?ArtisteId=" : "?TitreId=") + item.Id).Wait();
+            AppHarness.WaitFor(() => Phone.VisiblePage?.BindingContext is T vm && vm.Name == item.Name, route);
             return (T)Phone.VisiblePage.BindingContext;
         }
 
@@ -208,6 +229,85 @@ namespace Musik.Tests
             Assert.Equal(1, taps);
             Assert.Equal(first.FluxUrl, Player.Queue.Single().MediaUri);
             Assert.Equal(first.Name, PlayerState.CurrentPlaying.Name);
+        }
+
+        [Fact]
+        public void AThreePisteTitrePlaysItsPistesInTurnEachNamedFromItsStartAndStopsAfterTheLast()
+        {
+            SignedIn(-1, 10);
+            var vm = Open<PlaylistViewModel>("PlaylistPage", SeedWavTitre(0.9, "un.wav", "deux.wav", "trois.wav"));
+            var named = new List<string>();
+            Player.MediaItemChanged += (s, e) => named.Add(vm.Encours);
+
+            vm.PausePlayCommand.Execute(null);
+            Assert.Equal("un.wav ( 0 streams )", vm.Encours);
+
+            AppHarness.WaitFor(() => PlayerState.State == PlayerState.Machine.Stop, "the end of the titre");
+            Assert.Equal(new[] { "deux.wav ( 0 streams )", "trois.wav ( 0 streams )" }, named.Skip(1));
+            Assert.Equal(MediaPlayerState.Stopped, Player.State);
+            Assert.Equal(2, Player.Queue.CurrentIndex);
+        }
+
+        [Fact]
+        public void ARadioStartedOrRestartedAfterAPisteStoresNoStreamAndIsNamed()
+        {
+            SignedIn(-1, 10);
+            var titre = SeedTitre("seul.mp3");
+            h.Store.AddAsync(new WebRadio { Name = "Radio Un", FluxUrl = "http://127.0.0.1/un.mp3" }).Wait();
+            Open<TitreViewModel>("TitrePage", titre).PausePlayCommand.Execute(null);
+            Shell.Current.GoToAsync("//RadioPage").Wait();
+            var vm = (RadioViewModel)AppHarness.WaitForPage<Views.RadioPage>().BindingContext;
+
+            // Tapped, then tapped again while it plays: 40 s each time.
+            for (var tap = 0; tap < 2; tap++)
+            {
+                vm.PlayCommand.Execute(vm.WebRadios.Single());
+                Assert.Equal("Radio Un", vm.PlayingName);
+                Forward(vm, 4);
+            }
+            System.Threading.Thread.Sleep(300);
+            Assert.Empty(StoredStreams(h.Store));
+        }
+
+        [Fact]
+        public void OnArtistePagePausePausesAfterNextAndAReplayListensToThePisteThePlayerIsOn()
+        {
+            SignedIn(-1, 10);
+            var titre = SeedWavTitre(1.5, "a.wav", "b.wav");
+            var koffi = new Artiste { Name = "Koffi" };
+            h.Store.AddAsync(koffi).Wait();
+            var contribution = new Contribution { TypeContribution = Contribution.Principal };
+            contribution.Set(koffi);
+            titre.Add(contribution);
+            h.Store.UpdateAsync(titre).Wait();
+            var vm = Open<ArtisteViewModel>("ArtistePage", koffi);
+
+            vm.PausePlayCommand.Execute(null);
+            vm.NextCommand.Execute(null);
+            vm.PausePlayCommand.Execute(null);
+            Assert.Equal(PlayerState.Machine.Pause, PlayerState.State);
+            Assert.Equal(MediaPlayerState.Paused, Player.State);
+
+            // Resumed, the queue ends on its last piste; played again, that piste is the one listened to.
+            vm.PausePlayCommand.Execute(null);
+            AppHarness.WaitFor(() => PlayerState.State == PlayerState.Machine.Stop, "the end of the queue");
+            vm.PausePlayCommand.Execute(null);
+            Assert.Equal("b.wav", PlayerState.CurrentPiste.Name);
+            Assert.StartsWith("b.wav", vm.Encours);
+        }
+
+        [Fact]
+        public void APisteTappedOnPlaylistPageWhileAnotherTitrePlaysIsTheOneHeard()
+        {
+            SignedIn(-1, 10);
+            var autre = SeedTitre("x1.mp3", "x2.mp3");
+            var titre = SeedTitre("y1.mp3", "y2.mp3");
+            Open<PlaylistViewModel>("PlaylistPage", autre).PausePlayCommand.Execute(null);
+            var vm = Open<PlaylistViewModel>("PlaylistPage", titre);
+
+            vm.PlayPisteCmd.Execute(vm.Pistes[1]);
+            Assert.Equal("http://127.0.0.1/y2.mp3", Player.Queue.Current.MediaUri);
+            Assert.Equal("y2.mp3", PlayerState.CurrentPiste.Name);
         }
     }
 }

@@ -371,15 +371,15 @@ namespace Musik.ViewModels
                 PlayerState.State = PlayerState.Machine.Starting;
 
                 // Replaying the same item resumes the existing queue instead of rebuilding it. The
-                // first playlist entry is taken as the current track, so PlaylistItems must not be
-                // empty here, because ElementAt(0) would throw.
+                // listen opened is that of the item the player is on, so it must be in PlaylistItems
+                // here, because the indexer would throw.
                 if (PlayerState.LastPlaying == item)
                 {
                     // Media already in the media list, reused it 
 
                     await CrossMediaManager.Current.Play();
 
-                    Piste p =  PlayerState.PlaylistItems.ElementAt(0).Value;
+                    Piste p =  PlayerState.PlaylistItems[CrossMediaManager.Current.Queue.Current.FileName.ToLower()];
 
                     if  (p != null)
                     {
@@ -486,6 +486,7 @@ namespace Musik.ViewModels
                         // The indexer is used here instead of Add, so reconnecting to the same
                         // radio overwrites its entry.
                         PlayerState.PlaylistItems[mi.FileName.ToLower()] = piste;
+                        StartNewStream(piste);
 
 
                     PlayerState.LastMediaItem = mi;
@@ -494,9 +495,13 @@ namespace Musik.ViewModels
                     }
 
                     // The player may announce the first item before the map above is filled, so its
-                    // listen is opened here, as for a replay.
+                    // listen is opened and named here, as for a replay.
                     if (item.GetType() != typeof(WebRadio) && PlayerState.PlaylistItems.Count > 0)
-                        StartNewStream(PlayerState.PlaylistItems.ElementAt(0).Value);
+                    {
+                        Piste p = PlayerState.PlaylistItems.ElementAt(0).Value;
+                        StartNewStream(p);
+                        Encours = p.Name + " ( " + p.Streams.ToString() + " streams )";
+                    }
                     }
 
 
@@ -847,8 +852,8 @@ namespace Musik.ViewModels
 
         /// <summary>
         /// This closes the previous listen by saving its Stream record, then opens a new one for
-        /// this track. A Stream record is only created for a signed-in user, so anonymous listens
-        /// are never recorded.
+        /// this track. A Stream record is only created for a signed-in user and a piste of a titre,
+        /// so anonymous listens and radios are never recorded.
         /// </summary>
         void StartNewStream(Piste piste)
 
@@ -864,6 +869,7 @@ namespace Musik.ViewModels
                 {
                     return await ds.UpdateAsync(updatestream);
                 });
+                PlayerState.CurrentStream = null;
 
             }
 
@@ -874,7 +880,7 @@ namespace Musik.ViewModels
             task.Wait();
             PlayerState.CurrentPiste.Streams = task.Result;
 
-            if (TelrovoDataStore.CurrentUser != null)
+            if (TelrovoDataStore.CurrentUser != null && piste.GetCurrentTitre() != null)
             {
 
                 PlayerState.CurrentStream = new Stream()
@@ -922,7 +928,9 @@ namespace Musik.ViewModels
 
                     if (piste.GetCurrentTitre() != null)
                     {
-                        PlayerState.CurrentPlaying = piste.GetCurrentTitre();
+                        // An artist's queue keeps the artist as the item playing.
+                        if (PlayerState.CurrentPlaying?.GetType() != typeof(Artiste))
+                            PlayerState.CurrentPlaying = piste.GetCurrentTitre();
 
                         Encours = piste.Name + " ( " + piste.Streams.ToString() + " streams )";
                         PlayingName = piste.Name + " ( " + piste.Streams.ToString() + " streams )";

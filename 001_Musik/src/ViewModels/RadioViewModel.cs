@@ -26,6 +26,12 @@ namespace Musik.ViewModels
             var Radios = Task.Run(() => { return ds.GetItemsAsync(false, typeof(WebRadio)); });
             WebRadios = (List<WebRadio>)Radios.Result;
             PlayCommand = new Command<WebRadio>(OnPlay);
+            ActiverForfaitStreamingCommand = new Command(OnActiverForfaitStreaming);
+        }
+
+        protected async void OnActiverForfaitStreaming()
+        {
+            await Application.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(PlayerState.CurrentSelected?.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
         }
 
         private async void OnPlay(WebRadio webradio)
@@ -39,8 +45,8 @@ namespace Musik.ViewModels
             if (WebRadios != null)
             {
                 // Radios are laid out two per row at 105 units per row, with at least one row. For
-                // example, 5 radios give 2 rows, which is 210.
-                int i = WebRadios.Count / 2;
+                // example, 5 radios give 3 rows, which is 315.
+                int i = (WebRadios.Count + 1) / 2;
                 if (i == 0)
                 {
                     i = 1;
