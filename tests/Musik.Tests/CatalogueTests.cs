@@ -95,6 +95,7 @@ namespace Musik.Tests
         {
             var row = All(page).OfType<CollectionView>().First(c => c.ItemsSource == items);
             var card = (View)row.ItemTemplate.CreateContent();
+            row.AddLogicalChild(card);
             card.BindingContext = item;
             var image = All(card).OfType<View>().First(v => v.GestureRecognizers.Count > 0);
             ((TapGestureRecognizer)image.GestureRecognizers[0]).SendTapped(image);
@@ -215,6 +216,18 @@ namespace Musik.Tests
 
             vm.PlayCommand.Execute(vm.Titres.First(t => t.Name == "Bolingo"));
             Assert.Equal(bolingo.Id, ((PlaylistViewModel)AppHarness.WaitForPage<PlaylistPage>().BindingContext).TitreId);
+        }
+
+        [Fact]
+        public void ASameArtisteCardOpensItsTitre()
+        {
+            StartOnMusiques();
+            var page = Open<TitrePage>("TitrePage?TitreId=" + mwana.Id);
+            var vm = (TitreViewModel)page.BindingContext;
+            AppHarness.WaitFor(() => vm.DuMemeArtiste?.Count == 1, "the same artiste's titres");
+            TapCard(page, vm.DuMemeArtiste, vm.DuMemeArtiste[0]);
+            AppHarness.WaitFor(() => Phone.VisiblePage != page, "the card's page");
+            Assert.Equal(bolingo.Id, ((TitreViewModel)Phone.VisiblePage.BindingContext).TitreId);
         }
 
         [Fact]

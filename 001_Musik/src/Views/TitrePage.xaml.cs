@@ -12,6 +12,7 @@ namespace Musik.Views
         public TitrePage()
         {
             InitializeComponent();
+            DuMemeArtisteView.ItemTemplate = CreateTitreTemplate();
 
             // The view model gets this page, and the same instance serves as binding context and
             // as the target of every forwarded event.
