@@ -35,8 +35,8 @@ namespace Musik.Tests
 
         /// <summary>
         /// Stored before the start: Mwana (1 piste, Koffi featuring Fally, not worldwide), Bolingo (2 pistes,
-        /// Koffi, worldwide), genres Rumba (HasTitres) and Ndombolo, a radio, the ranking Bolingo then Mwana,
-        /// and a signed-in Ana.
+        /// Koffi, worldwide), Inédit (Koffi's newest, not yet released), genres Rumba (HasTitres) and
+        /// Ndombolo, a radio, the ranking Bolingo then Mwana, and a signed-in Ana.
         /// </summary>
         void Seed()
         {
@@ -64,6 +64,12 @@ namespace Musik.Tests
             bolingo.Add(Contrib(koffi, Contribution.Principal));
             ds.AddAsync(mwana).Wait();
             ds.AddAsync(bolingo).Wait();
+            var p4 = new Piste { Name = "Inédit", SongUrl = "http://127.0.0.1:9/inedit.mp3" };
+            p4.Add(ds).Wait();
+            var inedit = new Titre { Name = "Inédit", GenreName = "Rumba", DateOfRelease = new DateTime(2030, 1, 1) };
+            inedit.Add(p4);
+            inedit.Add(Contrib(koffi, Contribution.Principal));
+            ds.AddAsync(inedit).Wait();
             ds.AddAsync(new Genre { Name = "Rumba", HasTitres = true }).Wait();
             ds.AddAsync(new Genre { Name = "Ndombolo" }).Wait();
             ds.AddAsync(radio = new WebRadio { Name = "Top Congo", FluxUrl = "http://127.0.0.1:9/topcongo" }).Wait();
@@ -216,6 +222,18 @@ namespace Musik.Tests
 
             vm.PlayCommand.Execute(vm.Titres.First(t => t.Name == "Bolingo"));
             Assert.Equal(bolingo.Id, ((PlaylistViewModel)AppHarness.WaitForPage<PlaylistPage>().BindingContext).TitreId);
+        }
+
+        [Fact]
+        public void MusiquesSkipsTheUnreleasedTitreAndPutsANewReleaseFirst()
+        {
+            var vm = StartOnMusiques();
+            // As SortiePage saves a release: kept in the catalogue, Musiques refreshed on its next appearance.
+            h.Store.AddAsync(new Titre { Name = "Sorozo", IsEnabled = true, GenreName = "Rumba", DateOfRelease = new DateTime(2022, 1, 1) }).Wait();
+            App.RefreshMusiquesPage = true;
+            Open<RadioPage>("//RadioPage");
+            Open<MusiquesPage>("//MusiquesPage");
+            Assert.Equal(new[] { "Sorozo", "Bolingo", "Mwana" }, vm.TitresRecents.Select(t => t.Name));
         }
 
         [Fact]

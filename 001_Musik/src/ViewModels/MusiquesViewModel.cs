@@ -110,7 +110,8 @@ namespace Musik.ViewModels
                     {
                         if (!TitresRecents.Contains(t) && t.IsEnabled)
                             TitresRecents.Insert(i, t);
-                        i++;
+                        if (t.IsEnabled)
+                            i++;
                     }
                     
                 }
