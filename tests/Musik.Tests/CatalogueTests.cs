@@ -4,6 +4,7 @@ using System.Linq;
 using IxtaRo.Models;
 using IxtaRo.Services;
 using MediaManager;
+using Musik.Helpers;
 using Musik.Models;
 using Musik.Services;
 using Musik.ViewModels;
@@ -220,6 +221,10 @@ namespace Musik.Tests
             Assert.Contains("2 titre(s)", text);
             Assert.Contains("/artiste/" + koffi.Id + ".link", text);
 
+            vm.PausePlayCommand.Execute(null);
+            AppHarness.WaitFor(() => PlayerState.State == PlayerState.Machine.Playing, "the artiste's titres playing");
+            Assert.Equal(new[] { "b1.mp3", "b2.mp3", "mwana.mp3" }, CrossMediaManager.Current.Queue.Select(m => m.FileName).OrderBy(n => n));
+
             vm.PlayCommand.Execute(vm.Titres.First(t => t.Name == "Bolingo"));
             Assert.Equal(bolingo.Id, ((PlaylistViewModel)AppHarness.WaitForPage<PlaylistPage>().BindingContext).TitreId);
         }
@@ -316,7 +321,7 @@ namespace Musik.Tests
             Seed();
             var ds = h.Store;
             TelrovoDataStore.CurrentUser = ds.GetUserAsync("ana@example.com").Result;
-            ds.AddAsync(new Titre { Name = "Sans pistes", ArtistesId = new List<string> { fally.Id }, PistesId = new List<string> { "inconnue" } }).Wait();
+            ds.AddAsync(new Titre { Name = "Sans pistes", IsEnabled = true, ArtistesId = new List<string> { fally.Id }, PistesId = new List<string> { "inconnue" } }).Wait();
             ds.AddAsync(new Coeur { UserId = user.Id, Type = "Titre", ObjectId = bolingo.Id }).Wait();
             ds.AddAsync(new Coeur { UserId = "autre", Type = "Titre", ObjectId = mwana.Id }).Wait();
             ds.AddAsync(new Download { UserId = "autre", TitreId = mwana.Id }).Wait();

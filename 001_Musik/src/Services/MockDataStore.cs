@@ -273,8 +273,8 @@ namespace Musik.Services
 
         /// <summary>
         /// Charge tout le catalogue et le relie : chaque titre reçoit ses pistes, chaque artiste
-        /// les titres auxquels il contribue, chaque élément aimé par l'utilisateur courant son
-        /// coeur ; avec vm, remplit les rangées de la page Musiques.
+        /// les titres en ligne auxquels il contribue, chaque élément aimé par l'utilisateur
+        /// courant son coeur ; avec vm, remplit les rangées de la page Musiques.
         /// </summary>
         public async Task<bool> LoadEntites(MusiquesViewModel vm)
         {
@@ -303,7 +303,7 @@ namespace Musik.Services
                     }
                     foreach (var id in ArtistesDe(titre))
                     {
-                        if (artistes.TryGetValue(id, out var artiste))
+                        if (titre.IsEnabled && artistes.TryGetValue(id, out var artiste))
                             artiste.Add(titre);
                     }
                 }
