@@ -254,6 +254,22 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void ALinkThenBackToMusiquesShowsEachTitreOnce()
+        {
+            var vm = StartOnMusiques();
+            Application.Current.SendOnAppLinkRequestReceived(new Uri("https://musik.telrovo.example/titre/" + mwana.Id + ".link"));
+            var titre = (TitreViewModel)AppHarness.WaitForPage<TitrePage>().BindingContext;
+            AppHarness.WaitFor(() => titre.Name == "Mwana", "the titre, after the catalogue's reload");
+            Open<MusiquesPage>("//MusiquesPage");
+            Assert.Equal(new[] { "Bolingo", "Mwana" }, vm.TitresRecents.Select(t => t.Name));
+            Assert.Equal(new[] { "Bolingo", "Mwana" }, vm.PlusEcouteesList.Select(t => t.Name));
+            Assert.Equal(new[] { "Mwana" }, vm.TelrovoMusikOriginals.Select(t => t.Name));
+            Assert.Equal(2, vm.ArtistesList.Count);
+            Assert.Equal(2, vm.GetGenreCollection("Rumba").Count);
+            Assert.Equal(2, vm.ArtistesList.Single(a => a.Name == "Koffi").GetTitres().Count);
+        }
+
+        [Fact]
         public void ARadioTappedPlaysItsStream()
         {
             StartOnMusiques();

@@ -15,6 +15,7 @@ using IxtaRo.Models;
 using IxtaRo.Services;
 using Musik.Models;
 using Musik.ViewModels;
+using Newtonsoft.Json;
 using Xamarin.Forms;
 
 namespace Musik.Services
@@ -293,6 +294,9 @@ namespace Musik.Services
                     downloads = (await LoadAsync<Download>()).Where(d => d.UserId == CurrentUser.Id).ToList();
                     await GetStreamingForfait(CurrentUser.Id);
                 }
+                pistes = Reprendre(Pistes, pistes);
+                titres = Reprendre(Titres, titres);
+                artistes = Reprendre(Artistes, artistes);
 
                 foreach (var titre in titres.Values)
                 {
@@ -303,7 +307,7 @@ namespace Musik.Services
                     }
                     foreach (var id in ArtistesDe(titre))
                     {
-                        if (titre.IsEnabled && artistes.TryGetValue(id, out var artiste))
+                        if (titre.IsEnabled && artistes.TryGetValue(id, out var artiste) && !artiste.GetTitres().Contains(titre))
                             artiste.Add(titre);
                     }
                 }
@@ -353,6 +357,19 @@ namespace Musik.Services
 
             }
             return false;
+        }
+
+        // Un élément déjà chargé reste le même objet, que les rangées de la page Musiques
+        // comparent, et reprend les valeurs lues.
+        private static Dictionary<string, T> Reprendre<T>(Dictionary<string, T> charges, Dictionary<string, T> lus) where T : TelrovoItem
+        {
+            return lus.Values.ToDictionary(lu => lu.Id, lu =>
+            {
+                if (!charges.TryGetValue(lu.Id, out var charge))
+                    return lu;
+                JsonConvert.PopulateObject(JsonConvert.SerializeObject(lu), charge, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+                return charge;
+            });
         }
 
         private static void Ajouter<T>(ObservableCollection<T> rangee, IEnumerable<T> items, Action<T> add)
