@@ -4,6 +4,7 @@ using System.Linq;
 using IxtaRo.Models;
 using IxtaRo.Services;
 using MediaManager;
+using Musik.Helpers;
 using Musik.Models;
 using Musik.Services;
 using Musik.ViewModels;
@@ -35,8 +36,8 @@ namespace Musik.Tests
 
         /// <summary>
         /// Stored before the start: Mwana (1 piste, Koffi featuring Fally, not worldwide), Bolingo (2 pistes,
-        /// Koffi, worldwide), genres Rumba (HasTitres) and Ndombolo, a radio, the ranking Bolingo then Mwana,
-        /// and a signed-in Ana.
+        /// Koffi, worldwide), Inédit (Koffi's newest, not yet released), genres Rumba (HasTitres) and
+        /// Ndombolo, a radio, the ranking Bolingo then Mwana, and a signed-in Ana.
         /// </summary>
         void Seed()
         {
@@ -64,6 +65,12 @@ namespace Musik.Tests
             bolingo.Add(Contrib(koffi, Contribution.Principal));
             ds.AddAsync(mwana).Wait();
             ds.AddAsync(bolingo).Wait();
+            var p4 = new Piste { Name = "Inédit", SongUrl = "http://127.0.0.1:9/inedit.mp3" };
+            p4.Add(ds).Wait();
+            var inedit = new Titre { Name = "Inédit", GenreName = "Rumba", DateOfRelease = new DateTime(2030, 1, 1) };
+            inedit.Add(p4);
+            inedit.Add(Contrib(koffi, Contribution.Principal));
+            ds.AddAsync(inedit).Wait();
             ds.AddAsync(new Genre { Name = "Rumba", HasTitres = true }).Wait();
             ds.AddAsync(new Genre { Name = "Ndombolo" }).Wait();
             ds.AddAsync(radio = new WebRadio { Name = "Top Congo", FluxUrl = "http://127.0.0.1:9/topcongo" }).Wait();
@@ -95,6 +102,7 @@ namespace Musik.Tests
         {
             var row = All(page).OfType<CollectionView>().First(c => c.ItemsSource == items);
             var card = (View)row.ItemTemplate.CreateContent();
+            row.AddLogicalChild(card);
             card.BindingContext = item;
             var image = All(card).OfType<View>().First(v => v.GestureRecognizers.Count > 0);
             ((TapGestureRecognizer)image.GestureRecognizers[0]).SendTapped(image);
@@ -213,8 +221,52 @@ namespace Musik.Tests
             Assert.Contains("2 titre(s)", text);
             Assert.Contains("/artiste/" + koffi.Id + ".link", text);
 
+            vm.PausePlayCommand.Execute(null);
+            AppHarness.WaitFor(() => PlayerState.State == PlayerState.Machine.Playing, "the artiste's titres playing");
+            Assert.Equal(new[] { "b1.mp3", "b2.mp3", "mwana.mp3" }, CrossMediaManager.Current.Queue.Select(m => m.FileName).OrderBy(n => n));
+
             vm.PlayCommand.Execute(vm.Titres.First(t => t.Name == "Bolingo"));
             Assert.Equal(bolingo.Id, ((PlaylistViewModel)AppHarness.WaitForPage<PlaylistPage>().BindingContext).TitreId);
+        }
+
+        [Fact]
+        public void MusiquesSkipsTheUnreleasedTitreAndPutsANewReleaseFirst()
+        {
+            var vm = StartOnMusiques();
+            // As SortiePage saves a release: kept in the catalogue, Musiques refreshed on its next appearance.
+            h.Store.AddAsync(new Titre { Name = "Sorozo", IsEnabled = true, GenreName = "Rumba", DateOfRelease = new DateTime(2022, 1, 1) }).Wait();
+            App.RefreshMusiquesPage = true;
+            Open<RadioPage>("//RadioPage");
+            Open<MusiquesPage>("//MusiquesPage");
+            Assert.Equal(new[] { "Sorozo", "Bolingo", "Mwana" }, vm.TitresRecents.Select(t => t.Name));
+        }
+
+        [Fact]
+        public void ASameArtisteCardOpensItsTitre()
+        {
+            StartOnMusiques();
+            var page = Open<TitrePage>("TitrePage?TitreId=" + mwana.Id);
+            var vm = (TitreViewModel)page.BindingContext;
+            AppHarness.WaitFor(() => vm.DuMemeArtiste?.Count == 1, "the same artiste's titres");
+            TapCard(page, vm.DuMemeArtiste, vm.DuMemeArtiste[0]);
+            AppHarness.WaitFor(() => Phone.VisiblePage != page, "the card's page");
+            Assert.Equal(bolingo.Id, ((TitreViewModel)Phone.VisiblePage.BindingContext).TitreId);
+        }
+
+        [Fact]
+        public void ALinkThenBackToMusiquesShowsEachTitreOnce()
+        {
+            var vm = StartOnMusiques();
+            Application.Current.SendOnAppLinkRequestReceived(new Uri("https://musik.telrovo.example/titre/" + mwana.Id + ".link"));
+            var titre = (TitreViewModel)AppHarness.WaitForPage<TitrePage>().BindingContext;
+            AppHarness.WaitFor(() => titre.Name == "Mwana", "the titre, after the catalogue's reload");
+            Open<MusiquesPage>("//MusiquesPage");
+            Assert.Equal(new[] { "Bolingo", "Mwana" }, vm.TitresRecents.Select(t => t.Name));
+            Assert.Equal(new[] { "Bolingo", "Mwana" }, vm.PlusEcouteesList.Select(t => t.Name));
+            Assert.Equal(new[] { "Mwana" }, vm.TelrovoMusikOriginals.Select(t => t.Name));
+            Assert.Equal(2, vm.ArtistesList.Count);
+            Assert.Equal(2, vm.GetGenreCollection("Rumba").Count);
+            Assert.Equal(2, vm.ArtistesList.Single(a => a.Name == "Koffi").GetTitres().Count);
         }
 
         [Fact]
@@ -285,7 +337,7 @@ namespace Musik.Tests
             Seed();
             var ds = h.Store;
             TelrovoDataStore.CurrentUser = ds.GetUserAsync("ana@example.com").Result;
-            ds.AddAsync(new Titre { Name = "Sans pistes", ArtistesId = new List<string> { fally.Id }, PistesId = new List<string> { "inconnue" } }).Wait();
+            ds.AddAsync(new Titre { Name = "Sans pistes", IsEnabled = true, ArtistesId = new List<string> { fally.Id }, PistesId = new List<string> { "inconnue" } }).Wait();
             ds.AddAsync(new Coeur { UserId = user.Id, Type = "Titre", ObjectId = bolingo.Id }).Wait();
             ds.AddAsync(new Coeur { UserId = "autre", Type = "Titre", ObjectId = mwana.Id }).Wait();
             ds.AddAsync(new Download { UserId = "autre", TitreId = mwana.Id }).Wait();
