@@ -359,32 +359,29 @@ namespace MediaManager
         void Tick()
         {
             TimeSpan position;
-            IMediaItem finished = null, next = null;
+            IMediaItem finished = null;
+            int next = 0;
             lock (_lock)
             {
                 if (_state != MediaPlayerState.Playing)
                     return;
                 AdvanceLocked();
                 position = _position;
-                // At the end of a known length, the next item plays from zero, or the player stops after the last.
+                // At the end of a known length, the player stops; the next item, if any, plays from zero.
                 if (Queue.Current.Duration > TimeSpan.Zero && position >= Queue.Current.Duration)
                 {
                     finished = Queue.Current;
+                    next = Queue.CurrentIndex + 1;
                     SetStateLocked(MediaPlayerState.Stopped);
-                    if (Queue.CurrentIndex + 1 < Queue.Count)
-                    {
-                        Queue.CurrentIndex = Queue.CurrentIndex + 1;
-                        next = Queue.Current;
-                        SetStateLocked(MediaPlayerState.Playing);
-                    }
                 }
             }
             if (finished == null)
+            {
                 PositionChanged?.Invoke(this, new PositionChangedEventArgs(position));
-            else
-                MediaItemFinished?.Invoke(this, new MediaItemEventArgs(finished));
-            if (next != null)
-                MediaItemChanged?.Invoke(this, new MediaItemEventArgs(next));
+                return;
+            }
+            MediaItemFinished?.Invoke(this, new MediaItemEventArgs(finished));
+            PlayQueueItem(next);
         }
 
         static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
