@@ -27,7 +27,7 @@ namespace Musik.Tests
 
         public void Dispose() => h.Dispose();
 
-        static Contribution Contrib(Artiste a, string type)
+        internal static Contribution Contrib(Artiste a, string type)
         {
             var c = new Contribution { TypeContribution = type };
             c.Set(a);
@@ -101,9 +101,7 @@ namespace Musik.Tests
         static void TapCard(Page page, System.Collections.IEnumerable items, TelrovoItem item)
         {
             var row = All(page).OfType<CollectionView>().First(c => c.ItemsSource == items);
-            var card = (View)row.ItemTemplate.CreateContent();
-            row.AddLogicalChild(card);
-            card.BindingContext = item;
+            var card = ((IElementController)row).LogicalChildren.OfType<View>().First(c => c.BindingContext == item);
             var image = All(card).OfType<View>().First(v => v.GestureRecognizers.Count > 0);
             ((TapGestureRecognizer)image.GestureRecognizers[0]).SendTapped(image);
         }

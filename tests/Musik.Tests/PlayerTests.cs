@@ -276,9 +276,7 @@ namespace Musik.Tests
             var titre = SeedWavTitre(1.5, "a.wav", "b.wav");
             var koffi = new Artiste { Name = "Koffi" };
             h.Store.AddAsync(koffi).Wait();
-            var contribution = new Contribution { TypeContribution = Contribution.Principal };
-            contribution.Set(koffi);
-            titre.Add(contribution);
+            titre.Add(CatalogueTests.Contrib(koffi, Contribution.Principal));
             h.Store.UpdateAsync(titre).Wait();
             var vm = Open<ArtisteViewModel>("ArtistePage", koffi);
 
