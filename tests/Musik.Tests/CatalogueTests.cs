@@ -240,6 +240,24 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void AfterAReloadAnArtisteAndATitreKeepOnlyTheLinksReadAgain()
+        {
+            StartOnMusiques();
+            var b = h.Store.Titres[bolingo.Id];
+            b.IsEnabled = false;
+            h.Store.UpdateAsync(b).Wait();
+            var m = h.Store.Titres[mwana.Id];
+            m.PistesId.Clear();
+            h.Store.UpdateAsync(m).Wait();
+            // The artiste's link reloads the catalogue before the page shows it.
+            Application.Current.SendOnAppLinkRequestReceived(new Uri("https://musik.telrovo.example/artiste/" + koffi.Id + ".link"));
+            var vm = (ArtisteViewModel)AppHarness.WaitForPage<ArtistePage>().BindingContext;
+            AppHarness.WaitFor(() => vm.Name == "Koffi", "the artiste, after the catalogue's reload");
+            Assert.Equal(new[] { "Mwana" }, vm.Titres.Select(t => t.Name));
+            Assert.Empty(m.GetPistes());
+        }
+
+        [Fact]
         public void ASameArtisteCardOpensItsTitre()
         {
             StartOnMusiques();
@@ -286,8 +304,9 @@ namespace Musik.Tests
             var ds = h.Store;
             ds.AddAsync(new Coeur { UserId = user.Id, Type = "Artiste", ObjectId = fally.Id }).Wait();
             ds.AddAsync(new Coeur { UserId = user.Id, Type = "Piste", ObjectId = p1.Id }).Wait();
-            var local = System.IO.Path.Combine(h.Folder, "home", "Music", "mwana.mp3");
-            ds.AddAsync(new Download { UserId = user.Id, TitreId = mwana.Id, PisteId = p1.Id, Name = "Mwana", SongUrl = local, IsComplete = true }).Wait();
+            var local = System.IO.Path.Combine(h.Folder, "home", "Music", "b1.mp3");
+            ds.AddAsync(new Download { UserId = user.Id, TitreId = bolingo.Id, PisteId = p2.Id, Name = "Bolingo 1", SongUrl = local, IsComplete = true }).Wait();
+            ds.AddAsync(new Download { UserId = user.Id, TitreId = bolingo.Id, PisteId = p3.Id, Name = "Bolingo 2", SongUrl = local + "2", IsComplete = true }).Wait();
             h.Start();
             AppHarness.WaitForPage<MusiquesPage>();
             AppHarness.WaitFor(() => h.Store.FavorisArtistes.Count == 1, "the catalogue");
@@ -295,15 +314,18 @@ namespace Musik.Tests
             var vm = (FavorisViewModel)Open<FavorisPage>("//FavorisPage").BindingContext;
             Assert.Equal(new[] { "Fally" }, vm.ArtistesList.Select(a => a.Name));
             Assert.Equal(new[] { "Mwana" }, vm.PistesList.Select(p => p.Name));
-            Assert.Equal(new[] { local }, vm.DownloadsList.Select(d => d.SongUrl));
+            Assert.Equal(new[] { local, local + "2" }, vm.DownloadsList.Select(d => d.SongUrl).OrderBy(u => u));
             Assert.Empty(vm.TitresList);
 
             vm.ReprendreUnCoeurAlartisteCommand.Execute(vm.ArtistesList[0]);
             AppHarness.WaitFor(() => vm.ArtistesList.Count == 0, "the row removed");
             Assert.DoesNotContain(StoredCoeurs(), c => c.ObjectId == fally.Id);
 
-            vm.PlayDownloadCommand.Execute(vm.DownloadsList[0]);
-            AppHarness.WaitFor(() => CrossMediaManager.Current.Queue.Current?.MediaUri == local, "the local file playing");
+            // The second piste's download, then the first's of the same titre: each plays its own file.
+            vm.PlayDownloadCommand.Execute(vm.DownloadsList.Single(d => d.Name == "Bolingo 2"));
+            AppHarness.WaitFor(() => CrossMediaManager.Current.Queue.Current?.MediaUri == local + "2", "the second file playing");
+            vm.PlayDownloadCommand.Execute(vm.DownloadsList.Single(d => d.Name == "Bolingo 1"));
+            AppHarness.WaitFor(() => CrossMediaManager.Current.Queue.Current?.MediaUri == local, "the first file playing");
         }
 
         [Fact]

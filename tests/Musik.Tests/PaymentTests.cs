@@ -236,6 +236,19 @@ namespace Musik.Tests
             Assert.IsType<TitrePage>(Phone.VisiblePage);
         }
 
+        [Fact]
+        public void ASingleOpenedThroughItsLinkIsPricedAsTheLabelSays()
+        {
+            StartSignedIn(balance: 150);
+            Application.Current.SendOnAppLinkRequestReceived(new Uri("https://musik.telrovo.example/playlist/" + titre.Id + ".link"));
+            var vm = (PlaylistViewModel)AppHarness.WaitForPage<PlaylistPage>().BindingContext;
+            AppHarness.WaitFor(() => vm.DownloadToggled == "Télécharger le maxi-single", "the playlist");
+            vm.IsDownloadToggled = true;
+            AppHarness.WaitForPage<ActiverTelechargementPage>();
+            Assert.Empty(Journal());
+            Assert.Equal(150, h.Store.GetCurrentUserSolde().Result);
+        }
+
         [Theory]
         [InlineData("40", false, "Le montant saisi est inférieur à 50 FCFA", 500)]
         [InlineData("600", false, "Le montant saisi est supérieur au solde", 500)]

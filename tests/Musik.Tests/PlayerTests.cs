@@ -263,6 +263,7 @@ namespace Musik.Tests
             {
                 vm.PlayCommand.Execute(vm.WebRadios.Single());
                 Assert.Equal("Radio Un", vm.PlayingName);
+                Assert.StartsWith("Radio Un", vm.Encours);
                 Forward(vm, 4);
             }
             System.Threading.Thread.Sleep(300);

@@ -297,6 +297,11 @@ namespace Musik.Services
                 pistes = Reprendre(Pistes, pistes);
                 titres = Reprendre(Titres, titres);
                 artistes = Reprendre(Artistes, artistes);
+                // Un élément repris ne garde que les liens lus cette fois.
+                foreach (var titre in titres.Values)
+                    titre.GetPistes().Clear();
+                foreach (var artiste in artistes.Values)
+                    artiste.GetTitres().Clear();
 
                 foreach (var titre in titres.Values)
                 {

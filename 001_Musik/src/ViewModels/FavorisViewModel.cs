@@ -142,6 +142,8 @@ namespace Musik.ViewModels
                         piste.SongUrl = download.SongUrl;
                     }
                     PlayerState.CurrentSelected = titre;
+                    // The titre is queued again, so the download's addresses are the ones played.
+                    PlayerState.LastPlaying = null;
                     // The titre is loaded first; for multi-piste titres the second call jumps to
                     // the downloaded piste.
                     await PlayAsync(titre, false);

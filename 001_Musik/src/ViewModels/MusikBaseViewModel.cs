@@ -487,6 +487,7 @@ namespace Musik.ViewModels
                         // radio overwrites its entry.
                         PlayerState.PlaylistItems[mi.FileName.ToLower()] = piste;
                         StartNewStream(piste);
+                        Encours = piste.Name;
 
 
                     PlayerState.LastMediaItem = mi;

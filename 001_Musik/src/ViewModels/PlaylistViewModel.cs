@@ -312,9 +312,7 @@ namespace Musik.ViewModels
                 {
                     nbpistes = l.Count();
                 }
-                // The price tier uses nbpistes > 1 here, while the label uses >= 1. A single track
-                // therefore gets no tier and montant stays 0.
-                if (nbpistes > 1 && nbpistes <= 3)
+                if (nbpistes >= 1 && nbpistes <= 3)
                 {
                     montant = ds.Tarifs.MaxiSingle;
                 }
@@ -329,7 +327,7 @@ namespace Musik.ViewModels
 
                 if (nbpistes > 0 && TelrovoDataStore.CurrentUser != null && ds.Tarifs != null)
                 {
-                    if (nbpistes > 1 && nbpistes <= 3)
+                    if (nbpistes >= 1 && nbpistes <= 3)
                     {
                         montant = ds.Tarifs.MaxiSingle;
                     }
