@@ -243,6 +243,7 @@ namespace Musik.Tests
         public void AfterAReloadAnArtisteAndATitreKeepOnlyTheLinksReadAgain()
         {
             StartOnMusiques();
+            AppHarness.WaitFor(() => h.Store.Artistes.TryGetValue(koffi.Id, out var k) && k.GetTitres().Count == 2, "the catalogue");
             var b = h.Store.Titres[bolingo.Id];
             b.IsEnabled = false;
             h.Store.UpdateAsync(b).Wait();
