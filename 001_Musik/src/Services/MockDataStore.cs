@@ -298,13 +298,12 @@ namespace Musik.Services
                 titres = Reprendre(Titres, titres);
                 artistes = Reprendre(Artistes, artistes);
                 // Un élément repris ne garde que les liens lus cette fois.
-                foreach (var titre in titres.Values)
-                    titre.GetPistes().Clear();
                 foreach (var artiste in artistes.Values)
                     artiste.GetTitres().Clear();
 
                 foreach (var titre in titres.Values)
                 {
+                    titre.GetPistes().Clear();
                     foreach (var id in (titre.PistesId ?? new List<string>()).ToList())
                     {
                         if (pistes.TryGetValue(id, out var piste))
@@ -312,7 +311,7 @@ namespace Musik.Services
                     }
                     foreach (var id in ArtistesDe(titre))
                     {
-                        if (titre.IsEnabled && artistes.TryGetValue(id, out var artiste) && !artiste.GetTitres().Contains(titre))
+                        if (titre.IsEnabled && artistes.TryGetValue(id, out var artiste))
                             artiste.Add(titre);
                     }
                 }
