@@ -87,6 +87,17 @@ namespace Musik.Tests
                 vm.ForwardCommand.Execute(null);
         }
 
+        /// <summary>Plays 20 s, still playing, then steps past 25 s, where the rights check stops the player.</summary>
+        static void PlayUntilTheRightsCheckStops(MusikBaseViewModel vm)
+        {
+            vm.PausePlayCommand.Execute(null);
+            Forward(vm, 2);
+            Assert.Equal(MediaPlayerState.Playing, Player.State);
+            Forward(vm, 1);
+            AppHarness.WaitFor(() => Player.State == MediaPlayerState.Stopped, "the stop");
+            Assert.Equal(PlayerState.Machine.Stop, PlayerState.State);
+        }
+
         static List<Stream> StoredStreams(Services.MockDataStore ds) =>
             ((IEnumerable<Stream>)ds.GetItemsAsync(false, typeof(Stream)).Result).ToList();
 
@@ -163,13 +174,7 @@ namespace Musik.Tests
             var vm = Open<TitreViewModel>("TitrePage", titre);
             Assert.Null(TelrovoDataStore.CurrentUser);
 
-            vm.PausePlayCommand.Execute(null);
-            Forward(vm, 2);
-            Assert.Equal(MediaPlayerState.Playing, Player.State);
-            Forward(vm, 1);
-
-            AppHarness.WaitFor(() => Player.State == MediaPlayerState.Stopped, "the stop");
-            Assert.Equal(PlayerState.Machine.Stop, PlayerState.State);
+            PlayUntilTheRightsCheckStops(vm);
             Assert.False(vm.ShowForfaitView);
             Assert.StartsWith("Vous n'êtes pas identifié", vm.Encours);
             Assert.Empty(StoredStreams(h.Store));
@@ -185,13 +190,7 @@ namespace Musik.Tests
             var titre = SeedTitre("seul.mp3");
             var vm = Open<TitreViewModel>("TitrePage", titre);
 
-            vm.PausePlayCommand.Execute(null);
-            Forward(vm, 2);
-            Assert.Equal(MediaPlayerState.Playing, Player.State);
-            Forward(vm, 1);
-
-            AppHarness.WaitFor(() => Player.State == MediaPlayerState.Stopped, "the stop");
-            Assert.Equal(PlayerState.Machine.Stop, PlayerState.State);
+            PlayUntilTheRightsCheckStops(vm);
             Assert.True(vm.ShowForfaitView);
             // A listen stopped by the check is not counted, even when a step jumps past 30 s.
             Assert.Equal(0, PlayerState.CurrentPiste.Streams);
