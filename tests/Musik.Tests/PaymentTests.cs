@@ -211,6 +211,17 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void ADownloadWhoseSongCannotBeWrittenBooksNothing()
+        {
+            StartSignedIn(balance: 1000);
+            // A folder holding a file stands where the song goes, so the phone cannot write it.
+            Directory.CreateDirectory(Path.Combine(h.Folder, "home", "Music", "Brisano", titre.GetPistes().Single().Id + ".mp3", "x"));
+            OpenTitre().IsDownloadToggled = true;
+            Assert.Equal(1000, h.Store.GetCurrentUserSolde().Result);
+            Assert.Empty(h.Store.Downloads);
+        }
+
+        [Fact]
         public void WithoutBalanceADownloadIsBoughtThroughAirtel()
         {
             StartSignedIn(balance: 150);

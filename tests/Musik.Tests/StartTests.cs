@@ -108,5 +108,18 @@ namespace Musik.Tests
             Assert.False(new AndroidTelrovoPlateform().WriteBytesInLocalMusikFolder(ref failed, missing));
             Assert.Null(failed.SongUrl);
         }
+
+        [Fact]
+        public void ACoverThatCannotBeWrittenFailsTheDownload()
+        {
+            using var files = new LocalFiles();
+            var piste = new Piste { SongUrl = files.Serve("song.mp3", new byte[] { 1 }), ImageUrl = files.Serve("cover.jpg", new byte[] { 2 }) };
+            // A folder holding a file stands where the cover goes, so the phone cannot write it.
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Brisano", piste.Id + ".jpg", "x"));
+            var download = new Download();
+
+            Assert.False(new AndroidTelrovoPlateform().WriteBytesInLocalMusikFolder(ref download, piste));
+            Assert.Null(download.ImageUrl);
+        }
     }
 }

@@ -43,8 +43,7 @@ namespace Musik.Droid
 
         /// <summary>
         /// Saves a cover image under Personal/Brisano and returns its absolute path. Returns null
-        /// only when the download yields no bytes; an I/O exception is swallowed and the path is
-        /// still returned.
+        /// when the download yields no bytes or the file cannot be written.
         /// </summary>
         private string WriteBytesInLocalImageFolder(string url,string filepath)
         {
@@ -79,8 +78,14 @@ namespace Musik.Droid
                 if (byteOfFile != null)
                 {
                     var fileWritter = new Java.IO.FileOutputStream(file);
-                    fileWritter.Write(byteOfFile);
-                    fileWritter.Close();
+                    try
+                    {
+                        fileWritter.Write(byteOfFile);
+                    }
+                    finally
+                    {
+                        fileWritter.Close();
+                    }
 
                     // Lets the media scanner index the new file so other apps can see it.
                     Android.Media.MediaScannerConnection.ScanFile(Android.App.Application.Context, new string[] { file.ToString() }, null, null);
@@ -93,10 +98,11 @@ namespace Musik.Droid
             }
             catch (Java.IO.IOException ex)
             {
+                return null;
             }
             catch (Exception ex)
             {
-
+                return null;
             }
             return file.AbsolutePath;
         }
@@ -131,8 +137,14 @@ namespace Musik.Droid
                 if(byteOfFile != null)
                 {
                     var fileWritter = new Java.IO.FileOutputStream(file);
-                    fileWritter.Write(byteOfFile);
-                    fileWritter.Close();
+                    try
+                    {
+                        fileWritter.Write(byteOfFile);
+                    }
+                    finally
+                    {
+                        fileWritter.Close();
+                    }
                     Android.Media.MediaScannerConnection.ScanFile(Android.App.Application.Context, new string[] { file.ToString() }, null, null);
                 }
                 else
@@ -143,10 +155,11 @@ namespace Musik.Droid
             }
             catch (Java.IO.IOException ex)
             {
+                return null;
             }
             catch (Exception ex)
             {
-
+                return null;
             }
             return file.AbsolutePath;
         }

@@ -115,8 +115,14 @@ namespace Musik.Droid
                 {
                    
                     var fileWritter = new Java.IO.FileOutputStream(file);
-                    fileWritter.Write(byteOfFile);
-                    fileWritter.Close();
+                    try
+                    {
+                        fileWritter.Write(byteOfFile);
+                    }
+                    finally
+                    {
+                        fileWritter.Close();
+                    }
 
                     Android.Media.MediaScannerConnection.ScanFile(Android.App.Application.Context, new string[] { file.ToString() }, null, null);
 
