@@ -13,6 +13,7 @@ using Musik.Services;
 using Musik.ViewModels;
 using Musik.Views;
 using Stubs;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 
@@ -237,6 +238,19 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void WithoutAUserADownloadAsksAirtelNoPayment()
+        {
+            // A token kept without its email: the shell opens but no user is loaded.
+            StartSignedIn(prepare: ds => Preferences.Set("Email", ""));
+            OpenTitre().IsDownloadToggled = true;
+            var buy = AppHarness.WaitForPage<ActiverTelechargementPage>().BindingContext;
+
+            Tap(buy, "ActiveForfaitAirtelCommand");
+            WaitAlert("Vous n'êtes pas identifié");
+            Assert.Empty(h.Airtel.Requests);
+        }
+
+        [Fact]
         public void ASingleOpenedThroughItsLinkIsPricedAsTheLabelSays()
         {
             StartSignedIn(balance: 150);
@@ -254,6 +268,7 @@ namespace Musik.Tests
         [InlineData("600", false, "Le montant saisi est supérieur au solde", 500)]
         [InlineData("100", false, "Transaction refusée", 500)]
         [InlineData("100", true, "Votre transaction a été prise en compte", 400)]
+        [InlineData("cent", false, "Merci de bien saisir le montant du transfert", 500)]
         public void ACashInToAirtelMoney(string amount, bool pays, string alert, double balance)
         {
             StartSignedIn(balance: 500);

@@ -100,7 +100,8 @@ namespace Musik.ViewModels
         {
             MockDataStore ds = (MockDataStore)DataStore;
             TelrovoUser user = TelrovoDataStore.CurrentUser;
-            string msisdn = "";
+            TelrovoPhone phone = user?.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo);
+            string msisdn = phone?.Indicatif + phone?.PhoneNumber;
 
             if (user != null)
             {
@@ -134,6 +135,12 @@ namespace Musik.ViewModels
                         } while (NotOK);
                     }
                 }
+            }
+            else
+            {
+                MessageAlert = "Vous n'êtes pas identifié, alors nous ne pouvons pas engager le téléchargement";
+                await _page.DisplayAlert("Sonara Player", MessageAlert, "OK");
+                return;
             }
             AirtelMoney airtel = new AirtelMoney();
 

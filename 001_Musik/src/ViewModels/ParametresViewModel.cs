@@ -130,7 +130,8 @@ namespace Musik.ViewModels
         {
             MockDataStore ds = (MockDataStore)DataStore;
             TelrovoUser user = TelrovoDataStore.CurrentUser;
-            string msisdn = "";
+            TelrovoPhone phone = user?.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo);
+            string msisdn = phone?.Indicatif + phone?.PhoneNumber;
             if (user != null)
             {
 
@@ -169,7 +170,11 @@ namespace Musik.ViewModels
                 var result3 = await _page.DisplayPromptAsync("Saissez le montant du transfert sans la monnaie", "50 FCFA au minimum", "OK", "Annuler");
                 if (result3 != null)
                 {
-                    double dmontant = Double.Parse(result3);
+                    if (!Double.TryParse(result3, out double dmontant))
+                    {
+                        await _page.DisplayAlert("Wilkaï Musik", "Merci de bien saisir le montant du transfert", "OK");
+                        return;
+                    }
                     double fmomocom = 0.00;
                     double paiement = dmontant;
                     string amount = String.Format("{0:0.##}", paiement);
