@@ -194,6 +194,43 @@ namespace Musik.Tests
             Assert.Equal(("Mwana (remix)", "CGA012600002", "Remix", 2), (stored.Name, stored.ISRC, stored.RemixName, stored.Partages.Count));
         }
 
+        // A saved piste "Mwana" shown, its PartagePage opened with a registered email typed.
+        PartageViewModel OpenPartage(out PisteViewModel vm)
+        {
+            AppHarness.SignUp("bob@example.com");
+            SeedPiste("Mwana");
+            Admin();
+            var pistes = Vm<PistesViewModel>(Go<PistesPage>("//PistesPage"));
+            pistes.ShowPisteCommand.Execute(pistes.PistesList.Single());
+            vm = Vm<PisteViewModel>(AppHarness.WaitForPage<PistePage>());
+            vm.AddClePartageCommand.Execute(null);
+            var partage = Vm<PartageViewModel>(AppHarness.WaitForPage<PartagePage>());
+            partage.Email = "bob@example.com";
+            return partage;
+        }
+
+        [Fact]
+        public void APartageWithoutItsPercentageAsksForIt()
+        {
+            var partage = OpenPartage(out var vm);
+            partage.ConfirmerCommand.Execute(null);
+            AppHarness.WaitFor(() => Phone.Log.Any(l => l.Contains("Merci de bien saisir le pourcentage de partage")), "the alert");
+            Assert.IsType<PartagePage>(Phone.VisiblePage);
+            Assert.Empty(vm.PartagesList);
+        }
+
+        [Fact]
+        public void OnAPhoneWithADecimalPointAPartageOf12Point5IsKept()
+        {
+            var partage = OpenPartage(out var vm);
+            partage.Pourcentage = "12.5";
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
+            partage.ConfirmerCommand.Execute(null);
+            AppHarness.WaitForPage<PistePage>();
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("fr-FR");
+            Assert.Equal(12.5, vm.PartagesList.Single().Pourcentage);
+        }
+
         [Fact]
         public void Job19_AReleaseIsSavedWithItsPistesAndContributions()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Musik.Models;
 using Musik.Services;
 using Musik.Views;
@@ -43,14 +44,21 @@ namespace Musik.ViewModels
         {
             if ( await ((MockDataStore)DataStore).GetUserAsync(Email) != null)
             {
-                _Pourcentage = _Pourcentage.Replace(".", ",");
-                _Pourcentage = _Pourcentage.Replace("%", "");
-                Partage partage = new Partage() { Email = Email, Pourcentage = Double.Parse(_Pourcentage) };
+                _Pourcentage = _Pourcentage?.Replace(",", ".");
+                _Pourcentage = _Pourcentage?.Replace("%", "");
+                if (!Double.TryParse(_Pourcentage, NumberStyles.Float, CultureInfo.InvariantCulture, out double pourcentage))
+                {
+                    await _page.DisplayAlert("Wilkaï Musik", "Merci de bien saisir le pourcentage de partage", "OK");
+                    return;
+                }
+                Partage partage = new Partage() { Email = Email, Pourcentage = pourcentage };
                 if (_piste != null)
                 {
                     _piste.Add(partage);
                     await Application.Current.MainPage.Navigation.PopModalAsync();
                 }
+                else
+                    await _page.DisplayAlert("Wilkaï Musik", "Enregistrez la piste avant d'y ajouter un partage", "OK");
             }
             else
             {
