@@ -269,12 +269,12 @@ namespace Musik.ViewModels
             try
             {
                 // PickAsync returns null when the user cancels, and the method then does nothing.
-                // Import errors are only written to the console.
                 var FullPath = await FilePicker.PickAsync();
                 if (FullPath == null)
                     return;
 
-                await ds.ImportVentesCSV(FullPath.FullPath);
+                if (!await ds.ImportVentesCSV(FullPath.FullPath))
+                    await DisplayAlertAsync("Il y a eu un problème pendant l'import des ventes");
 
             }
             catch (Exception e)
