@@ -262,6 +262,18 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void WithoutAUserAPlanAsksAirtelNoPayment()
+        {
+            StartSignedIn(prepare: ds => Preferences.Set("Email", ""));
+            OpenTitre().ActiverForfaitStreamingCommand.Execute(null);
+            var plan = (ActiverForfaitStreamingViewModel)AppHarness.WaitForPage<ActiverForfaitStreamingPage>().BindingContext;
+
+            plan.ActiveForfaitAirtelCommand.Execute(plan.UnJour);
+            WaitAlert("Vous n'êtes pas identifié");
+            Assert.Empty(h.Airtel.Requests);
+        }
+
+        [Fact]
         public void ASingleOpenedThroughItsLinkIsPricedAsTheLabelSays()
         {
             StartSignedIn(balance: 150);

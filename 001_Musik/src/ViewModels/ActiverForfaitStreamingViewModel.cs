@@ -104,8 +104,15 @@ namespace Musik.ViewModels
         {
             MockDataStore ds = (MockDataStore)DataStore;
             TelrovoUser user = TelrovoDataStore.CurrentUser;
-            string msisdn = "";
+            TelrovoPhone phone = user?.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo);
+            string msisdn = phone?.Indicatif + phone?.PhoneNumber;
 
+            if (user == null)
+            {
+                MessageAlert = "Vous n'êtes pas identifié, alors nous ne pouvons pas activer le forfait";
+                await _page.DisplayAlert("Sonara Player", MessageAlert, "OK");
+                return;
+            }
             if (user != null && user.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo) == null)
             {
                 bool NotOK = true;
