@@ -307,5 +307,30 @@ namespace Musik.Tests
             Assert.Equal("http://127.0.0.1/y2.mp3", Player.Queue.Current.MediaUri);
             Assert.Equal("y2.mp3", PlayerState.CurrentPiste.Name);
         }
+
+        [Fact]
+        public void NextOnAnItemThatNoPisteMatchesNamesItByItsTitle()
+        {
+            SignedIn(-1, 10);
+            // The queue writes "exampleï" as xn--example-uza (GetSongsUrl), so no piste matches the second item.
+            var vm = Open<PlaylistViewModel>("PlaylistPage", SeedTitre("un.mp3", "exampleï.mp3"));
+
+            vm.PausePlayCommand.Execute(null);
+            vm.NextCommand.Execute(null);
+            Assert.Equal(1, Player.Queue.CurrentIndex);
+            Assert.Equal("xn--example-uza.mp3", vm.Encours);
+        }
+
+        [Fact]
+        public void NoUserIsStoppedPast25SecondsOnAnItemThatNoPisteMatches()
+        {
+            AppHarness.SignUp("ana@example.com");
+            AppHarness.StoreToken("ana@example.com");
+            Preferences.Set("Email", "");
+            var vm = Open<TitreViewModel>("TitrePage", SeedTitre("exampleï.mp3"));
+
+            PlayUntilTheRightsCheckStops(vm);
+            Assert.StartsWith("Vous n'êtes pas identifié", vm.Encours);
+        }
     }
 }

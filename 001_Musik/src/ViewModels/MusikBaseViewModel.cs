@@ -371,15 +371,14 @@ namespace Musik.ViewModels
                 PlayerState.State = PlayerState.Machine.Starting;
 
                 // Replaying the same item resumes the existing queue instead of rebuilding it. The
-                // listen opened is that of the item the player is on, so it must be in PlaylistItems
-                // here, because the indexer would throw.
+                // listen opened is that of the item the player is on, when PlaylistItems has it.
                 if (PlayerState.LastPlaying == item)
                 {
                     // Media already in the media list, reused it 
 
                     await CrossMediaManager.Current.Play();
 
-                    Piste p =  PlayerState.PlaylistItems[CrossMediaManager.Current.Queue.Current.FileName.ToLower()];
+                    PlayerState.PlaylistItems.TryGetValue(CrossMediaManager.Current.Queue.Current.FileName.ToLower(), out Piste p);
 
                     if  (p != null)
                     {
@@ -425,9 +424,9 @@ namespace Musik.ViewModels
 
                             Piste piste = t.GetPisteBySongUrl(url);
                             if (piste != null) { 
-                                // Add throws on a duplicate URL. An album that lists the same song
-                                // twice would end in the catch below and stop the player.
-                                PlayerState.PlaylistItems.Add(url, piste);
+                                // The indexer, not Add, so an album that lists the same song twice
+                                // keeps one entry for it.
+                                PlayerState.PlaylistItems[url] = piste;
                             }
 
                         // After the loop this holds the last queued item.
@@ -457,7 +456,7 @@ namespace Musik.ViewModels
                         Piste piste = a.GetPisteBySongUrl(url);
                         if (piste != null)
                         {
-                            PlayerState.PlaylistItems.Add(url, piste);
+                            PlayerState.PlaylistItems[url] = piste;
                         }
 
                         PlayerState.LastMediaItem = mi;
@@ -918,9 +917,8 @@ namespace Musik.ViewModels
             if (PlayerState.PlaylistItems != null && PlayerState.PlaylistItems.Count >0)
             {
 
-                // The indexer throws if the file name is not in the map. The null check below only
-                // covers entries stored as null.
-                Piste piste = PlayerState.PlaylistItems[m.FileName.ToLower()];
+                // An item whose file name is not in the map (no piste matched it) is named by its title.
+                PlayerState.PlaylistItems.TryGetValue(m.FileName.ToLower(), out Piste piste);
                 if (piste != null)
                 {
 
@@ -997,9 +995,8 @@ namespace Musik.ViewModels
                 {
 
                     
-                    // CurrentPiste is read without a null check, so this relies on a track having
-                    // been started through StartNewStream before position events arrive.
-                    Encours = "Vous n'êtes pas identifié, alors nous arrêtons la lecture de ( " + PlayerState.CurrentPiste.Name + " )";
+                    // CurrentPiste is null while no listen was opened (no piste matched the queue).
+                    Encours = "Vous n'êtes pas identifié, alors nous arrêtons la lecture de ( " + PlayerState.CurrentPiste?.Name + " )";
                     Task.Run<bool>(() => StopAndPromptForfaitAsync(false));
                     
                 } else if (ds.myStreamingForfait != null)
