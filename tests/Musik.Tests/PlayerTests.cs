@@ -332,5 +332,19 @@ namespace Musik.Tests
             PlayUntilTheRightsCheckStops(vm);
             Assert.StartsWith("Vous n'êtes pas identifié", vm.Encours);
         }
+
+        [Fact]
+        public void TheRightsCheckStopsOnTheMainThreadOfTheStepPast25Seconds()
+        {
+            SignedIn();
+            var vm = Open<TitreViewModel>("TitrePage", SeedTitre("seul.mp3"));
+            // The steps are taps, on the main thread; the plan view is shown there, not from a worker.
+            var main = Environment.CurrentManagedThreadId;
+            int? shownOn = null;
+            vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(vm.ShowForfaitView)) shownOn = Environment.CurrentManagedThreadId; };
+
+            PlayUntilTheRightsCheckStops(vm);
+            Assert.Equal(main, shownOn);
+        }
     }
 }

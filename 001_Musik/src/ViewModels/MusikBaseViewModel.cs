@@ -788,9 +788,9 @@ namespace Musik.ViewModels
         {
 
 
-            // The stop is started but not awaited, so the UI and state switch to Stop at once.
-            // This method is itself launched from a position event through Task.Run.
-            Task.Run(() => CrossMediaManager.Current.Stop());
+            // This runs on the main thread (StopOnMainThread), and the UI and state switch to Stop
+            // once the player has stopped.
+            await CrossMediaManager.Current.Stop();
             
             SetCurrentStopProperties();
             PlayerState.State = PlayerState.Machine.Stop;
@@ -798,10 +798,24 @@ namespace Musik.ViewModels
             {
                 ShowForfaitView = true;
             }
+            _stopping = false;
             
 
             return await Task.FromResult(true);
 
+        }
+
+        // Set while a stop of the rights check waits for the main thread.
+        static bool _stopping;
+
+        // Position events come off the main thread: the first one past the rights check posts the
+        // stop to the main thread, and those that come before it is done post no other.
+        void StopOnMainThread(bool prompt)
+        {
+            if (_stopping)
+                return;
+            _stopping = true;
+            Device.BeginInvokeOnMainThread(async () => await StopAndPromptForfaitAsync(prompt));
         }
         
 
@@ -997,7 +1011,7 @@ namespace Musik.ViewModels
                     
                     // CurrentPiste is null while no listen was opened (no piste matched the queue).
                     Encours = "Vous n'êtes pas identifié, alors nous arrêtons la lecture de ( " + PlayerState.CurrentPiste?.Name + " )";
-                    Task.Run<bool>(() => StopAndPromptForfaitAsync(false));
+                    StopOnMainThread(false);
                     
                 } else if (ds.myStreamingForfait != null)
                 {
@@ -1009,7 +1023,7 @@ namespace Musik.ViewModels
                     {
                        
                         //stop and ask for actbbvation
-                        Task.Run<bool>(() => StopAndPromptForfaitAsync(true));
+                        StopOnMainThread(true);
                         return;
                     }
 
@@ -1018,7 +1032,7 @@ namespace Musik.ViewModels
                 }
                 else
                 {
-                    Task.Run<bool>(() => StopAndPromptForfaitAsync(true));
+                    StopOnMainThread(true);
                     return;
                     
                 }
