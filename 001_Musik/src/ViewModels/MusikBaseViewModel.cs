@@ -371,15 +371,14 @@ namespace Musik.ViewModels
                 PlayerState.State = PlayerState.Machine.Starting;
 
                 // Replaying the same item resumes the existing queue instead of rebuilding it. The
-                // listen opened is that of the item the player is on, so it must be in PlaylistItems
-                // here, because the indexer would throw.
+                // listen opened is that of the item the player is on, when PlaylistItems has it.
                 if (PlayerState.LastPlaying == item)
                 {
                     // Media already in the media list, reused it 
 
                     await CrossMediaManager.Current.Play();
 
-                    Piste p =  PlayerState.PlaylistItems[CrossMediaManager.Current.Queue.Current.FileName.ToLower()];
+                    PlayerState.PlaylistItems.TryGetValue(CrossMediaManager.Current.Queue.Current.FileName.ToLower(), out Piste p);
 
                     if  (p != null)
                     {
@@ -425,9 +424,9 @@ namespace Musik.ViewModels
 
                             Piste piste = t.GetPisteBySongUrl(url);
                             if (piste != null) { 
-                                // Add throws on a duplicate URL. An album that lists the same song
-                                // twice would end in the catch below and stop the player.
-                                PlayerState.PlaylistItems.Add(url, piste);
+                                // The indexer, not Add, so an album that lists the same song twice
+                                // keeps one entry for it.
+                                PlayerState.PlaylistItems[url] = piste;
                             }
 
                         // After the loop this holds the last queued item.
@@ -457,7 +456,7 @@ namespace Musik.ViewModels
                         Piste piste = a.GetPisteBySongUrl(url);
                         if (piste != null)
                         {
-                            PlayerState.PlaylistItems.Add(url, piste);
+                            PlayerState.PlaylistItems[url] = piste;
                         }
 
                         PlayerState.LastMediaItem = mi;
@@ -789,9 +788,9 @@ namespace Musik.ViewModels
         {
 
 
-            // The stop is started but not awaited, so the UI and state switch to Stop at once.
-            // This method is itself launched from a position event through Task.Run.
-            Task.Run(() => CrossMediaManager.Current.Stop());
+            // This runs on the main thread (StopOnMainThread), and the UI and state switch to Stop
+            // once the player has stopped.
+            await CrossMediaManager.Current.Stop();
             
             SetCurrentStopProperties();
             PlayerState.State = PlayerState.Machine.Stop;
@@ -799,10 +798,24 @@ namespace Musik.ViewModels
             {
                 ShowForfaitView = true;
             }
+            _stopping = false;
             
 
             return await Task.FromResult(true);
 
+        }
+
+        // Set while a stop of the rights check waits for the main thread.
+        static bool _stopping;
+
+        // Position events come off the main thread: the first one past the rights check posts the
+        // stop to the main thread, and those that come before it is done post no other.
+        void StopOnMainThread(bool prompt)
+        {
+            if (_stopping)
+                return;
+            _stopping = true;
+            Device.BeginInvokeOnMainThread(async () => await StopAndPromptForfaitAsync(prompt));
         }
         
 
@@ -918,9 +931,8 @@ namespace Musik.ViewModels
             if (PlayerState.PlaylistItems != null && PlayerState.PlaylistItems.Count >0)
             {
 
-                // The indexer throws if the file name is not in the map. The null check below only
-                // covers entries stored as null.
-                Piste piste = PlayerState.PlaylistItems[m.FileName.ToLower()];
+                // An item whose file name is not in the map (no piste matched it) is named by its title.
+                PlayerState.PlaylistItems.TryGetValue(m.FileName.ToLower(), out Piste piste);
                 if (piste != null)
                 {
 
@@ -997,10 +1009,9 @@ namespace Musik.ViewModels
                 {
 
                     
-                    // CurrentPiste is read without a null check, so this relies on a track having
-                    // been started through StartNewStream before position events arrive.
-                    Encours = "Vous n'êtes pas identifié, alors nous arrêtons la lecture de ( " + PlayerState.CurrentPiste.Name + " )";
-                    Task.Run<bool>(() => StopAndPromptForfaitAsync(false));
+                    // CurrentPiste is null while no listen was opened (no piste matched the queue).
+                    Encours = "Vous n'êtes pas identifié, alors nous arrêtons la lecture de ( " + PlayerState.CurrentPiste?.Name + " )";
+                    StopOnMainThread(false);
                     
                 } else if (ds.myStreamingForfait != null)
                 {
@@ -1012,7 +1023,7 @@ namespace Musik.ViewModels
                     {
                        
                         //stop and ask for actbbvation
-                        Task.Run<bool>(() => StopAndPromptForfaitAsync(true));
+                        StopOnMainThread(true);
                         return;
                     }
 
@@ -1021,7 +1032,7 @@ namespace Musik.ViewModels
                 }
                 else
                 {
-                    Task.Run<bool>(() => StopAndPromptForfaitAsync(true));
+                    StopOnMainThread(true);
                     return;
                     
                 }
