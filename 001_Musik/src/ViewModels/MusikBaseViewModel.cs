@@ -788,8 +788,8 @@ namespace Musik.ViewModels
         {
 
 
-            // This runs on the main thread (StopOnMainThread), and the UI and state switch to Stop
-            // once the player has stopped.
+            // Posted to the main thread from the position events, so the UI and state switch to Stop
+            // there once the player has stopped.
             await CrossMediaManager.Current.Stop();
             
             SetCurrentStopProperties();
@@ -798,24 +798,10 @@ namespace Musik.ViewModels
             {
                 ShowForfaitView = true;
             }
-            _stopping = false;
             
 
             return await Task.FromResult(true);
 
-        }
-
-        // Set while a stop of the rights check waits for the main thread.
-        static bool _stopping;
-
-        // Position events come off the main thread: the first one past the rights check posts the
-        // stop to the main thread, and those that come before it is done post no other.
-        void StopOnMainThread(bool prompt)
-        {
-            if (_stopping)
-                return;
-            _stopping = true;
-            Device.BeginInvokeOnMainThread(async () => await StopAndPromptForfaitAsync(prompt));
         }
         
 
@@ -1011,7 +997,7 @@ namespace Musik.ViewModels
                     
                     // CurrentPiste is null while no listen was opened (no piste matched the queue).
                     Encours = "Vous n'êtes pas identifié, alors nous arrêtons la lecture de ( " + PlayerState.CurrentPiste?.Name + " )";
-                    StopOnMainThread(false);
+                    Device.BeginInvokeOnMainThread(async () => await StopAndPromptForfaitAsync(false));
                     
                 } else if (ds.myStreamingForfait != null)
                 {
@@ -1023,7 +1009,7 @@ namespace Musik.ViewModels
                     {
                        
                         //stop and ask for actbbvation
-                        StopOnMainThread(true);
+                        Device.BeginInvokeOnMainThread(async () => await StopAndPromptForfaitAsync(true));
                         return;
                     }
 
@@ -1032,7 +1018,7 @@ namespace Musik.ViewModels
                 }
                 else
                 {
-                    StopOnMainThread(true);
+                    Device.BeginInvokeOnMainThread(async () => await StopAndPromptForfaitAsync(true));
                     return;
                     
                 }
