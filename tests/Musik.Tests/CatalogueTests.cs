@@ -271,6 +271,27 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void AnUnknownTitreOrArtisteWithALapsedPlanStillOpensThePlanPage()
+        {
+            Seed();
+            h.Store.AddAsync(new StreamingForfait { UserId = user.Id, Start = DateTime.Now.AddDays(-8), End = DateTime.Now.AddDays(-1) }).Wait();
+            h.Start();
+            AppHarness.WaitForPage<MusiquesPage>();
+            AppHarness.WaitFor(() => h.Store.myStreamingForfait != null, "the lapsed plan");
+            foreach (var route in new[] { "TitrePage?TitreId=inconnu", "PlaylistPage?TitreId=inconnu", "ArtistePage?ArtisteId=inconnu" })
+            {
+                Shell.Current.GoToAsync(route).Wait();
+                AppHarness.WaitFor(() => Phone.VisiblePage.GetType().Name == route.Split('?')[0], route);
+                var vm = (MusikBaseViewModel)Phone.VisiblePage.BindingContext;
+                Assert.True(vm.ShowForfaitView);
+                vm.ActiverForfaitStreamingCommand.Execute(null);
+                AppHarness.WaitForPage<ActiverForfaitStreamingPage>();
+                Application.Current.MainPage.Navigation.PopModalAsync().Wait();
+                Shell.Current.GoToAsync("..").Wait();
+            }
+        }
+
+        [Fact]
         public void ALinkThenBackToMusiquesShowsEachTitreOnce()
         {
             var vm = StartOnMusiques();

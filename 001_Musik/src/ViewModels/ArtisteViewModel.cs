@@ -72,9 +72,7 @@ namespace Musik.ViewModels
 
         protected async void OnActiverForfaitStreaming()
         {
-            // Dereferences _artiste without a check; the command is expected only after an artiste
-            // has loaded.
-            await Application.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(_artiste.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
+            await Application.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(_artiste?.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
         }
 
         public override void OnAppearing()

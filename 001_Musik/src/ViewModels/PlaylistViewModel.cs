@@ -207,9 +207,8 @@ namespace Musik.ViewModels
 
         protected async void OnActiverForfaitStreaming()
         {
-            // Needs _titre to be loaded, because _titre.ImageUrl is read without a null check.
             await Application.Current.MainPage.Navigation.PushModalAsync(
-                   new ActiverForfaitStreamingPage(_titre.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword)
+                   new ActiverForfaitStreamingPage(_titre?.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword)
                 );
         }
 

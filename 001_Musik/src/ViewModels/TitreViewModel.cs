@@ -233,7 +233,7 @@ namespace Musik.ViewModels
 
 		protected async void OnActiverForfaitStreaming()
 		{
-			await App.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(_titre.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
+			await App.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(_titre?.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
 		}
 
 		/// <summary>
