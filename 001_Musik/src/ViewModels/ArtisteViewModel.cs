@@ -44,8 +44,8 @@ namespace Musik.ViewModels
             set
             {
                 _id = value;
-                // LoadArtisteById is async void and not awaited, so _artiste may still hold the
-                // previous value when the checks below run.
+                // LoadArtisteById is async void and not awaited: when it finishes later, it sets
+                // the title and titres itself.
                 LoadArtisteById(value);
 
                 if (_artiste != null)
@@ -182,6 +182,9 @@ namespace Musik.ViewModels
                 {
                     ImageUrl = _artiste.ImageUrl;
                     Name = _artiste.Name;
+                    this.Title = _artiste.Name;
+                    Titres = _artiste.GetTitres();
+                    IsDuMemeArtisteVisible = Titres != null && Titres.Count > 0;
                     // Makes this artiste the player's current selection before the player bindings
                     // are refreshed.
                     PlayerState.CurrentSelected = _artiste;
@@ -190,6 +193,7 @@ namespace Musik.ViewModels
             }
             catch (Exception)
             {
+                Encours = "Une erreur s'est produite pendant l'accès à l'artiste";
             }
         }
     }
