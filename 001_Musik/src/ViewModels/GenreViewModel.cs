@@ -127,7 +127,6 @@ namespace Musik.ViewModels
                 bool res = false;
                 if (CurrentGenre == null)
                 {
-                    // A new genre takes only its name here; ImageUrl is not copied.
                     CurrentGenre = new Genre()
                     {
                         Name = this.Name
@@ -135,6 +134,7 @@ namespace Musik.ViewModels
                     res = true;
                 }
                 else CurrentGenre.Name = this.Name;
+                CurrentGenre.ImageUrl = this.ImageUrl;
                 // Adds every listed sub-genre again to CurrentGenre, including any already added
                 // through OnAddSousGenre.
                 foreach(string sousgenre in SousGenresList)
