@@ -44,8 +44,8 @@ namespace Musik.ViewModels
             set
             {
                 _id = value;
-                // LoadArtisteById is async void and not awaited, so _artiste may still hold the
-                // previous value when the checks below run.
+                // LoadArtisteById is async void and not awaited: when it finishes later, it sets
+                // the title and titres itself.
                 LoadArtisteById(value);
 
                 if (_artiste != null)
@@ -72,9 +72,7 @@ namespace Musik.ViewModels
 
         protected async void OnActiverForfaitStreaming()
         {
-            // Dereferences _artiste without a check; the command is expected only after an artiste
-            // has loaded.
-            await Application.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(_artiste.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
+            await Application.Current.MainPage.Navigation.PushModalAsync(new ActiverForfaitStreamingPage(_artiste?.ImageUrl, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword));
         }
 
         public override void OnAppearing()
@@ -184,6 +182,9 @@ namespace Musik.ViewModels
                 {
                     ImageUrl = _artiste.ImageUrl;
                     Name = _artiste.Name;
+                    this.Title = _artiste.Name;
+                    Titres = _artiste.GetTitres();
+                    IsDuMemeArtisteVisible = Titres != null && Titres.Count > 0;
                     // Makes this artiste the player's current selection before the player bindings
                     // are refreshed.
                     PlayerState.CurrentSelected = _artiste;
@@ -192,6 +193,7 @@ namespace Musik.ViewModels
             }
             catch (Exception)
             {
+                Encours = "Une erreur s'est produite pendant l'accès à l'artiste";
             }
         }
     }
