@@ -272,6 +272,27 @@ namespace Musik.Tests
             Assert.Equal(pays ? 1 : 0, Journal().Count(j => j.Amount == -100 && j.Name.EndsWith("+242051234567")));
         }
 
+        ParametresViewModel OpenSettings()
+        {
+            ((MusikBaseViewModel)Phone.VisiblePage.BindingContext).ParametresCommand.Execute(null);
+            return (ParametresViewModel)AppHarness.WaitForPage<ParametresPage>().BindingContext;
+        }
+
+        [Fact]
+        public void ACashInReplyOpeningWithAnXmlDeclarationIsBooked()
+        {
+            StartSignedIn(balance: 500);
+            var vm = OpenSettings();
+            Airtel("postswitch/tst-switch-cashin000.php", "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<COMMAND><TRXID>T1</TRXID><TXNSTATUS>200</TXNSTATUS><TXNMESSAGE>Transaction effectuée</TXNMESSAGE><TXNEXTTRID>9</TXNEXTTRID></COMMAND>");
+            Phone.Answers.Enqueue("051234567");
+            Phone.Answers.Enqueue("100");
+
+            vm.CashInCommand.Execute(null);
+
+            WaitAlert("Votre transaction a été prise en compte");
+            Assert.Equal(400, h.Store.GetCurrentUserSolde().Result);
+        }
+
         // AirtelMoney against given replies (served by LocalFiles in place of the Airtel servers).
         AirtelMoney Airtel(string path, string reply)
         {

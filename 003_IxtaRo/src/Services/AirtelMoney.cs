@@ -98,8 +98,8 @@ namespace IxtaRo.Services
                     return (ex.Message.Replace("payments.example", "Wilkaï Transaction System") + " / Delay = " + delay.ToString());
                 }
 
-                // Wait() blocks the current thread for the full 3 seconds between polls.
-                Task.Delay(3000).Wait();
+                // The 3 seconds between polls are awaited, so the calling thread is not blocked.
+                await Task.Delay(3000);
 
                 delay--;
                 if (delay <= 0)
@@ -177,7 +177,7 @@ namespace IxtaRo.Services
                 doc.XmlResolver = null;
                 doc.LoadXml(responsestring);
                 //get the root element
-                XmlNode root = doc.FirstChild;
+                XmlNode root = doc.DocumentElement;
                 //get the value inside the specific node
 
                 string TRXID = root.SelectSingleNode("TRXID").InnerText;
@@ -206,9 +206,9 @@ namespace IxtaRo.Services
         public async Task<string> CheckStatus(HttpClient webclient, string transID, string amount, string sourceMSISDN, string destMSISDN)
         {
             var client = webclient;
-            // The parameters are added to the URL exactly as given, with no escaping.
-            var urlstatus = BaseAddress("https://www.tstcgb.com/") + "switch/tst-paye-ci-status.php?externalID=" + transID +
-                "&amount=" + amount + "&sourceMSISDN=" + sourceMSISDN + "&destMSISDN=" + destMSISDN;
+            // Each parameter is escaped before it is added to the URL.
+            var urlstatus = BaseAddress("https://www.tstcgb.com/") + "switch/tst-paye-ci-status.php?externalID=" + Uri.EscapeDataString(transID) +
+                "&amount=" + Uri.EscapeDataString(amount) + "&sourceMSISDN=" + Uri.EscapeDataString(sourceMSISDN) + "&destMSISDN=" + Uri.EscapeDataString(destMSISDN);
             var response = await client.GetAsync(urlstatus);
             if (response.IsSuccessStatusCode)
             {
