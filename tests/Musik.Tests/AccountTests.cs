@@ -87,6 +87,19 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void ASignUpWhoseUserCannotBeStoredSaysSo()
+        {
+            h.Start();
+            var vm = OpenSignup("Ana", "ana@example.com", "secret123", "secret123", "Féminin", new DateTime(1990, 5, 4));
+            AppHarness.BreakDatabase();
+
+            vm.btnSignUp.Execute(null);
+
+            WaitForAlert("Nous n'avons pas réussi à créer votre compte { Erreur d'enregistrement dans la base de données } veuillez recommencer");
+            Assert.IsType<SignupPage>(Phone.VisiblePage);
+        }
+
+        [Fact]
         public void SignInSavesTheTokenLoadsTheUserAndShowsTheShell()
         {
             AppHarness.SignUp("ana@example.com");

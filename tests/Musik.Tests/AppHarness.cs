@@ -97,6 +97,10 @@ namespace Musik.Tests
             _store = ds;
         }
 
+        /// <summary>The database's file corrupt, as the stand-in models a database error: each read and write then fails.</summary>
+        public static void BreakDatabase() =>
+            File.WriteAllText(Path.Combine(StubSettings.DataFolder, "firebase-database-" + new Uri(App.FirebaseDatabaseUrl).Host.ToLowerInvariant() + ".json"), "{");
+
         public static void WaitFor(Func<bool> condition, string what, int seconds = 10)
         {
             var end = DateTime.Now.AddSeconds(seconds);

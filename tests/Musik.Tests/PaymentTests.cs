@@ -293,6 +293,48 @@ namespace Musik.Tests
             Assert.Equal(400, h.Store.GetCurrentUserSolde().Result);
         }
 
+        [Fact]
+        public void ACashInWhoseBalanceCannotBeReadSaysSo()
+        {
+            StartSignedIn(balance: 500);
+            var vm = OpenSettings();
+            AppHarness.BreakDatabase();
+            Phone.Answers.Enqueue("051234567");
+            Phone.Answers.Enqueue("100");
+
+            vm.CashInCommand.Execute(null);
+
+            WaitAlert("Erreur ");
+            Assert.DoesNotContain(Phone.Log, l => l.Contains("supérieur au solde"));
+        }
+
+        [Fact]
+        public void ADownloadPaidThroughAirtelWhoseJournalCannotBeWrittenSaysSo()
+        {
+            StartSignedIn(balance: 150);
+            OpenTitre().IsDownloadToggled = true;
+            var buy = AppHarness.WaitForPage<ActiverTelechargementPage>().BindingContext;
+            h.Airtel.Pays = true;
+            AppHarness.BreakDatabase();
+            Phone.Answers.Enqueue("051234567");
+
+            Tap(buy, "ActiveForfaitAirtelCommand");
+
+            WaitAlert("n'a pas pu être enregistrée");
+            Assert.DoesNotContain(Phone.Log, l => l.Contains("Le téléchargement s'est bien engagé"));
+        }
+
+        [Fact]
+        public void TheJournalReadIsTheGivenUsersWhoeverIsSignedIn()
+        {
+            var bob = AppHarness.SignUp("bob@example.com");
+            AppHarness.SignUp("ana@example.com");
+            h.Store.AddUserJournal(bob, "T1", "Royalties", 25, DateTime.Now).Wait();
+            h.Store.LoginUser("ana@example.com", "secret123").Wait();
+
+            Assert.Equal(new[] { 25.0 }, h.Store.GetJournals(bob).Result.Select(j => j.Amount));
+        }
+
         // AirtelMoney against given replies (served by LocalFiles in place of the Airtel servers).
         AirtelMoney Airtel(string path, string reply)
         {

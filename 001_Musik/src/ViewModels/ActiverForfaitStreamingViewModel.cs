@@ -168,9 +168,18 @@ namespace Musik.ViewModels
                         {
                             MessageAlert = "Veuillez patienter et ne pas fermer la fenêtre, pendant l'activation du forfait...";
 
-                            await ds.AddUserJournal(TelrovoDataStore.CurrentUser, transacID, "Achat d'un forfait streaming", _Amount, date);
-                            await ds.AddUserJournal(TelrovoDataStore.CurrentUser, transacID, "Activation d'un forfait streaming", -_Amount, date);
-                            await ds.AddCaisse(TelrovoDataStore.CurrentUser, transacID, "Activation d'un forfait streaming", _Amount * ds.Tarifs.Telrovo / 100.0, date);
+                            try
+                            {
+                                await ds.AddUserJournal(TelrovoDataStore.CurrentUser, transacID, "Achat d'un forfait streaming", _Amount, date);
+                                await ds.AddUserJournal(TelrovoDataStore.CurrentUser, transacID, "Activation d'un forfait streaming", -_Amount, date);
+                                await ds.AddCaisse(TelrovoDataStore.CurrentUser, transacID, "Activation d'un forfait streaming", _Amount * ds.Tarifs.Telrovo / 100.0, date);
+                            }
+                            catch (Exception ex)
+                            {
+                                MessageAlert = "La transaction n° " + transacID + " n'a pas pu être enregistrée. Voici le message d'erreur = ' " + ex.Message + " '";
+                                await _page.DisplayAlert("Sonara Player", MessageAlert, "OK");
+                                break;
+                            }
                             StreamingForfait streamingForfait = await ds.GetStreamingForfait(TelrovoDataStore.CurrentUser.Id);
                             if (streamingForfait == null)
                             {

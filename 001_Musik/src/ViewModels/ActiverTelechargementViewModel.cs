@@ -170,7 +170,16 @@ namespace Musik.ViewModels
                         {
                             MessageAlert = "Veuillez patienter et ne pas fermer la fenêtre, le téléchargement démarre...";
 
-                            await ds.AddUserJournal(TelrovoDataStore.CurrentUser, transacID, $"Achat du titre ( {_titre.Name} )", _Amount, date);
+                            try
+                            {
+                                await ds.AddUserJournal(TelrovoDataStore.CurrentUser, transacID, $"Achat du titre ( {_titre.Name} )", _Amount, date);
+                            }
+                            catch (Exception ex)
+                            {
+                                MessageAlert = "La transaction n° " + transacID + " n'a pas pu être enregistrée. Voici le message d'erreur = ' " + ex.Message + " '";
+                                await _page.DisplayAlert("Sonara Player", MessageAlert, "OK");
+                                break;
+                            }
                             if (_titre != null)
                                 Task.Run(() => { return ds.InsertDownload(transacID, _titre); });
 

@@ -91,9 +91,17 @@ namespace Musik.ViewModels
 
 
 
-            Task<double> task1 = Task.Run(async () => await ds.GetCurrentUserSolde());
-            task1.Wait();
-            var solde_wm = task1.Result;
+            string solde_wm;
+            try
+            {
+                Task<double> task1 = Task.Run(async () => await ds.GetCurrentUserSolde());
+                task1.Wait();
+                solde_wm = String.Format("{0:0.##} FCFA", task1.Result);
+            }
+            catch (Exception)
+            {
+                solde_wm = "Solde indisponible";
+            }
             StreamingForfait streamingForfait = null;
             if (TelrovoDataStore.CurrentUser != null)
             {
@@ -112,7 +120,7 @@ namespace Musik.ViewModels
             }
 
 
-            SoldeTelrovoMoney = String.Format("{0:0.##} FCFA", solde_wm);
+            SoldeTelrovoMoney = solde_wm;
 
         }
 
@@ -175,7 +183,16 @@ namespace Musik.ViewModels
                     string amount = String.Format("{0:0.##}", paiement);
                     amount = amount.Replace(",", ".");
 
-                    double solde = await ds.GetCurrentUserSolde();
+                    double solde;
+                    try
+                    {
+                        solde = await ds.GetCurrentUserSolde();
+                    }
+                    catch (Exception ex)
+                    {
+                        await _page.DisplayAlert("Wilkaï Musik", "Erreur " + ex.Message, "OK");
+                        return;
+                    }
                     if (solde >= dmontant + fmomocom && dmontant >= 50)
                     {
                         var resultairtel = await airtel.CashIn(TelrovoDataStore.WebClient, MockDataStore.AirtelLogin, MockDataStore.AirtelPassword, transacID, amount, msisdn);
@@ -189,10 +206,17 @@ namespace Musik.ViewModels
                                 await _page.DisplayAlert("Wilkaï Musik", "Il y a un problème temporaire d'autorisation chez Airtel. Veuillez réessayer plus tard l'opération", "OK");
                                 break;
                             case (int)HttpResponseCode.RequestHasNotBeenHandledCode:
-                                await ds.AddUserJournal(TelrovoDataStore.CurrentUser, transacID, "Transfert Wilkaï Money vers +" + msisdn, -paiement, date);
-                                await _page.DisplayAlert("Wilkaï Musik", "Votre transaction a été prise en compte", "OK");
-                                solde = await ds.GetCurrentUserSolde();
-                                SoldeTelrovoMoney = String.Format("{0:0.##} FCFA", solde);
+                                try
+                                {
+                                    await ds.AddUserJournal(TelrovoDataStore.CurrentUser, transacID, "Transfert Wilkaï Money vers +" + msisdn, -paiement, date);
+                                    await _page.DisplayAlert("Wilkaï Musik", "Votre transaction a été prise en compte", "OK");
+                                    solde = await ds.GetCurrentUserSolde();
+                                    SoldeTelrovoMoney = String.Format("{0:0.##} FCFA", solde);
+                                }
+                                catch (Exception ex)
+                                {
+                                    await _page.DisplayAlert("Wilkaï Musik", "Erreur " + ex.Message, "OK");
+                                }
                                 break;
                             default:
                                 await _page.DisplayAlert("Airtel Money", resultairtel.Value, "OK");

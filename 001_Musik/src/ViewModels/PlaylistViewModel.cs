@@ -344,7 +344,16 @@ namespace Musik.ViewModels
                     // This blocks the calling thread until the balance is fetched, so the UI does
                     // not redraw while it waits. IsBusy does not become visible during the wait.
                     var he = Task.Run(async () => { return await ds.GetCurrentUserSolde(); });
-                    he.Wait();
+                    try
+                    {
+                        he.Wait();
+                    }
+                    catch (Exception)
+                    {
+                        Encours = "Une erreur s'est produite pendant la lecture de votre solde";
+                        IsBusy = false;
+                        return;
+                    }
                     var solde =  he.Result;
                     IsBusy = false;
                     // l[0] throws when the list is empty. The nbpistes > 0 check above prevents

@@ -351,7 +351,16 @@ namespace Musik.ViewModels
 							return await ds.GetCurrentUserSolde();
 						});
 						// Blocks the UI thread until the balance is fetched.
-						pSolde.Wait();
+						try
+						{
+							pSolde.Wait();
+						}
+						catch (Exception)
+						{
+							Encours = "Une erreur s'est produite pendant la lecture de votre solde";
+							IsBusy = false;
+							return;
+						}
 						nbsoldecourant = pSolde.Result;
 						IsBusy = false;
 

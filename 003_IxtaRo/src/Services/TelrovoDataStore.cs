@@ -70,20 +70,13 @@ namespace IxtaRo.Services
 
         public async Task<bool> IsUserExistsAsync(string email)
         {
-            try
+            if ((await _client
+                .Child(UsersTable)
+                .OnceAsync<TelrovoUser>())
+                .Where(u => u.Object.Email == email)
+                .FirstOrDefault() != null)
             {
-                if ((await _client
-                    .Child(UsersTable)
-                    .OnceAsync<TelrovoUser>())
-                    .Where(u => u.Object.Email == email)
-                    .FirstOrDefault() != null)
-                {
-                    return true;
-                }
-            }
-            catch(Exception)
-            {
-
+                return true;
             }
             return false;
         }
@@ -123,7 +116,8 @@ namespace IxtaRo.Services
                 var us = await authProvider.SignInWithEmailAndPasswordAsync(email, password);
                 if (us != null)
                 {
-                    await RegisterUserInDatabaseAsync(name, email, sexe, birthday);
+                    if (!await RegisterUserInDatabaseAsync(name, email, sexe, birthday))
+                        return "Erreur d'enregistrement dans la base de données";
                 }
             }
             catch (FirebaseAuthException fx)
@@ -169,8 +163,7 @@ namespace IxtaRo.Services
                 returnUser = user;
                 if (user != null)
                 {
-                    HttpClient hc = new HttpClient();
-                    IpInfoApi ipApi = new IpInfoApi(IPInfoToken, hc);
+                    IpInfoApi ipApi = new IpInfoApi(IPInfoToken, WebClient);
                     var loc = await ipApi.GetCurrentInformationAsync();
                     if (loc != null)
                     {
@@ -219,10 +212,6 @@ namespace IxtaRo.Services
             {
                 throw fx;
             }
-            catch (Exception)
-            {
-
-            }
             return null;
         }
 
@@ -262,18 +251,11 @@ namespace IxtaRo.Services
                 Date = date
             };
 
-            try
+            var rs = await _client.Child(TelrovoMoney).Child(TelrovoCaisse).PostAsync(j, true);
+            if(rs != null)
             {
-                var rs = await _client.Child(TelrovoMoney).Child(TelrovoCaisse).PostAsync(j, true);
-                if(rs != null)
-                {
-                    j.Id = rs.Key;
-                    await _client.Child(TelrovoMoney).Child(TelrovoCaisse).Child(j.Id).PutAsync(j);
-                }
-            }
-            catch(Exception)
-            {
-
+                j.Id = rs.Key;
+                await _client.Child(TelrovoMoney).Child(TelrovoCaisse).Child(j.Id).PutAsync(j);
             }
         }
 
@@ -288,18 +270,11 @@ namespace IxtaRo.Services
                 Date = date
             };
 
-            try
+            var rs = await _client.Child(TelrovoMoney).Child(JournalTable).PostAsync(j, true);
+            if(rs != null)
             {
-                var rs = await _client.Child(TelrovoMoney).Child(JournalTable).PostAsync(j, true);
-                if(rs != null)
-                {
-                    j.Id = rs.Key;
-                    await _client.Child(TelrovoMoney).Child(JournalTable).Child(j.Id).PutAsync(j);
-                }
-            }
-            catch(Exception)
-            {
-
+                j.Id = rs.Key;
+                await _client.Child(TelrovoMoney).Child(JournalTable).Child(j.Id).PutAsync(j);
             }
         }
 
@@ -331,26 +306,20 @@ namespace IxtaRo.Services
         public async Task<double> GetCurrentUserSolde()
         {
             double amount = 0;
-            try
+            if(CurrentUser != null)
             {
-                if(CurrentUser != null)
+                var ds = (await _client.Child(TelrovoMoney).Child(JournalTable).OnceAsync<Journal>()).Select(item => new Journal
                 {
-                    var ds = (await _client.Child(TelrovoMoney).Child(JournalTable).OnceAsync<Journal>()).Select(item => new Journal
-                    {
-                        UserId = item.Object.UserId,
-                        Amount = item.Object.Amount,
-                        Date = item.Object.Date,
-                        Id = item.Object.Id,
-                        Name = item.Object.Name
-                    }).Where(journal => journal.UserId == CurrentUser.Id);
-                    foreach(var j in ds.ToList())
-                    {
-                        amount += j.Amount;
-                    }
+                    UserId = item.Object.UserId,
+                    Amount = item.Object.Amount,
+                    Date = item.Object.Date,
+                    Id = item.Object.Id,
+                    Name = item.Object.Name
+                }).Where(journal => journal.UserId == CurrentUser.Id);
+                foreach(var j in ds.ToList())
+                {
+                    amount += j.Amount;
                 }
-            }
-            catch(Exception)
-            {
             }
             return amount;
         }
@@ -364,7 +333,7 @@ namespace IxtaRo.Services
                 Date = item.Object.Date,
                 Id = item.Object.Id,
                 Name = item.Object.Name
-            }).Where(journal => journal.UserId == CurrentUser.Id)
+            }).Where(journal => journal.UserId == user.Id)
             .OrderByDescending(journal => journal.Date);
 
             
