@@ -165,6 +165,18 @@ namespace Musik.Tests
         }
 
         [Fact]
+        public void ResetPasswordForAnUnknownEmailShowsTheError()
+        {
+            h.Start();
+            var vm = LoginPage();
+            vm.Email = "nobody@example.com";
+
+            vm.ResetPasswordLink.Execute(null);
+
+            WaitForAlert("Erreur EMAIL_NOT_FOUND");
+        }
+
+        [Fact]
         public void SettingsShowTheUserBalanceAndPlanAndOpenTheJournal()
         {
             var user = AppHarness.SignUp("ana@example.com", profil: "Administrateur");

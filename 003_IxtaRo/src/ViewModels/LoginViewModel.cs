@@ -122,6 +122,7 @@ namespace IxtaRo.ViewModels
 
             btnLogin = new Command(OnLoginClicked);
             btnSignIn = new Command(OnSignInClicked);
+            ResetPasswordLink = new Command(OnResetPasswordLink);
 
             if (Device.RuntimePlatform == Device.Android)
             {
@@ -232,8 +233,8 @@ namespace IxtaRo.ViewModels
 
 
         /// <summary>
-        /// An alert reports that the email was sent once ResetPassword returns, whatever the store
-        /// did with the address.
+        /// An alert reports that the email was sent once ResetPassword returns, or the error when
+        /// the store refuses the address.
         /// </summary>
         private async void OnResetPasswordLink()
         {
@@ -244,9 +245,15 @@ namespace IxtaRo.ViewModels
 
             if (ds != null)
             {
-                await ds.ResetPassword(_email);
-                await DisplayAlertAsync("L'email de réinitialisation de votre mot de passe a été envoyé à votre adresse");
-
+                try
+                {
+                    await ds.ResetPassword(_email);
+                    await DisplayAlertAsync("L'email de réinitialisation de votre mot de passe a été envoyé à votre adresse");
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlertAsync("Erreur " + ex.Message);
+                }
             }
 
         }
