@@ -310,6 +310,69 @@ namespace Musik.Tests
             Assert.Equal(pays ? 1 : 0, Journal().Count(j => j.Amount == -100 && j.Name.EndsWith("+242051234567")));
         }
 
+        ParametresViewModel OpenSettings()
+        {
+            ((MusikBaseViewModel)Phone.VisiblePage.BindingContext).ParametresCommand.Execute(null);
+            return (ParametresViewModel)AppHarness.WaitForPage<ParametresPage>().BindingContext;
+        }
+
+        [Fact]
+        public void ACashInReplyOpeningWithAnXmlDeclarationIsBooked()
+        {
+            StartSignedIn(balance: 500);
+            var vm = OpenSettings();
+            Airtel("postswitch/tst-switch-cashin000.php", "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<COMMAND><TRXID>T1</TRXID><TXNSTATUS>200</TXNSTATUS><TXNMESSAGE>Transaction effectuée</TXNMESSAGE><TXNEXTTRID>9</TXNEXTTRID></COMMAND>");
+            Phone.Answers.Enqueue("051234567");
+            Phone.Answers.Enqueue("100");
+
+            vm.CashInCommand.Execute(null);
+
+            WaitAlert("Votre transaction a été prise en compte");
+            Assert.Equal(400, h.Store.GetCurrentUserSolde().Result);
+        }
+
+        [Fact]
+        public void ACashInWhoseBalanceCannotBeReadSaysSo()
+        {
+            StartSignedIn(balance: 500);
+            var vm = OpenSettings();
+            AppHarness.BreakDatabase();
+            Phone.Answers.Enqueue("051234567");
+            Phone.Answers.Enqueue("100");
+
+            vm.CashInCommand.Execute(null);
+
+            WaitAlert("Erreur ");
+            Assert.DoesNotContain(Phone.Log, l => l.Contains("supérieur au solde"));
+        }
+
+        [Fact]
+        public void ADownloadPaidThroughAirtelWhoseJournalCannotBeWrittenSaysSo()
+        {
+            StartSignedIn(balance: 150);
+            OpenTitre().IsDownloadToggled = true;
+            var buy = AppHarness.WaitForPage<ActiverTelechargementPage>().BindingContext;
+            h.Airtel.Pays = true;
+            AppHarness.BreakDatabase();
+            Phone.Answers.Enqueue("051234567");
+
+            Tap(buy, "ActiveForfaitAirtelCommand");
+
+            WaitAlert("n'a pas pu être enregistrée");
+            Assert.DoesNotContain(Phone.Log, l => l.Contains("Le téléchargement s'est bien engagé"));
+        }
+
+        [Fact]
+        public void TheJournalReadIsTheGivenUsersWhoeverIsSignedIn()
+        {
+            var bob = AppHarness.SignUp("bob@example.com");
+            AppHarness.SignUp("ana@example.com");
+            h.Store.AddUserJournal(bob, "T1", "Royalties", 25, DateTime.Now).Wait();
+            h.Store.LoginUser("ana@example.com", "secret123").Wait();
+
+            Assert.Equal(new[] { 25.0 }, h.Store.GetJournals(bob).Result.Select(j => j.Amount));
+        }
+
         // AirtelMoney against given replies (served by LocalFiles in place of the Airtel servers).
         AirtelMoney Airtel(string path, string reply)
         {
