@@ -70,13 +70,20 @@ namespace IxtaRo.Services
 
         public async Task<bool> IsUserExistsAsync(string email)
         {
-            if ((await _client
-                .Child(UsersTable)
-                .OnceAsync<TelrovoUser>())
-                .Where(u => u.Object.Email == email)
-                .FirstOrDefault() != null)
+            try
             {
-                return true;
+                if ((await _client
+                    .Child(UsersTable)
+                    .OnceAsync<TelrovoUser>())
+                    .Where(u => u.Object.Email == email)
+                    .FirstOrDefault() != null)
+                {
+                    return true;
+                }
+            }
+            catch(Exception)
+            {
+                throw;
             }
             return false;
         }
@@ -212,6 +219,10 @@ namespace IxtaRo.Services
             {
                 throw fx;
             }
+            catch (Exception)
+            {
+                throw;
+            }
             return null;
         }
 
@@ -251,11 +262,18 @@ namespace IxtaRo.Services
                 Date = date
             };
 
-            var rs = await _client.Child(TelrovoMoney).Child(TelrovoCaisse).PostAsync(j, true);
-            if(rs != null)
+            try
             {
-                j.Id = rs.Key;
-                await _client.Child(TelrovoMoney).Child(TelrovoCaisse).Child(j.Id).PutAsync(j);
+                var rs = await _client.Child(TelrovoMoney).Child(TelrovoCaisse).PostAsync(j, true);
+                if(rs != null)
+                {
+                    j.Id = rs.Key;
+                    await _client.Child(TelrovoMoney).Child(TelrovoCaisse).Child(j.Id).PutAsync(j);
+                }
+            }
+            catch(Exception)
+            {
+                throw;
             }
         }
 
@@ -270,11 +288,18 @@ namespace IxtaRo.Services
                 Date = date
             };
 
-            var rs = await _client.Child(TelrovoMoney).Child(JournalTable).PostAsync(j, true);
-            if(rs != null)
+            try
             {
-                j.Id = rs.Key;
-                await _client.Child(TelrovoMoney).Child(JournalTable).Child(j.Id).PutAsync(j);
+                var rs = await _client.Child(TelrovoMoney).Child(JournalTable).PostAsync(j, true);
+                if(rs != null)
+                {
+                    j.Id = rs.Key;
+                    await _client.Child(TelrovoMoney).Child(JournalTable).Child(j.Id).PutAsync(j);
+                }
+            }
+            catch(Exception)
+            {
+                throw;
             }
         }
 
@@ -306,20 +331,27 @@ namespace IxtaRo.Services
         public async Task<double> GetCurrentUserSolde()
         {
             double amount = 0;
-            if(CurrentUser != null)
+            try
             {
-                var ds = (await _client.Child(TelrovoMoney).Child(JournalTable).OnceAsync<Journal>()).Select(item => new Journal
+                if(CurrentUser != null)
                 {
-                    UserId = item.Object.UserId,
-                    Amount = item.Object.Amount,
-                    Date = item.Object.Date,
-                    Id = item.Object.Id,
-                    Name = item.Object.Name
-                }).Where(journal => journal.UserId == CurrentUser.Id);
-                foreach(var j in ds.ToList())
-                {
-                    amount += j.Amount;
+                    var ds = (await _client.Child(TelrovoMoney).Child(JournalTable).OnceAsync<Journal>()).Select(item => new Journal
+                    {
+                        UserId = item.Object.UserId,
+                        Amount = item.Object.Amount,
+                        Date = item.Object.Date,
+                        Id = item.Object.Id,
+                        Name = item.Object.Name
+                    }).Where(journal => journal.UserId == CurrentUser.Id);
+                    foreach(var j in ds.ToList())
+                    {
+                        amount += j.Amount;
+                    }
                 }
+            }
+            catch(Exception)
+            {
+                throw;
             }
             return amount;
         }
