@@ -107,12 +107,6 @@ namespace Musik.ViewModels
             TelrovoPhone phone = user?.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo);
             string msisdn = phone?.Indicatif + phone?.PhoneNumber;
 
-            if (user == null)
-            {
-                MessageAlert = "Vous n'êtes pas identifié, alors nous ne pouvons pas activer le forfait";
-                await _page.DisplayAlert("Sonara Player", MessageAlert, "OK");
-                return;
-            }
             if (user != null && user.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo) == null)
             {
                 bool NotOK = true;
@@ -139,6 +133,12 @@ namespace Musik.ViewModels
                         }
                     await _page.DisplayAlert("Sonara Player", "Merci de bien saisir votre numéro airtel money", "Recommencez");
                 } while (NotOK);
+            }
+            else if (user == null)
+            {
+                MessageAlert = "Vous n'êtes pas identifié, alors nous ne pouvons pas activer le forfait";
+                await _page.DisplayAlert("Sonara Player", MessageAlert, "OK");
+                return;
             }
             AirtelMoney airtel = new AirtelMoney();
 
