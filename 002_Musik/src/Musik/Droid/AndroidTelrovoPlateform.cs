@@ -77,14 +77,14 @@ namespace Musik.Droid
 
                 if (byteOfFile != null)
                 {
-                    var fileWritter = new Java.IO.FileOutputStream(file);
+                    var fileWriter = new Java.IO.FileOutputStream(file);
                     try
                     {
-                        fileWritter.Write(byteOfFile);
+                        fileWriter.Write(byteOfFile);
                     }
                     finally
                     {
-                        fileWritter.Close();
+                        fileWriter.Close();
                     }
 
                     // Lets the media scanner index the new file so other apps can see it.
@@ -136,14 +136,14 @@ namespace Musik.Droid
 
                 if(byteOfFile != null)
                 {
-                    var fileWritter = new Java.IO.FileOutputStream(file);
+                    var fileWriter = new Java.IO.FileOutputStream(file);
                     try
                     {
-                        fileWritter.Write(byteOfFile);
+                        fileWriter.Write(byteOfFile);
                     }
                     finally
                     {
-                        fileWritter.Close();
+                        fileWriter.Close();
                     }
                     Android.Media.MediaScannerConnection.ScanFile(Android.App.Application.Context, new string[] { file.ToString() }, null, null);
                 }
@@ -173,14 +173,14 @@ namespace Musik.Droid
         {
             if(piste != null)
             {
-                var file =  piste.Id;
-                if(file != null)
+                var fileName = piste.Id;
+                if(fileName != null)
                 {
                     // The image is attempted only after the audio path comes back non-null.
-                    download.SongUrl = WriteBytesInLocalMusikFolder(piste.SongUrl, file + ".mp3");
+                    download.SongUrl = WriteBytesInLocalMusikFolder(piste.SongUrl, fileName + ".mp3");
                     if(download.SongUrl != null)
                     {
-                        download.ImageUrl = WriteBytesInLocalImageFolder(piste.ImageUrl, file + ".jpg");
+                        download.ImageUrl = WriteBytesInLocalImageFolder(piste.ImageUrl, fileName + ".jpg");
                         if(download.ImageUrl != null)
                         {
                             return true;

@@ -22,7 +22,6 @@ namespace Musik.Droid
 
     public class MainActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
-        // Unused within this class.
         private const int ShareImageId = 1000;
         protected override void OnCreate(Android.OS.Bundle savedInstanceState)
         {
@@ -85,8 +84,8 @@ namespace Musik.Droid
         // swallowed.
         void Share(string url, string text)
         {
-            var externalFilesDirs = Android.App.Application.Context.GetExternalMediaDirs();
-            var folderAppPath = new Java.IO.File(externalFilesDirs[0], "Brisano");
+            var externalMediaDirs = Android.App.Application.Context.GetExternalMediaDirs();
+            var folderAppPath = new Java.IO.File(externalMediaDirs[0], "Brisano");
             if (!System.IO.File.Exists(folderAppPath.Path))
             {
                 System.IO.Directory.CreateDirectory(folderAppPath.Path);
@@ -114,14 +113,14 @@ namespace Musik.Droid
                 if (byteOfFile != null)
                 {
                    
-                    var fileWritter = new Java.IO.FileOutputStream(file);
+                    var fileWriter = new Java.IO.FileOutputStream(file);
                     try
                     {
-                        fileWritter.Write(byteOfFile);
+                        fileWriter.Write(byteOfFile);
                     }
                     finally
                     {
-                        fileWritter.Close();
+                        fileWriter.Close();
                     }
 
                     Android.Media.MediaScannerConnection.ScanFile(Android.App.Application.Context, new string[] { file.ToString() }, null, null);
@@ -132,9 +131,7 @@ namespace Musik.Droid
                 else
                 {
                     intent.SetType("text/plain");
-                    intent.PutExtra(Android.Content.Intent.ExtraSubject, "Brisano Musik");
                 }
-                // The subject is set on both paths; the text-only path ends up setting it twice.
                 intent.PutExtra(Android.Content.Intent.ExtraSubject, "Brisano Musik");
 
                 StartActivity(Android.Content.Intent.CreateChooser(intent,"Partage"));
@@ -172,7 +169,7 @@ namespace Musik.Droid
             var httpClientHandler = new HttpClientHandler();
             httpClientHandler.ClientCertificateOptions = System.Net.Http.ClientCertificateOption.Manual;
             // Accepts a server certificate only when the platform reports no policy errors.
-            httpClientHandler.ServerCertificateCustomValidationCallback = (httpRequestMessage, cert, cetChain, policyErrors) =>
+            httpClientHandler.ServerCertificateCustomValidationCallback = (httpRequestMessage, cert, certChain, policyErrors) =>
             {
                 return policyErrors == SslPolicyErrors.None;
             };
