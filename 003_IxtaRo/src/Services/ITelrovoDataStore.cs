@@ -6,8 +6,8 @@ namespace IxtaRo.Services
 {
     public interface ITelrovoDataStore<T>
     {
-        Task<bool> AddItemAsync(T TelrovoItem);
-        Task<bool> UpdateItemAsync(T WilkaItem);
+        Task<bool> AddItemAsync(T item);
+        Task<bool> UpdateItemAsync(T item);
         Task<bool> DeleteItemAsync(string id);
         Task<T> GetItemAsync(string id, Type type = null);
         Task<IEnumerable<T>> GetItemsAsync(bool forceRefresh = false, Type type = null);

@@ -57,8 +57,6 @@ namespace IxtaRo.Services
             try
             {
                 _client = new FirebaseClient(DatabaseUrl, new FirebaseOptions { AuthTokenAsyncFactory = () => Task.FromResult(DatabaseSecret) });
-                if(_client == null)
-                    return false;
                 return true;
             }
             catch(Exception)
@@ -119,9 +117,8 @@ namespace IxtaRo.Services
             {
                 var authProvider = new FirebaseAuthProvider(new FirebaseConfig(WebApiKey));
                 var auth = await authProvider.CreateUserWithEmailAndPasswordAsync(email, password);
-                var content = auth.FirebaseToken;
-                var us = await authProvider.SignInWithEmailAndPasswordAsync(email, password);
-                if (us != null)
+                var signedIn = await authProvider.SignInWithEmailAndPasswordAsync(email, password);
+                if (signedIn != null)
                 {
                     if (!await RegisterUserInDatabaseAsync(name, email, sexe, birthday))
                         return "Erreur d'enregistrement dans la base de données";
@@ -202,8 +199,8 @@ namespace IxtaRo.Services
             var authProvider = new FirebaseAuthProvider(new FirebaseConfig(TelrovoDataStore.WebApiKey));
             try
             {
-                var au = await authProvider.SignInWithEmailAndPasswordAsync(email, password);
-                if (au != null)
+                var auth = await authProvider.SignInWithEmailAndPasswordAsync(email, password);
+                if (auth != null)
                 {
                     //Iniialiser la db
                     _client = new FirebaseClient(DatabaseUrl, new FirebaseOptions
@@ -212,7 +209,7 @@ namespace IxtaRo.Services
                     });
                     // put in user in Database
                     CurrentUser = await LoginUserInDatabaseAsync(email);
-                    return Newtonsoft.Json.JsonConvert.SerializeObject(await au.GetFreshAuthAsync());
+                    return Newtonsoft.Json.JsonConvert.SerializeObject(await auth.GetFreshAuthAsync());
                 }
             }
             catch (FirebaseAuthException fx)
@@ -226,20 +223,20 @@ namespace IxtaRo.Services
             return null;
         }
 
-        public async Task<string> GetUserToken(string Token)
+        public async Task<string> GetUserToken(string token)
         {
             var authProvider = new FirebaseAuthProvider(new FirebaseConfig(TelrovoDataStore.WebApiKey));
             try
             {
-                var au = Newtonsoft.Json.JsonConvert.DeserializeObject<FirebaseAuth>(Token);
-                var refreshcontent = await authProvider.RefreshAuthAsync(au);
+                var auth = Newtonsoft.Json.JsonConvert.DeserializeObject<FirebaseAuth>(token);
+                var refreshedAuth = await authProvider.RefreshAuthAsync(auth);
                 // put in user in Database
                 var email = Preferences.Get("Email", string.Empty);
                 if(!string.IsNullOrEmpty(email))
                     CurrentUser = await LoginUserInDatabaseAsync(email);
-                if (refreshcontent != null)
+                if (refreshedAuth != null)
                 {
-                    return Newtonsoft.Json.JsonConvert.SerializeObject(refreshcontent);
+                    return Newtonsoft.Json.JsonConvert.SerializeObject(refreshedAuth);
                 }
             }
             catch (FirebaseAuthException)

@@ -17,15 +17,15 @@ namespace IxtaRo.ViewModels
             Title = "Détails de votre journal";
             // Task.Run moves the await off the calling thread, and Wait() then blocks until it
             // completes.
-            var pc = Task.Run(async () => { return await ds.GetJournals(TelrovoDataStore.CurrentUser); });
-            pc.Wait();
-            var pr = pc.Result;
+            var loadTask = Task.Run(async () => { return await ds.GetJournals(TelrovoDataStore.CurrentUser); });
+            loadTask.Wait();
+            var journals = loadTask.Result;
             // When the store returns null, JournalList stays null and JournalListHeight stays 0.
-            if (pr != null)
+            if (journals != null)
             {
-                JournalList = pr;
+                JournalList = journals;
                 // Each row is given 36 units of height, so 10 entries give a list height of 360.
-                JournalListHeight = pr.Count * 36;                
+                JournalListHeight = journals.Count * 36;                
             }            
         }
         

@@ -82,7 +82,7 @@ namespace IxtaRo.ViewModels
             Email = email;
 
             btnLogin = new Command(OnLoginClicked);
-            btnSignIn = new Command(OnSignInClicked);
+            btnSignIn = new Command(OnSignUpClicked);
             ResetPasswordLink = new Command(OnResetPasswordLink);
 
             if (Device.RuntimePlatform == Device.Android)
@@ -108,9 +108,6 @@ namespace IxtaRo.ViewModels
         }
 
 
-        /// <summary>
-        /// WebApiKey is taken as a parameter but is not stored anywhere in this class.
-        /// </summary>
         public LoginViewModel(INavigation navigationPage, string WebApiKey, List<Onboarding> OnboardingsList, string videopubUrl, string imageUrl, string email)
         {
             Onboardings = OnboardingsList;
@@ -121,7 +118,7 @@ namespace IxtaRo.ViewModels
 
 
             btnLogin = new Command(OnLoginClicked);
-            btnSignIn = new Command(OnSignInClicked);
+            btnSignIn = new Command(OnSignUpClicked);
             ResetPasswordLink = new Command(OnResetPasswordLink);
 
             if (Device.RuntimePlatform == Device.Android)
@@ -157,7 +154,7 @@ namespace IxtaRo.ViewModels
             Preferences.Set("Token", "False");
             try
             {
-                string ResponseMessage = "";
+                string token = "";
                 Exception ex = null;
                 int typeEx = 0;
                 try
@@ -165,13 +162,13 @@ namespace IxtaRo.ViewModels
                     IsBusy = true;
                     if (ds != null)
                     {
-                        ResponseMessage = await ds.LoginUser (_email, _password);
+                        token = await ds.LoginUser (_email, _password);
                         // A null response is treated as an authentication failure. Any non-null
                         // value is stored as the token.
-                        if (ResponseMessage != null)
+                        if (token != null)
                         {
                             Preferences.Set("Email", _email);
-                            Preferences.Set("Token", ResponseMessage);
+                            Preferences.Set("Token", token);
                             SetRealMainPage();                            
                         }
                         else
@@ -209,8 +206,7 @@ namespace IxtaRo.ViewModels
                         }
                         break;
                     case 2:
-                        Exception e = (Exception)ex;
-                        await DisplayAlertAsync("Erreur " + e.Message);
+                        await DisplayAlertAsync("Erreur " + ex.Message);
                         break;
                 }
 
@@ -219,9 +215,8 @@ namespace IxtaRo.ViewModels
             {
                 IsBusy = false;
             }
-            IsBusy = false;
         }
-        private async void OnSignInClicked()
+        private async void OnSignUpClicked()
         {
             // A signup push is not allowed while a login is running.
             if (IsBusy)

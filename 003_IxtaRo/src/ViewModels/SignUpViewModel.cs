@@ -28,7 +28,7 @@ namespace IxtaRo.ViewModels
         /// <summary>
         /// Signup keeps its own busy flag, separate from the IsBusy in the base class.
         /// </summary>
-        bool _IsBusy;
+        bool _isSigningUp;
 
         INavigation _navigationPage;
 
@@ -51,7 +51,7 @@ namespace IxtaRo.ViewModels
             ImageUrl = imageUrl;
 
 
-            btnSignUp = new Command(OnbtnSignUp);
+            btnSignUp = new Command(OnSignUpClicked);
 
             _navigationPage = navigationPage;
             if (Device.RuntimePlatform == Device.Android)
@@ -107,7 +107,7 @@ namespace IxtaRo.ViewModels
             set { SetProperty(ref _Birthday, value); }
         }
 
-        private async void OnbtnSignUp(object obj)
+        private async void OnSignUpClicked(object obj)
         {
             // The accepted birth dates run from 1 January 1920 up to 4745 days before today.
             DateTime minDate = new DateTime(1920, 1, 1);
@@ -115,7 +115,7 @@ namespace IxtaRo.ViewModels
             // days away from an exact 13th birthday.
             DateTime maxDate = DateTime.Today - new TimeSpan(4745, 0, 0, 0); // < = 13 ans
 
-            if (_IsBusy)                
+            if (_isSigningUp)                
                 return;
 
             if (string.IsNullOrEmpty(Sexe))
@@ -171,7 +171,7 @@ namespace IxtaRo.ViewModels
 
             try
             {
-                _IsBusy = true;
+                _isSigningUp = true;
                 TelrovoDataStore ds = new TelrovoDataStore();
                 if (ds != null)
                 {
@@ -194,9 +194,7 @@ namespace IxtaRo.ViewModels
                     }
                     else
                     {
-                        string message;
-                        message = "Nous n'avons pas réussi à créer votre compte { " +  ResponseMessage + " } veuillez recommencer";
-                        await DisplayAlertAsync(message);
+                        await DisplayAlertAsync("Nous n'avons pas réussi à créer votre compte { " +  ResponseMessage + " } veuillez recommencer");
                     }
                 }
             }
@@ -207,7 +205,7 @@ namespace IxtaRo.ViewModels
             }
             finally
             {
-                _IsBusy = false;
+                _isSigningUp = false;
             }
         }
     }

@@ -9,7 +9,7 @@ namespace IxtaRo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginPage : ContentPage
     {
-        private LoginViewModel _viewContext;
+        private LoginViewModel _viewModel;
 
         public LoginPage(List<Onboarding> onboardingsList, string videopubUrl, string imageUrl, string email)
         {
@@ -17,7 +17,7 @@ namespace IxtaRo.Views
 
             // The view model gets this page's Navigation, so its commands push and pop pages from
             // here; the same instance serves as the XAML binding source.
-            BindingContext = _viewContext = new LoginViewModel(Navigation, onboardingsList, videopubUrl, imageUrl, email);
+            BindingContext = _viewModel = new LoginViewModel(Navigation, onboardingsList, videopubUrl, imageUrl, email);
         }
 
         private void TapBackArrow_Tapped(object sender, EventArgs e)
