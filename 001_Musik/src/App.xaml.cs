@@ -15,7 +15,7 @@ namespace Musik
     public partial class App : TelrovoApp
     {
         public static bool OutOfConnexion;
-        public static ITelrovoPlateform TelrovoPlaleform;
+        public static ITelrovoPlateform TelrovoPlateform;
         public static bool ForceLoadingEntities;
         public static bool IsEntitiesLoaded;
         /// <summary>

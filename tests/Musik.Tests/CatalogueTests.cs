@@ -457,7 +457,7 @@ namespace Musik.Tests
             Assert.Same(k, ds.FavorisArtistes[koffi.Id]);
             Assert.Equal("2", ds.GetFansCountAsync(k).Result);
 
-            Assert.True(ds.ReprendeUnCoeurAsync(k).Result);
+            Assert.True(ds.ReprendreUnCoeurAsync(k).Result);
             Assert.False(k.GetCoeur());
             Assert.Empty(ds.FavorisArtistes);
             Assert.Equal("1", ds.GetFansCountAsync(k).Result);

@@ -30,7 +30,7 @@ namespace Musik.Tests
             Assert.IsType<NavigationPage>(app.MainPage);
             Assert.IsType<LoginPageMusik>(Phone.VisiblePage);
             Assert.True(App.OutOfConnexion);
-            Assert.Same(App.TelrovoPlaleform, App.TelrovoPlaleform as AndroidTelrovoPlateform);
+            Assert.Same(App.TelrovoPlateform, App.TelrovoPlateform as AndroidTelrovoPlateform);
         }
 
         [Fact]

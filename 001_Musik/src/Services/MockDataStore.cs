@@ -267,7 +267,7 @@ namespace Musik.Services
             return false;
         }
 
-        public Genre GetGenreAsync(string name)
+        public Genre GetGenre(string name)
         {
             return Genres.Values.FirstOrDefault(g => g.Name == name);
         }
@@ -494,7 +494,7 @@ namespace Musik.Services
             return true;
         }
 
-        public async Task<bool> ReprendeUnCoeurAsync(TelrovoItem item)
+        public async Task<bool> ReprendreUnCoeurAsync(TelrovoItem item)
         {
             if (CurrentUser == null || item == null)
                 return false;
@@ -670,7 +670,7 @@ namespace Musik.Services
                         Date = date,
                         Amount = prix / pistes.Count
                     };
-                    if (!(download.IsComplete = App.TelrovoPlaleform.WriteBytesInLocalMusikFolder(ref download, piste)))
+                    if (!(download.IsComplete = App.TelrovoPlateform.WriteBytesInLocalMusikFolder(ref download, piste)))
                         return false;
                     downloads.Add(download);
                 }

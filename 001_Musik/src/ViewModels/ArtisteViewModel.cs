@@ -115,7 +115,7 @@ namespace Musik.ViewModels
                 }
                 else
                 {
-                    await mockdatastore.ReprendeUnCoeurAsync(_artiste);
+                    await mockdatastore.ReprendreUnCoeurAsync(_artiste);
                     IsCoeur = false;
                     Coeur = "like.png";
                 }

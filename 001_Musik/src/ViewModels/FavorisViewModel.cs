@@ -166,7 +166,7 @@ namespace Musik.ViewModels
             {
                 // The store is updated before the local list, so the row leaves only after the
                 // take-back completes.
-                await mockdatastore.ReprendeUnCoeurAsync(titre);
+                await mockdatastore.ReprendreUnCoeurAsync(titre);
                 TitresList.Remove(titre);
                 TitresListHeight = TitresList.Count * TitresListRequestHeight;
             }
@@ -176,7 +176,7 @@ namespace Musik.ViewModels
             var mockdatastore = (MockDataStore)DataStore;
             if (mockdatastore != null && artiste != null)
             {
-                await mockdatastore.ReprendeUnCoeurAsync(artiste);
+                await mockdatastore.ReprendreUnCoeurAsync(artiste);
                 ArtistesList.Remove(artiste);
                 ArtistesListHeight = ArtistesList.Count * TitresListRequestHeight;
             }
@@ -186,7 +186,7 @@ namespace Musik.ViewModels
             var mockdatastore = (MockDataStore)DataStore;
             if (mockdatastore != null && piste != null)
             {
-                await mockdatastore.ReprendeUnCoeurAsync(piste);
+                await mockdatastore.ReprendreUnCoeurAsync(piste);
                 PistesList.Remove(piste);
                 PistesListHeight = PistesList.Count * TitresListRequestHeight;
             }

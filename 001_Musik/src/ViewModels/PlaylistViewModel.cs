@@ -224,7 +224,7 @@ namespace Musik.ViewModels
                 }
                 else
                 {
-                    await ds.ReprendeUnCoeurAsync(_titre);
+                    await ds.ReprendreUnCoeurAsync(_titre);
                     IsCoeur = false;
                     Coeur = "like.png";
                 }
@@ -247,7 +247,7 @@ namespace Musik.ViewModels
                 }
                 else
                 {
-                    await ds.ReprendeUnCoeurAsync(piste);
+                    await ds.ReprendreUnCoeurAsync(piste);
                     piste.IsCoeur = false;
                     piste.Coeur = "like.png";
                 }

@@ -477,7 +477,7 @@ namespace Musik.ViewModels
 
 			// A genre receiving its first release is flagged HasTitres so it can be treated as
 			// non-empty.
-			var genre = ds.GetGenreAsync(GenreName);
+			var genre = ds.GetGenre(GenreName);
 
 			if(genre != null && genre.HasTitres == false)
             {

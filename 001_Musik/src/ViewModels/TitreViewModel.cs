@@ -190,7 +190,7 @@ namespace Musik.ViewModels
 					}
 					else
 					{
-						await ds.ReprendeUnCoeurAsync(_titre);
+						await ds.ReprendreUnCoeurAsync(_titre);
 						IsCoeur = false;
 						Coeur = "like.png";
 					}

@@ -67,7 +67,7 @@ namespace Musik.Droid
             // Publishers send "Share" with the image URL as the sender and the text as the
             // argument.
             Xamarin.Forms.MessagingCenter.Subscribe<string, string>(this, "Share", (url, text) => Share(url,text));
-            App.TelrovoPlaleform = new AndroidTelrovoPlateform();
+            App.TelrovoPlateform = new AndroidTelrovoPlateform();
 
             LoadApplication(new App());
         }
