@@ -34,7 +34,7 @@ namespace Musik
         {
             // The "//" prefix makes this an absolute route, replacing the navigation stack with
             // the LoginPage tab.
-            await Shell.Current.GoToAsync($"//LoginPage");
+            await Shell.Current.GoToAsync("//LoginPage");
         }
 
 

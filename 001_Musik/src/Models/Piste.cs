@@ -102,7 +102,7 @@ namespace Musik.Models
             }
 
             // Any failure, or a null post result, yields false; the exception is not rethrown.
-            return await System.Threading.Tasks.Task.FromResult(false);
+            return false;
 
         }
 
@@ -125,7 +125,7 @@ namespace Musik.Models
 
             }
 
-            return await System.Threading.Tasks.Task.FromResult(false);
+            return false;
 
         }
     }

@@ -113,24 +113,24 @@ namespace Musik.Models
         /// </summary>
         public string GetCopyrights()
         {
-            String result = "";
+            String symbols = "";
 
-            String result2 = "";
+            String holders = "";
 
             if(!String.IsNullOrEmpty(Owner))
             {
-                result = "℗";
+                symbols = "℗";
 
-                result2 = Owner + " / ";
+                holders = Owner + " / ";
             }            
 
             if(!String.IsNullOrEmpty(MaisonDeDisque))
             {
-                result += "©";
-                result2 += MaisonDeDisque;
+                symbols += "©";
+                holders += MaisonDeDisque;
             }
 
-            return result + " " + result2;
+            return symbols + " " + holders;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Musik.Views
         {
             InitializeComponent();
             BindingContext = _viewModel = new MusiquesViewModel();
-            // Builds the genre collections before BuildMusikInterfaceV3 runs, because that method
+            // Builds the genre collections before BuildMusikInterface runs, because that method
             // reads them through GetGenresCollections. Moving this call below the build would
             // leave the genre rows without their data.
             _viewModel.BuildGenresLists();
@@ -37,7 +37,7 @@ namespace Musik.Views
             // above an empty scroll view.
             if (!App.OutOfConnexion)
             {
-                BuildMusikInterfaceV3(ref mainstacklayout);
+                BuildMusikInterface(ref mainstacklayout);
             }
             // Only the rows scroll. The activity indicator sits outside the ScrollView, so it
             // stays at the top while the user scrolls.
@@ -95,9 +95,9 @@ namespace Musik.Views
                    
                     image.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, "ImageUrl");
                     TapGestureRecognizer tap = new TapGestureRecognizer();
-                    tap.Tapped += OnTapedTelrovoItem;
+                    tap.Tapped += OnTappedTelrovoItem;
                     // The "." binding makes the tapped item itself the CommandParameter.
-                    // OnTapedTelrovoItem reads it back from the first gesture recognizer.
+                    // OnTappedTelrovoItem reads it back from the first gesture recognizer.
                     tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                     image.GestureRecognizers.Add(tap);
                     horilayout.Children.Add(image);
@@ -111,7 +111,7 @@ namespace Musik.Views
                     };
                     image.SetBinding(Image.SourceProperty, "ImageUrl");
                     TapGestureRecognizer tap = new TapGestureRecognizer();
-                    tap.Tapped += OnTapedTelrovoItem;
+                    tap.Tapped += OnTappedTelrovoItem;
                     tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                     image.GestureRecognizers.Add(tap);
                     horilayout.Children.Add(image); 
@@ -171,7 +171,7 @@ namespace Musik.Views
                     };
                     image.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, "ImageUrl");
                     TapGestureRecognizer tap = new TapGestureRecognizer();
-                    tap.Tapped += OnTapedTelrovoItem;
+                    tap.Tapped += OnTappedTelrovoItem;
                     tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                     image.GestureRecognizers.Add(tap);
                     horilayout.Children.Add(image);
@@ -185,7 +185,7 @@ namespace Musik.Views
                     };
                     image.SetBinding(Image.SourceProperty, "ImageUrl");
                     TapGestureRecognizer tap = new TapGestureRecognizer();
-                    tap.Tapped += OnTapedTelrovoItem;
+                    tap.Tapped += OnTappedTelrovoItem;
                     tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                     image.GestureRecognizers.Add(tap);
                     horilayout.Children.Add(image);
@@ -241,7 +241,7 @@ namespace Musik.Views
                     };
                     image.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, "ImageUrl");
                     TapGestureRecognizer tap = new TapGestureRecognizer();
-                    tap.Tapped += OnTapedTelrovoItem;
+                    tap.Tapped += OnTappedTelrovoItem;
                     tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                     image.GestureRecognizers.Add(tap);
                     horilayout.Children.Add(image);
@@ -255,7 +255,7 @@ namespace Musik.Views
                     };
                     image.SetBinding(Image.SourceProperty, "ImageUrl");
                     TapGestureRecognizer tap = new TapGestureRecognizer();
-                    tap.Tapped += OnTapedTelrovoItem;
+                    tap.Tapped += OnTappedTelrovoItem;
                     tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                     image.GestureRecognizers.Add(tap);
                     horilayout.Children.Add(image);
@@ -361,7 +361,7 @@ namespace Musik.Views
 
                     image.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, "ImageUrl");
                     TapGestureRecognizer tap = new TapGestureRecognizer();
-                    tap.Tapped += OnTapedTelrovoItem;
+                    tap.Tapped += OnTappedTelrovoItem;
                     tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                     image.GestureRecognizers.Add(tap);
                     frame.Content = image;
@@ -377,7 +377,7 @@ namespace Musik.Views
 
                     image.SetBinding(Image.SourceProperty, "ImageUrl");
                     TapGestureRecognizer tap = new TapGestureRecognizer();
-                    tap.Tapped += OnTapedTelrovoItem;
+                    tap.Tapped += OnTappedTelrovoItem;
                     tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                     image.GestureRecognizers.Add(tap);
                     frame.Content = image;
@@ -403,7 +403,7 @@ namespace Musik.Views
         /// Construit l'interface pour l'application avec les collections de titres récents, plusEcoutées des 7 derniers jours, les originaux de WilkaÏ, les coups de coeurs des artistes 
         /// Les titres triés ensuite par genres musicaux.
         /// </summary>
-        protected void BuildMusikInterfaceV3(ref StackLayout mainstacklayout)
+        protected void BuildMusikInterface(ref StackLayout mainstacklayout)
         {
             
             
@@ -443,7 +443,7 @@ namespace Musik.Views
         /// Shared tap handler for track and artist images. A track with one piste opens TitrePage,
         /// a track with several opens PlaylistPage, and an artist opens ArtistePage.
         /// </summary>
-        protected async void OnTapedTelrovoItem(object sender,EventArgs e)
+        protected async void OnTappedTelrovoItem(object sender,EventArgs e)
         {
             try
             {
@@ -454,23 +454,23 @@ namespace Musik.Views
                 // A parameter that is not a TelrovoItem throws InvalidCastException here, which
                 // ends in the catch alert below.
                 TelrovoItem item = (TelrovoItem)gestureReco.CommandParameter;
-                string navType = "";
+                string route = "";
                 if (item != null)
                 {
                     // The exact type is compared, so an instance of a type derived from Titre or
                     // Artiste matches neither branch.
                     if (item.GetType() == typeof(Titre))
                     {
-                        Titre trackdetails = (Titre)item;
+                        Titre titre = (Titre)item;
                         // A pistes list that is null or empty means the track is not loaded yet.
                         // The user is told to retry and no navigation happens.
-                        if (trackdetails.GetPistes() != null && trackdetails.GetPistes().Count == 1)
+                        if (titre.GetPistes() != null && titre.GetPistes().Count == 1)
                         {
-                            navType = "TitrePage?TitreId=" + item.Id;
+                            route = "TitrePage?TitreId=" + item.Id;
                         }
-                        else if (trackdetails.GetPistes() != null && trackdetails.GetPistes().Count > 1)
+                        else if (titre.GetPistes() != null && titre.GetPistes().Count > 1)
                         {
-                            navType = "PlaylistPage?TitreId=" + item.Id;
+                            route = "PlaylistPage?TitreId=" + item.Id;
                         }
                         else
                         {
@@ -480,11 +480,11 @@ namespace Musik.Views
                     }
                     else if (item.GetType() == typeof(Artiste))
                     {
-                        navType = "ArtistePage?ArtisteId=" + item.Id;
+                        route = "ArtistePage?ArtisteId=" + item.Id;
                     }
                     // Routes are relative Shell URIs with the item Id as a query parameter, for
                     // example "TitrePage?TitreId=42" when the Id is 42.
-                    await Shell.Current.GoToAsync(navType);
+                    await Shell.Current.GoToAsync(route);
                        
                 }
                
@@ -493,7 +493,7 @@ namespace Musik.Views
             {
                 // Every failure, whether a bad cast or a navigation error, surfaces to the user as
                 // an alert showing the raw exception message.
-                await DisplayAlert("MusiquesPage", ex.Message.ToString(), "Ok");
+                await DisplayAlert("MusiquesPage", ex.Message, "Ok");
             }
         }
     

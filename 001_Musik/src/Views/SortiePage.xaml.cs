@@ -26,8 +26,7 @@ namespace Musik.Views
         }
 
         /// <summary>
-        /// Every keystroke runs a search, so the search service's cache is what keeps this from
-        /// issuing a request per character.
+        /// Every keystroke runs a search over the catalogue already loaded in memory.
         /// </summary>
         private void SearchBar_TextChanged(object sender, TextChangedEventArgs e)
         {
