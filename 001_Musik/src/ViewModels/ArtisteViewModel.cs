@@ -137,11 +137,9 @@ namespace Musik.ViewModels
 
         protected void OnPartage()
         {
-            var mockdatastore = (MockDataStore)DataStore;
             if (_artiste != null)
             {
                 string tosend =  "Mon artiste du jour :  " + _artiste.Name +" \n\n";
-                // GetTitres is called without a null check, unlike in ArtisteId.
                 tosend += "Il possède "+ _artiste.GetTitres().Count.ToString()+" titre(s) à découvrir dans Wilkaï Musik : https://musik.example/artiste/"+ _artiste.Id + ".link\n\n";
                 tosend += "L'application est disponible dans le Google Play Store : https://play.google.com/store/apps/details?id=com.example.musikapp\n\n";
                 try
@@ -150,9 +148,9 @@ namespace Musik.ViewModels
                     // the sharing.
                     MessagingCenter.Send<string, string>(_artiste.ImageUrl, "Share", tosend);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                };
+                }
 
             }
         }

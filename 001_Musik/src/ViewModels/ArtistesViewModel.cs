@@ -54,7 +54,6 @@ namespace Musik.ViewModels
 
         protected async void OnArtiste(Artiste artiste)
         {
-            var mockdatastore = (MockDataStore)DataStore;
             string url = "";
 
             // "Artiste" is the placeholder id that ArtisteItemViewModel treats as a new artiste.

@@ -45,7 +45,6 @@ namespace Musik.ViewModels
 
         protected async void OnGenre(object obj)
         {
-            var mockdatastore = (MockDataStore)DataStore;
             string url = "";
 
             // "Genre" is the placeholder id GenreViewModel reads as "new genre".

@@ -44,7 +44,7 @@ namespace Musik.ViewModels
         /// <summary>
         /// Row height used for all four favourites lists; e.g. 3 downloads give a height of 195.
         /// </summary>
-        public const int TitresListRequestHeight = 65;
+        public const int ListRowHeight = 65;
         
         public FavorisViewModel()
         {
@@ -67,10 +67,10 @@ namespace Musik.ViewModels
             {
                 PistesList.Add(piste);
             }
-            DownloadsListHeight = DownloadsList.Count * TitresListRequestHeight;
-            TitresListHeight = TitresList.Count * TitresListRequestHeight;
-            ArtistesListHeight = ArtistesList.Count * TitresListRequestHeight;
-            PistesListHeight = PistesList.Count * TitresListRequestHeight;
+            DownloadsListHeight = DownloadsList.Count * ListRowHeight;
+            TitresListHeight = TitresList.Count * ListRowHeight;
+            ArtistesListHeight = ArtistesList.Count * ListRowHeight;
+            PistesListHeight = PistesList.Count * ListRowHeight;
 
             Title = "Mes Favoris";
 
@@ -114,10 +114,10 @@ namespace Musik.ViewModels
             {
                 PistesList.Add(piste);
             }
-            DownloadsListHeight = DownloadsList.Count * TitresListRequestHeight;
-            TitresListHeight = TitresList.Count * TitresListRequestHeight;
-            ArtistesListHeight = ArtistesList.Count * TitresListRequestHeight;
-            PistesListHeight = PistesList.Count * TitresListRequestHeight;
+            DownloadsListHeight = DownloadsList.Count * ListRowHeight;
+            TitresListHeight = TitresList.Count * ListRowHeight;
+            ArtistesListHeight = ArtistesList.Count * ListRowHeight;
+            PistesListHeight = PistesList.Count * ListRowHeight;
 
             // Only shows the player when something is playing; it is never hidden here.
             if (PlayerState.State == PlayerState.Machine.Playing)
@@ -168,7 +168,7 @@ namespace Musik.ViewModels
                 // take-back completes.
                 await mockdatastore.ReprendreUnCoeurAsync(titre);
                 TitresList.Remove(titre);
-                TitresListHeight = TitresList.Count * TitresListRequestHeight;
+                TitresListHeight = TitresList.Count * ListRowHeight;
             }
         }
         public async void OnReprendreUnCoeurAlartiste(Artiste artiste)
@@ -178,7 +178,7 @@ namespace Musik.ViewModels
             {
                 await mockdatastore.ReprendreUnCoeurAsync(artiste);
                 ArtistesList.Remove(artiste);
-                ArtistesListHeight = ArtistesList.Count * TitresListRequestHeight;
+                ArtistesListHeight = ArtistesList.Count * ListRowHeight;
             }
         }
         public async void OnReprendreUnCoeurAlapiste(Piste piste)
@@ -188,7 +188,7 @@ namespace Musik.ViewModels
             {
                 await mockdatastore.ReprendreUnCoeurAsync(piste);
                 PistesList.Remove(piste);
-                PistesListHeight = PistesList.Count * TitresListRequestHeight;
+                PistesListHeight = PistesList.Count * ListRowHeight;
             }
         }
     }

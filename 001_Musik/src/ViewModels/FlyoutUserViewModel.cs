@@ -17,7 +17,6 @@ namespace Musik.ViewModels
 
         public FlyoutUserViewModel()
         {
-            var mockdatastore = (MockDataStore)DataStore;
 
             // Without a signed-in user the menu fields stay null.
             if (TelrovoDataStore.CurrentUser != null)

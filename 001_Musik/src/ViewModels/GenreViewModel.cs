@@ -73,7 +73,6 @@ namespace Musik.ViewModels
 
         public GenreViewModel()
         {
-            var mockdatastore = (MockDataStore)DataStore;
             CurrentGenre = null;
 
             EnregistrerCommand = new Command(OnEnregistrer);
@@ -84,7 +83,6 @@ namespace Musik.ViewModels
 
         public override void OnAppearing()
         {
-            var mockdatastore = (MockDataStore)DataStore;
             base.OnAppearing();
 
             SousGenresListHeight = SousGenresList.Count * 36;

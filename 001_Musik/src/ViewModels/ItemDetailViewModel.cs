@@ -8,15 +8,15 @@ namespace Musik.ViewModels
     public class ItemDetailViewModel : TelrovoBaseViewModel
     {
         private int itemId;
-        private string text;
+        private string name;
         private string description;
 
         public int Id { get; set; }
 
         public string Name
         {
-            get => text;
-            set => SetProperty(ref text, value);
+            get => name;
+            set => SetProperty(ref name, value);
         }
 
         public string Description

@@ -45,7 +45,7 @@ namespace Musik.ViewModels
         string _artistesnames;
         string _formatDuDisque;
         string _dateofrelease;
-        string _titresandduration;
+        string _pistesandduration;
         string _copyrights;
         string _playstring;
         bool _isadministrationprofil;
@@ -67,7 +67,7 @@ namespace Musik.ViewModels
         public  string DateOfRelease { get { return _dateofrelease; } set { SetProperty(ref _dateofrelease, value); } }
 
 
-        public string PistesAndDuration { get { return _titresandduration; } set { SetProperty(ref _titresandduration, value); } }
+        public string PistesAndDuration { get { return _pistesandduration; } set { SetProperty(ref _pistesandduration, value); } }
 
         public string Copyrights { get { return _copyrights; } set { SetProperty(ref _copyrights, value); } }
 
@@ -169,7 +169,6 @@ namespace Musik.ViewModels
 
         public MusikBaseViewModel()
         {
-            MockDataStore ds = (MockDataStore)DataStore;
             ShowForfaitView = false;
              
             ParametresCommand = new Command(OnParametres);
@@ -545,7 +544,6 @@ namespace Musik.ViewModels
 
         protected void SetPlayerProperties()
         {
-            MockDataStore ds = (MockDataStore)DataStore;
     
  
             
@@ -601,7 +599,7 @@ namespace Musik.ViewModels
 
                 case PlayerState.Machine.Pause:
                     {
-                        await RemuseAsync();
+                        await ResumeAsync();
                     }
                     break;
 
@@ -634,7 +632,7 @@ namespace Musik.ViewModels
             {
                 case PlayerState.Machine.Pause:
                     {
-                        await RemuseAsync();
+                        await ResumeAsync();
                     }
                     break;
 
@@ -682,7 +680,7 @@ namespace Musik.ViewModels
 
         }
 
-        protected async Task RemuseAsync()
+        protected async Task ResumeAsync()
         {
             await CrossMediaManager.Current.Play();
 
@@ -904,7 +902,7 @@ namespace Musik.ViewModels
         {
             MockDataStore ds = (MockDataStore)DataStore;
 
-            IMediaItem m = e.MediaItem;
+            IMediaItem mediaItem = e.MediaItem;
 
 
             // The time labels are only filled when the selected card is the item playing.
@@ -918,7 +916,7 @@ namespace Musik.ViewModels
             {
 
                 // An item whose file name is not in the map (no piste matched it) is named by its title.
-                PlayerState.PlaylistItems.TryGetValue(m.FileName.ToLower(), out Piste piste);
+                PlayerState.PlaylistItems.TryGetValue(mediaItem.FileName.ToLower(), out Piste piste);
                 if (piste != null)
                 {
 
@@ -934,7 +932,7 @@ namespace Musik.ViewModels
                         Encours = piste.Name + " ( " + piste.Streams.ToString() + " streams )";
                         PlayingName = piste.Name + " ( " + piste.Streams.ToString() + " streams )";
                       
-                        PlayingArtistes = ds.BuildArtistesNames(piste,piste.GetCurrentTitre());    ;
+                        PlayingArtistes = ds.BuildArtistesNames(piste,piste.GetCurrentTitre());
                     }
 
 
@@ -948,9 +946,9 @@ namespace Musik.ViewModels
                 }
                 else
                 {
-                    Encours = m.DisplayTitle;
+                    Encours = mediaItem.DisplayTitle;
 
-                    PlayingName = m.DisplayTitle;
+                    PlayingName = mediaItem.DisplayTitle;
                     PlayingArtistes = "";
 
 
@@ -1041,15 +1039,15 @@ namespace Musik.ViewModels
                         // increment track property
                         PlayerState.CurrentPiste.Streams = PlayerState.CurrentPiste.Streams + 1;
                         PlayerState.CurrentStream.LimitRised = true;
-                            Titre ti = PlayerState.CurrentPiste.GetCurrentTitre();
-                        if (ti != null) ti.Streams = ti.Streams + 1;
+                            Titre titre = PlayerState.CurrentPiste.GetCurrentTitre();
+                        if (titre != null) titre.Streams = titre.Streams + 1;
 
                         // don't create a stream item if it only a brief pass over a track
-                        if (Musik.Helpers.PlayerState.CurrentStream.SpanTime > t)
+                        if (PlayerState.CurrentStream.SpanTime > t)
                         {
 
 
-                            Task.Run<bool>(() => ds.AddAsync(Musik.Helpers.PlayerState.CurrentStream));
+                            Task.Run<bool>(() => ds.AddAsync(PlayerState.CurrentStream));
                         }
 
                         Encours = PlayerState.CurrentPiste.Name + " ( " + PlayerState.CurrentPiste.Streams.ToString() + " streams )";

@@ -133,22 +133,22 @@ namespace Musik.ViewModels
                 List<Artiste> artistes = task6.Result;
                 if (artistes != null)
                 {
-                    foreach (Artiste t in artistes)
+                    foreach (Artiste artiste in artistes)
                     {
-                        if (!ArtistesList.Contains(t))
-                            ArtistesList.Add(t);
+                        if (!ArtistesList.Contains(artiste))
+                            ArtistesList.Add(artiste);
                     }
 
                 }
 
                 foreach (Titre t in ds.Titres.Values)
                 {
-                    ObservableCollection<Titre> oct = GetGenreCollection(t.GenreName);
-                    if (oct != null)
+                    ObservableCollection<Titre> genreCollection = GetGenreCollection(t.GenreName);
+                    if (genreCollection != null)
                     {
-                        if (! oct.Contains(t) && t.IsEnabled )
+                        if (! genreCollection.Contains(t) && t.IsEnabled )
                         {
-                            oct.Add(t);
+                            genreCollection.Add(t);
                         }
                     }
                 }

@@ -127,7 +127,6 @@ namespace Musik.ViewModels
 
         protected async void OnSoldeDetailTelrovoMoney()
         {
-            MockDataStore ds = (MockDataStore)DataStore;
             if (TelrovoDataStore.CurrentUser != null)
             {
                 await Application.Current.MainPage.Navigation.PushModalAsync(new IxtaRo.Views.JournalPage());

@@ -33,7 +33,7 @@ namespace Musik.ViewModels
         private int _partageslistheight;
         private string _songurl;
         private string _ownerofrecord;
-        private string _irsc;
+        private string _isrc;
         private string _versionname;
         private DateTime _dateofrecord;
         private ObservableCollection<Partage> _partages = new ObservableCollection<Partage>();
@@ -91,8 +91,8 @@ namespace Musik.ViewModels
 
         public string ISRC
         {
-            get => _irsc;
-            set { SetProperty(ref _irsc, value); }
+            get => _isrc;
+            set { SetProperty(ref _isrc, value); }
         }
 
         public string VersionName

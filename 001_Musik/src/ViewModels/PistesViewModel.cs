@@ -76,7 +76,6 @@ namespace Musik.ViewModels
 
         protected async void OnPiste(object obj)
         {
-            MockDataStore ds = (MockDataStore)DataStore;
             string navstring = "";
             if (obj == null)
             {

@@ -31,7 +31,7 @@ namespace Musik.ViewModels
         /// Row height in the track list. PistesHeight is the track count times this value, so 5
         /// tracks give 315.
         /// </summary>
-        public const int ListHeight = 63;
+        public const int RowHeight = 63;
 
         public string TitreName { get => _titre_name; set => SetProperty(ref _titre_name, value); }
 
@@ -131,7 +131,7 @@ namespace Musik.ViewModels
                             Pistes.Add(piste);
                         }
                     }
-                    PistesHeight = Pistes.Count * ListHeight;
+                    PistesHeight = Pistes.Count * RowHeight;
                     FormatDuDisque = _titre.GetFormatDuDisque() + " / " + _titre.GenreName;
                     Vintage = _titre.OnWorldPlaform;
                     PlayerState.CurrentSelected =  _titre;
@@ -274,7 +274,7 @@ namespace Musik.ViewModels
             }
             // The height is recomputed on every appearance because Pistes may have grown since the
             // last layout.
-            PistesHeight = Pistes.Count * PlaylistViewModel.ListHeight;
+            PistesHeight = Pistes.Count * RowHeight;
         }
 
         protected async void OnPlayPiste(Piste piste)

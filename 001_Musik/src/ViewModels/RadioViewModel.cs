@@ -23,8 +23,8 @@ namespace Musik.ViewModels
             var ds = (MockDataStore)DataStore;
             // Reads Result synchronously inside the constructor, which blocks until the radios
             // load. The cast requires the store to return a List<WebRadio>.
-            var Radios = Task.Run(() => { return ds.GetItemsAsync(false, typeof(WebRadio)); });
-            WebRadios = (List<WebRadio>)Radios.Result;
+            var radiosTask = Task.Run(() => { return ds.GetItemsAsync(false, typeof(WebRadio)); });
+            WebRadios = (List<WebRadio>)radiosTask.Result;
             PlayCommand = new Command<WebRadio>(OnPlay);
             ActiverForfaitStreamingCommand = new Command(OnActiverForfaitStreaming);
         }
@@ -46,12 +46,12 @@ namespace Musik.ViewModels
             {
                 // Radios are laid out two per row at 105 units per row, with at least one row. For
                 // example, 5 radios give 3 rows, which is 315.
-                int i = (WebRadios.Count + 1) / 2;
-                if (i == 0)
+                int rows = (WebRadios.Count + 1) / 2;
+                if (rows == 0)
                 {
-                    i = 1;
+                    rows = 1;
                 }
-                WebRadiosHeight = i * 105;
+                WebRadiosHeight = rows * 105;
             }
             if (PlayerState.State == PlayerState.Machine.Playing)
             {

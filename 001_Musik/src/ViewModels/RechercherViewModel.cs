@@ -30,21 +30,21 @@ namespace Musik.ViewModels
         /// <summary>
         /// Albums with exactly one track open TitrePage, and those with more open PlaylistPage. A
         /// null or empty track list means the background load has not finished. For other item
-        /// types roadto stays empty.
+        /// types url stays empty.
         /// </summary>
         private async void OnSelected(TelrovoItem item)
         {
-            String roadto = "";
+            String url = "";
             if (item.GetType() == typeof(Titre))
             {
                 var titre = (Titre)item;
                 if (titre.GetPistes() != null && titre.GetPistes().Count == 1)
                 {
-                    roadto = "TitrePage?TitreId=" + item.Id;
+                    url = "TitrePage?TitreId=" + item.Id;
                 }
                 else if (titre.GetPistes() != null && titre.GetPistes().Count > 1)
                 {
-                    roadto = "PlaylistPage?TitreId=" + item.Id;
+                    url = "PlaylistPage?TitreId=" + item.Id;
                 }
                 else
                 {
@@ -54,10 +54,10 @@ namespace Musik.ViewModels
             }
             else if (item.GetType() == typeof(Artiste))
             {
-                roadto = "ArtistePage?ArtisteId=" + item.Id;
+                url = "ArtistePage?ArtisteId=" + item.Id;
             }
 
-            await Shell.Current.GoToAsync(roadto);
+            await Shell.Current.GoToAsync(url);
         }
         private async void OnSearch(string text)
         {

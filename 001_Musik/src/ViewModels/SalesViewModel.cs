@@ -18,12 +18,12 @@ namespace Musik.ViewModels
     {
         /// <summary>
         /// Holds start/end pairs for each period choice. Index i uses _dates[2i] and _dates[2i+1],
-        /// in the same order as the labels in _Dates.
+        /// in the same order as the labels in _dateLabels.
         /// </summary>
         private DateTime[] _dates = new DateTime[10];
         private Views.SalesPage _page;
         ObservableCollection<RapportVente> _RapportVentes = new ObservableCollection<RapportVente>();
-        List<string> _Dates = new List<string>{"7 derniers jours",
+        List<string> _dateLabels = new List<string>{"7 derniers jours",
                                                "Le mois en cours",
                                                "Le mois précédent",
                                                "Les 6 derniers mois",
@@ -59,41 +59,40 @@ namespace Musik.ViewModels
             datestr = datestr + date.ToShortDateString() + " - " + CurrentDateTime.ToShortDateString() + " ]";
             _dates[0] = date;
             _dates[1] = CurrentDateTime;
-            _Dates[0] = datestr;
+            _dateLabels[0] = datestr;
 
             date = new DateTime(CurrentDateTime.Year, CurrentDateTime.Month, 1);
             string datestr2 = "Le mois en cours [ ";
             datestr2 = datestr2 + date.ToShortDateString() + " - " + CurrentDateTime.ToShortDateString() + " ]";
             _dates[2] = date;
             _dates[3] = CurrentDateTime;
-            _Dates[1] = datestr2;
+            _dateLabels[1] = datestr2;
 
             int[] daysInMonth = { 31, 29, 31, 30, 31, 30, 31, 31, 30, 31, 30, 31 };
-            DateTime premierJourDuMois;
-            var currentyear = CurrentDateTime.Year;
+            DateTime dernierJourDuMoisPrecedent;
+            var anneeMoisPrecedent = CurrentDateTime.Year;
             // This is the previous month as 1–12, with January wrapping back to December of the
-            // previous year. Callers index daysInMonth with currentmonth - 1.
-            var currentmonth = CurrentDateTime.Month - 1;
-            if (currentmonth < 1)
+            // previous year. daysInMonth is indexed with moisPrecedent - 1.
+            var moisPrecedent = CurrentDateTime.Month - 1;
+            if (moisPrecedent < 1)
             {
-                currentyear = currentyear - 1;
-                currentmonth = 12;
+                anneeMoisPrecedent = anneeMoisPrecedent - 1;
+                moisPrecedent = 12;
             }
             // February is given 28 days unless the year is divisible by 4.
-            if ((currentyear % 4) != 0)
+            if ((anneeMoisPrecedent % 4) != 0)
             {
                 daysInMonth[1] = 28;
             }
-            var nombredejourdumois = daysInMonth[currentmonth - 1];
-            date = new DateTime(currentyear, currentmonth, 1);
-            // Despite its name, this value holds the last day of the previous month; the period
-            // ends at the end of that day.
-            premierJourDuMois = new DateTime(currentyear, currentmonth, nombredejourdumois);
+            var nombredejourdumois = daysInMonth[moisPrecedent - 1];
+            date = new DateTime(anneeMoisPrecedent, moisPrecedent, 1);
+            // The period ends at the end of the last day of the previous month.
+            dernierJourDuMoisPrecedent = new DateTime(anneeMoisPrecedent, moisPrecedent, nombredejourdumois);
             string datestr3 = "Le mois précédent [ ";
-            datestr3 = datestr3 + date.ToShortDateString() + " - " + premierJourDuMois.ToShortDateString() + " ]";
+            datestr3 = datestr3 + date.ToShortDateString() + " - " + dernierJourDuMoisPrecedent.ToShortDateString() + " ]";
             _dates[4] = date;
-            _dates[5] = premierJourDuMois.AddDays(1).AddTicks(-1);
-            _Dates[2] = datestr3;
+            _dates[5] = dernierJourDuMoisPrecedent.AddDays(1).AddTicks(-1);
+            _dateLabels[2] = datestr3;
 
             // Goes back 152 days, then snaps to the 1st of that month. In July, that gives the 1st
             // of February.
@@ -105,7 +104,7 @@ namespace Musik.ViewModels
 
             _dates[6] = date;
             _dates[7] = CurrentDateTime;
-            _Dates[3] = datestr4;
+            _dateLabels[3] = datestr4;
 
             // Goes back 335 days, then snaps to the 1st of that month, roughly the same month of
             // the previous year.
@@ -116,7 +115,7 @@ namespace Musik.ViewModels
             datestr5 = datestr5 + date.ToShortDateString() + " - " + CurrentDateTime.ToShortDateString() + " ]";
             _dates[8] = date;
             _dates[9] = CurrentDateTime;
-            _Dates[4] = datestr5;
+            _dateLabels[4] = datestr5;
 
             DateStreamingIndex = 0;
             DateMargeIndex = 0;
@@ -129,7 +128,7 @@ namespace Musik.ViewModels
         { get => _RapportVentes; set => SetProperty(ref _RapportVentes, value); }
 
         public List<string> Dates
-        { get => _Dates; set => SetProperty(ref _Dates, value); }
+        { get => _dateLabels; set => SetProperty(ref _dateLabels, value); }
 
         public int DateStreamingIndex
         { get => _DateStreamingIndex; set => SetProperty(ref _DateStreamingIndex, value); }
@@ -156,7 +155,7 @@ namespace Musik.ViewModels
                 IsBusy = true;
                 // The period pair is chosen by DateStreamingIndex, the same selection used by the
                 // streaming figures.
-                await ds.DispatchRoyalties(_dates[DateStreamingIndex*2], _dates[_DateStreamingIndex*2+1]);
+                await ds.DispatchRoyalties(_dates[DateStreamingIndex*2], _dates[DateStreamingIndex*2+1]);
                 IsBusy = false;
             }
         }
@@ -230,33 +229,33 @@ namespace Musik.ViewModels
         public async void OnSelectDateMargeChanged(int index)
         {
             var ds = (MockDataStore)DataStore;
-            List<Journal> lsa = null;
+            List<Journal> journaux = null;
             switch (index)
             {
                 case 0:
-                    lsa = await ds.GetMargeAmounts(_dates[0], _dates[1]);
+                    journaux = await ds.GetMargeAmounts(_dates[0], _dates[1]);
                     break;
                 case 1:
-                    lsa = await ds.GetMargeAmounts(_dates[2], _dates[3]);
+                    journaux = await ds.GetMargeAmounts(_dates[2], _dates[3]);
                     break;
                 case 2:
-                    lsa = await ds.GetMargeAmounts(_dates[4], _dates[5]);
+                    journaux = await ds.GetMargeAmounts(_dates[4], _dates[5]);
                     break;
                 case 3:
-                    lsa = await ds.GetMargeAmounts(_dates[6], _dates[7]);
+                    journaux = await ds.GetMargeAmounts(_dates[6], _dates[7]);
                     break;
                 case 4:
-                    lsa = await ds.GetMargeAmounts(_dates[8], _dates[9]);
+                    journaux = await ds.GetMargeAmounts(_dates[8], _dates[9]);
                     break;
                 default:
                     break;
             }
-            if (lsa != null)
+            if (journaux != null)
             {
                 double montant = 0;
-                foreach (Journal sa in lsa)
+                foreach (Journal journal in journaux)
                 {
-                    montant = montant + sa.Amount;
+                    montant = montant + journal.Amount;
                 }
                 // The total is formatted with "#.00", so a zero total prints as ".00".
                 MargeAmountTotal = "Marge cumulée : " + String.Format("{0:#.00} XAF", montant) + "\n";
@@ -269,11 +268,11 @@ namespace Musik.ViewModels
             try
             {
                 // PickAsync returns null when the user cancels, and the method then does nothing.
-                var FullPath = await FilePicker.PickAsync();
-                if (FullPath == null)
+                var file = await FilePicker.PickAsync();
+                if (file == null)
                     return;
 
-                if (!await ds.ImportVentesCSV(FullPath.FullPath))
+                if (!await ds.ImportVentesCSV(file.FullPath))
                     await DisplayAlertAsync("Il y a eu un problème pendant l'import des ventes");
 
             }

@@ -42,7 +42,7 @@ namespace Musik.ViewModels
             }
 		}
 
-		private List<string> _ouinonlist = new List<string>() { "Oui", "Non" };
+		private List<string> _ouinonlist = new List<string>() { Oui, Non };
 		public List<string> OuiNonList
 		{
 			get { return _ouinonlist; }
@@ -60,7 +60,7 @@ namespace Musik.ViewModels
 		/// Vintage, BarCode and Online hold "Oui" or "Non" for the pickers; they map to booleans on
 		/// the Titre when loading and saving.
 		/// </summary>
-		private string _worldplatform = "Oui";
+		private string _worldplatform = Oui;
 		public string Vintage { 
 			get { return _worldplatform; } 
 			set 
@@ -68,7 +68,7 @@ namespace Musik.ViewModels
 				SetProperty(ref _worldplatform, value);
 			}
 		}
-		private string _barcode = "Oui";
+		private string _barcode = Oui;
 		public string BarCode
 		{
 			get { return _barcode; }
@@ -77,7 +77,7 @@ namespace Musik.ViewModels
 				SetProperty(ref _barcode, value);
 			}
 		}
-		private string _online = "Non";
+		private string _online = Non;
 		public string Online { 
 			get { return _online; } 
 			set

@@ -39,11 +39,11 @@ namespace Musik.ViewModels
             {
                 // Titles are added only if not already present, so each appearance adds only new
                 // releases without duplicates.
-                foreach (var prof in ds.Titres.Values)
+                foreach (var titre in ds.Titres.Values)
                 {
-                    if (!SortiesList.Contains(prof))
+                    if (!SortiesList.Contains(titre))
                     {
-                        SortiesList.Add(prof);
+                        SortiesList.Add(titre);
                     }
                 }
             }
@@ -53,20 +53,19 @@ namespace Musik.ViewModels
 
         protected async void OnSortie(object obj)
         {
-            var ds = (MockDataStore)DataStore;
-            var roadto = "";
+            var url = "";
             // A null parameter means a new release and navigates with Id=Titre. Otherwise it opens
             // the chosen release by its Id.
             if (obj == null)
             {
-                roadto = "SortiePage?Id=Titre";
+                url = "SortiePage?Id=Titre";
             }
             else
             {
-                var serie = (Titre)obj;
-                roadto = "SortiePage?Id=" + serie.Id;
+                var titre = (Titre)obj;
+                url = "SortiePage?Id=" + titre.Id;
             }
-            await Shell.Current.GoToAsync(roadto);
+            await Shell.Current.GoToAsync(url);
         }
     }
 }
