@@ -225,9 +225,15 @@ namespace Musik.Tests
             var partage = OpenPartage(out var vm);
             partage.Pourcentage = "12.5";
             System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
-            partage.ConfirmerCommand.Execute(null);
-            AppHarness.WaitForPage<PistePage>();
-            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("fr-FR");
+            try
+            {
+                partage.ConfirmerCommand.Execute(null);
+                AppHarness.WaitForPage<PistePage>();
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("fr-FR");
+            }
             Assert.Equal(12.5, vm.PartagesList.Single().Pourcentage);
         }
 
