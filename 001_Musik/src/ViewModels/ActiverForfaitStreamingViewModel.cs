@@ -107,7 +107,7 @@ namespace Musik.ViewModels
             TelrovoPhone phone = user?.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo);
             string msisdn = phone?.Indicatif + phone?.PhoneNumber;
 
-            if (user != null && user.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo) == null)
+            if (user != null && phone == null)
             {
                 bool NotOK = true;
                 // L'utilisateur n'a pas de compte AirtelMoney par défaut, il faut probablement fournir son numéro

@@ -107,7 +107,7 @@ namespace Musik.ViewModels
             {
                 if(ds.Tarifs != null)
                 {
-                    if (user.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo) == null)
+                    if (phone == null)
                     {
                         bool NotOK = true;
                         // L'utilisateur n'a pas de compte AirtelMoney par défaut, il faut probablement fournir son numéro

@@ -142,7 +142,7 @@ namespace Musik.ViewModels
             if (user != null)
             {
 
-                if (user.GetDefaultPhoneMoney(PhoneOperator.AirtelCongo) == null)
+                if (phone == null)
                 {
                     bool NotOK = true;
                     do
